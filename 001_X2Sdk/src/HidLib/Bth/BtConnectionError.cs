@@ -1,0 +1,13 @@
+namespace HidLib.Bth
+{
+    /// <summary>
+    /// Reasons a Bluetooth connection can fail.
+    /// </summary>
+    enum BtConnectionError
+    {
+        Unknown,
+        AlreadyConnected,
+        DeviceManagerNotActive,
+        NoCapability
+    }
+}

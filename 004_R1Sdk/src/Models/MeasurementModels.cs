@@ -1,0 +1,23 @@
+using R1Sdk.Commands;
+
+namespace R1Sdk.Models
+{
+    /// <summary>
+    /// Values come from the meter, so keep the numbers as they are.
+    /// </summary>
+    public enum MeasurementStoreReason
+    {
+        NotStored = 0,
+        ButtonPress = 1,
+        LidChange = 2,
+        AutoPowerOff = 3,
+        MeasurementError = 4,
+        AutoMeasurementAfter24H = 5
+    }
+
+    public enum MeasurementType
+    {
+        Progressed = 0,
+        Completed = 1
+    }
+}

@@ -1,0 +1,13 @@
+namespace Seldanor.View.Domain.InstrumentCommunication
+{
+    /// <summary>
+    /// None stands for no active connection and is not a transport.
+    /// </summary>
+    public enum ConnectionType
+    {
+        Usb,
+        Bluetooth,
+        Ethernet,
+        None
+    }
+}

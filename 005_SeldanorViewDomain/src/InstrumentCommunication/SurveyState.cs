@@ -1,0 +1,8 @@
+namespace Seldanor.View.Domain.InstrumentCommunication
+{
+    public enum SurveyState
+    {
+        Idle,
+        Measuring
+    }
+}

@@ -1,0 +1,85 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Input;
+using Seldanor.View.GUI.ViewModels;
+
+namespace Seldanor.View.GUI.Views.Settings
+{
+    public partial class RangeSetting
+    {
+        public static RoutedCommand IncreaseCommand { get; private set; } 
+        public static RoutedCommand DecreaseCommand { get; private set; }
+        private Domain.InstrumentCommunication.RangeSetting rangeSetting = null;
+        /// <summary>
+        /// Every new instance replaces the static commands, so the buttons of earlier instances
+        /// keep the earlier command objects.
+        /// </summary>
+        public RangeSetting()
+        {
+            InitializeComponent();
+            IncreaseCommand = new RoutedCommand();
+            DecreaseCommand = new RoutedCommand();
+            Loaded += OnLoaded;
+        }
+
+        private void OnLoaded(object sender, RoutedEventArgs routedEventArgs)
+        {
+            rangeSetting = (DataContext as SettingsViewModel)[Name] as Domain.InstrumentCommunication.RangeSetting;
+            textBlock.Text = FormatSettingsValue(rangeSetting);
+            // Bindings are added on each Loaded, so a control loaded again gets duplicate
+            // bindings.
+            CommandBindings.Add(new System.Windows.Input.CommandBinding(IncreaseCommand, IncreaseExecuted, IncreaseCanExecute));
+            CommandBindings.Add(new System.Windows.Input.CommandBinding(DecreaseCommand, DecreaseExecuted, DecreaseCanExecute));
+
+            var titleBinding = new Binding("title" + Name + "Binding")
+            {
+                Source = DataContext, 
+                Mode = System.Windows.Data.BindingMode.OneWay,
+                Path = new System.Windows.PropertyPath("[" + Name + "].Name")
+            };
+            contentFrame.SetBinding(HeaderedContentControl.HeaderProperty, titleBinding);
+        }
+        private void IncreaseExecuted(object sender, System.Windows.Input.ExecutedRoutedEventArgs executedRoutedEventArgs)
+        {
+            // Value is not clamped here; the CanExecute handlers keep it within Min and Max.
+            rangeSetting.Value += rangeSetting.Step;
+            textBlock.Text = FormatSettingsValue(rangeSetting);
+            PropertyChanged();
+        }
+
+        private void DecreaseExecuted(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
+        {
+            rangeSetting.Value -= rangeSetting.Step;
+            textBlock.Text = FormatSettingsValue(rangeSetting);
+            PropertyChanged();
+        }
+
+        private void IncreaseCanExecute(object sender, CanExecuteRoutedEventArgs canExecuteRoutedEventArgs)
+        {
+            // Reads the number back from the displayed text, i.e. the rounded value before the
+            // unit, not rangeSetting.Value itself.
+            canExecuteRoutedEventArgs.CanExecute = decimal.Parse(textBlock.Text.Split(' ')[0]) + rangeSetting.Step <= rangeSetting.Max;
+        }
+
+        private void DecreaseCanExecute(object sender, CanExecuteRoutedEventArgs canExecuteRoutedEventArgs)
+        {
+            canExecuteRoutedEventArgs.CanExecute = decimal.Parse(textBlock.Text.Split(' ')[0]) - rangeSetting.Step >= rangeSetting.Min;
+        }
+        /// <summary>
+        /// Raises the change as "ProbeSettings" for the whole view model rather than naming this
+        /// setting.
+        /// </summary>
+        private void PropertyChanged()
+        {
+            (DataContext as SettingsViewModel).OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs("ProbeSettings"));
+        }
+        public static string FormatSettingsValue(Domain.InstrumentCommunication.RangeSetting rangeSetting)
+        {
+            // Decimals shown come from Step: Step 0.01 gives Log10 = -2, Min(1, -2) = -2, Abs
+            // gives 2 places; Step 10 gives Min(1, 1) = 1 place.
+            return Math.Round(rangeSetting.Value, Math.Abs(Math.Min(1, (int)Math.Log10((double)rangeSetting.Step)))) + " " + rangeSetting.Unit;
+        }
+    }
+}
