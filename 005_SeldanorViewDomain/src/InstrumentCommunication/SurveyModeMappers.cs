@@ -40,7 +40,7 @@ namespace Seldanor.View.Domain.InstrumentCommunication
         {
             switch (surveyTrigMode)
             {
-                case X2Sdk.Models.SurveyTrigMode.Automatic:
+                case X2Sdk.Models.SurveyTrigMode.Auto:
                     return SurveyTrigMode.Auto;
                 case X2Sdk.Models.SurveyTrigMode.Manual:
                     return SurveyTrigMode.Manual;

@@ -189,7 +189,7 @@ namespace Seldanor.View.Domain.InstrumentCommunication
                 var apk = new MetaInfoTranslator().ReadBytes(baseUnit.Connection.ReadFile("/meta/BaseUnit/apk.xml")).Apks[0];
                 sensorInterfaceGeneration = apk.InterfaceGeneration;
 
-                var icon = baseUnit.Connection.ReadFile(string.Format("/icons/{0}.png", "BaseUnit"), readTimeoutMilliseconds: readFileTimeout);
+                var icon = baseUnit.Connection.ReadFile(string.Format("/icons/{0}.png", "BaseUnit"), waitTimeoutMs: readFileTimeout);
                 AddIcon(icon, "BaseUnit");
 
                 InstrumentInfo = ReadZippedMetaFiles();
@@ -481,7 +481,7 @@ namespace Seldanor.View.Domain.InstrumentCommunication
         {
             try
             {
-                var icon = baseUnit.Connection.ReadFile(string.Format("/icons/{0}.png", sensorKey), readTimeoutMilliseconds: readFileTimeout);
+                var icon = baseUnit.Connection.ReadFile(string.Format("/icons/{0}.png", sensorKey), waitTimeoutMs: readFileTimeout);
                 AddIcon(icon, sensorKey);
             }
             catch
@@ -532,7 +532,7 @@ namespace Seldanor.View.Domain.InstrumentCommunication
                     {
                         // Every listed meta file is required; a failed read propagates and
                         // InitBaseUnit disconnects.
-                        var metaData = baseUnit.Connection.ReadFile(metaFile, readTimeoutMilliseconds: readFileTimeout);
+                        var metaData = baseUnit.Connection.ReadFile(metaFile, waitTimeoutMs: readFileTimeout);
                         zip.AddFile(metaData, "application/xml", metaFile);
                     }
                 }
@@ -683,7 +683,7 @@ namespace Seldanor.View.Domain.InstrumentCommunication
                 }
                 return SdkSession2SimpleSession(session);
             }
-            catch (FileException e) when (e.Error == FileError.FileNotFound)
+            catch (FileException e) when (e.Error == FileError.NotFound)
             {
                 return null;
             }
