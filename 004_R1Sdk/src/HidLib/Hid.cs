@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Collections.Generic;
+using System.Threading;
 using Microsoft.Win32.SafeHandles;
 using PelnorenLib.General;
 
@@ -38,6 +39,11 @@ namespace HidLib
         internal const Int16 HidPInput = 0;
         internal const Int16 HidPOutput = 1;
         internal const Int16 HidPFeature = 2;
+
+        /// <summary>
+        /// Size of one native HIDP_VALUE_CAPS record.
+        /// </summary>
+        private const int HidpValueCapsLength = 72;
 
         [DllImport("hid.dll", SetLastError = true)]
         internal static extern bool HidD_FlushQueue(SafeFileHandle hidDeviceObject);
@@ -366,7 +372,7 @@ namespace HidLib
 
                 if (result != 0)
                 {
-                    var valueCaps = new Byte[capabilities.NumberInputValueCaps];
+                    var valueCaps = new Byte[capabilities.NumberInputValueCaps * HidpValueCapsLength];
                     Int32 vCapsLength = capabilities.NumberInputValueCaps;
                     HidP_GetValueCaps(HidPInput, valueCaps, ref vCapsLength, preparsedData);
                 }
@@ -451,6 +457,61 @@ namespace HidLib
 
         private static void DisplayException(string moduleName, Exception exception)
         {
+        }
+
+        /// <summary>
+        /// One overlapped ReadFile or WriteFile of the whole buffer, waiting up to timeoutMs.
+        /// Returns WaitObject0 when done, WaitTimeout when it was cancelled for taking too long,
+        /// -1 when it failed. The transfer or its cancellation has ended before the unmanaged
+        /// buffers are freed.
+        /// </summary>
+        private static int TransferOverlapped(SafeFileHandle handle, byte[] buffer, bool read, int timeoutMs)
+        {
+            var eventObject = FileIO.CreateEvent(IntPtr.Zero, true, false, null);
+            var overlapped = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NativeOverlapped)));
+            var nonManagedBuffer = Marshal.AllocHGlobal(buffer.Length);
+
+            try
+            {
+                Marshal.StructureToPtr(new NativeOverlapped { EventHandle = eventObject }, overlapped, false);
+                if (!read)
+                {
+                    Marshal.Copy(buffer, 0, nonManagedBuffer, buffer.Length);
+                }
+
+                var transferred = 0;
+                var started = read
+                    ? FileIO.ReadFile(handle, nonManagedBuffer, buffer.Length, ref transferred, overlapped)
+                    : FileIO.WriteFile(handle, nonManagedBuffer, buffer.Length, ref transferred, overlapped);
+
+                if (!started && Marshal.GetLastWin32Error() != FileIO.ErrorIoPending)
+                {
+                    return -1;
+                }
+
+                var result = FileIO.WaitForSingleObject(eventObject, timeoutMs);
+                if (result != FileIO.WaitObject0)
+                {
+                    FileIO.CancelIo(handle);
+                }
+
+                if (FileIO.GetOverlappedResult(handle, overlapped, ref transferred, true))
+                {
+                    if (read)
+                    {
+                        Marshal.Copy(nonManagedBuffer, buffer, 0, Math.Min(transferred, buffer.Length));
+                    }
+                    return FileIO.WaitObject0;
+                }
+
+                return result == FileIO.WaitTimeout ? FileIO.WaitTimeout : -1;
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(nonManagedBuffer);
+                Marshal.FreeHGlobal(overlapped);
+                FileIO.CloseHandle(eventObject);
+            }
         }
 
         private static void CloseSafeHandle(SafeHandle handle)
@@ -557,6 +618,30 @@ namespace HidLib
             public int TimeoutMs = 500;
 
             /// <summary>
+            /// A timeout only means the device sent nothing: success is false and the handles stay
+            /// open. Any other failure closes the handles and clears myDeviceDetected.
+            /// </summary>
+            internal override void Read(SafeFileHandle hidHandle, SafeFileHandle readHandle, SafeFileHandle writeHandle, ref bool myDeviceDetected, ref byte[] inputReportBuffer, ref bool success)
+            {
+                try
+                {
+                    var result = TransferOverlapped(readHandle, inputReportBuffer, true, TimeoutMs);
+                    success = result == FileIO.WaitObject0;
+
+                    if (result != FileIO.WaitObject0 && result != FileIO.WaitTimeout)
+                    {
+                        CancelTransfer(hidHandle, readHandle, writeHandle, IntPtr.Zero);
+                        myDeviceDetected = false;
+                    }
+                }
+                catch (Exception exception)
+                {
+                    DisplayException(ModuleName, exception);
+                    throw;
+                }
+            }
+
+            /// <summary>
             /// Cancels pending I/O on the read handle, then closes all three handles. After this
             /// the Hid instance cannot transfer again.
             /// </summary>
@@ -637,6 +722,19 @@ namespace HidLib
             /// Write timeout: 2000 ms.
             /// </summary>
             private const int TimeoutMs = 2000;
+
+            internal override bool Write(byte[] outputReportBuffer, SafeFileHandle writeHandle)
+            {
+                try
+                {
+                    return TransferOverlapped(writeHandle, outputReportBuffer, false, TimeoutMs) == FileIO.WaitObject0;
+                }
+                catch (Exception exception)
+                {
+                    DisplayException(ModuleName, exception);
+                    throw;
+                }
+            }
         }
         #endregion
     }
