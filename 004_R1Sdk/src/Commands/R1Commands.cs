@@ -141,8 +141,8 @@ namespace R1Sdk.Commands
                     }
                     catch
                     {
-                        // Any failure, including a timeout, is cached as true and never retried.
-                        myIsProtocolVersionMajorInvalid = true;
+                        // Any failure, including a timeout, is cached as false and never retried.
+                        myIsProtocolVersionMajorInvalid = false;
                     }
                 }
                 return myIsProtocolVersionMajorInvalid.Value;
@@ -163,7 +163,7 @@ namespace R1Sdk.Commands
                     }
                     catch
                     {
-                        myIsProtocolVersionMinorInvalid = true;
+                        myIsProtocolVersionMinorInvalid = false;
                     }
                 }
                 return myIsProtocolVersionMinorInvalid.Value;
@@ -530,10 +530,10 @@ namespace R1Sdk.Commands
                     readFileHandler.OnStartOfFile(readFileParameters.FileLength);
                     break;
                 case R1CommandId.ReadFileData:
-                    readFileHandler.OnFileData(message);
+                    readFileHandler.OnFileData(e.Message);
                     break;
                 case R1CommandId.ReadFileEnd:
-                    readFileHandler.OnEndOfFile(message);
+                    readFileHandler.OnEndOfFile(e.Message);
                     break;
                 case R1CommandId.LidChanged:
                     LidChangedParameters lidChangedParameters = new LidChangedParameters();

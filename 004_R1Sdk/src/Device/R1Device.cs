@@ -210,7 +210,7 @@ namespace R1Sdk.Device
                 para.Serialize(writer);
 
                 var customParameters = new CustomParameters(paraStream.ToArray());
-                connection.Commands.SendAsyncCommand((ushort) Command.CfPreviewCommand, customParameters);
+                connection.Commands.SendAsyncCommand((ushort) R1CommandId.SetCfPreview, customParameters);
             }
         }
 
@@ -237,7 +237,7 @@ namespace R1Sdk.Device
 
                 var customParameters = new CustomParameters(paraStream.ToArray());
                 int timeout = 2500;
-                connection.Commands.SendSyncedCommand((ushort)Command.StoreCfCommand, customParameters, timeout);
+                connection.Commands.SendSyncedCommand((ushort)R1CommandId.SetCf, customParameters, timeout);
             }
 
             ReadUserSettings();

@@ -66,7 +66,7 @@ namespace R1Sdk.Device
         {
             isOpening = true;
             messageSocket = new MessageSocket(Device, 0x34);
-            ICommandQueue commandQueue = new CommandQueue(messageSocket);
+            CommandQueue commandQueue = new CommandQueue(messageSocket);
             commands = new R1Commands(commandQueue);
             messageSocket.SocketException += MessageSocketSocketException;
             messageSocket.FrameReceived += OnMessageSocketFrameReceived;

@@ -13,6 +13,7 @@ namespace R1Sdk.Exceptions
         WriteError,
         CrcError,
         FileTooLarge,
-        Unknown
+        Unknown,
+        WaveformNotEnoughSamples
     }
 }

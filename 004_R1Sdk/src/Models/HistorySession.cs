@@ -61,12 +61,11 @@ namespace R1Sdk.Models
         }
 
         /// <summary>
-        /// The raw lid type byte is cast straight to LidType, so values above 3 are not mapped to
-        /// Other.
+        /// The raw lid type byte is mapped by LidTypeHelper, so values above 2 give Other.
         /// </summary>
         internal HistorySession(HistorySessionListItem historySessionListItem) : this(
             historySessionListItem.IdInInstrument, historySessionListItem.Id, historySessionListItem.InstrumentInternalFirstMeasurementId,
-            historySessionListItem.MeasurementCount, (LidType)historySessionListItem.LidType, historySessionListItem.SessionStartDateTime,
+            historySessionListItem.MeasurementCount, LidTypeHelper.Byte2LidType(historySessionListItem.LidType), historySessionListItem.SessionStartDateTime,
             historySessionListItem.SessionEndDateTime)
         {
         }

@@ -1,14 +1,30 @@
 namespace R1Sdk.Models
 {
     /// <summary>
-    /// Values 0 to 2 have display names; Other stands for any other value.
+    /// Values 0 to 2 have display names; Other stands for any other value. Other is 100, not the
+    /// next number in order.
+    /// The later names are other names for the same values: NoLid, HStar10 and AirKerma, and the
+    /// detector keys the domain uses (None, lead, titanium; Count, H10). A detector key is saved as
+    /// ToString() of the value, and the domain compares it with ToString() of these names, so an
+    /// R1 key reads back as R1 whichever name ToString() gives.
     /// </summary>
     public enum LidType : byte
     {
         Counter = 0,
         AmbientDoseEquivalent,
         Kerma,
-        Other
+        Other = 100,
+
+        NoLid   = Counter,
+        HStar10 = AmbientDoseEquivalent,
+        AirKerma = Kerma,
+
+        None = Counter,
+        lead = AmbientDoseEquivalent,
+        titanium = Kerma,
+
+        Count = Counter,
+        H10 = AmbientDoseEquivalent
     }
 
     public static class LidTypeHelper

@@ -15,9 +15,16 @@ namespace R1Sdk.Models
         AutoMeasurementAfter24H = 5
     }
 
+    /// <summary>
+    /// Full is the name of a measurement in progress, Standard of a stored one that ends a
+    /// measuring period, and EndOfHistory marks the end of the meter's history.
+    /// </summary>
     public enum MeasurementType
     {
         Progressed = 0,
-        Completed = 1
+        Completed = 1,
+        Full = Progressed,
+        Standard = Completed,
+        EndOfHistory = 2
     }
 }

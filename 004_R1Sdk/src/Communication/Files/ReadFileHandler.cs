@@ -46,13 +46,14 @@ namespace R1Sdk.Communication.Files
 
             try
             {
-                // A builder failure is reported through ReadFileProgress. The progress event with
-                // the current byte count is still raised afterwards.
+                // A builder failure is reported through ReadFileProgress, with no progress event
+                // after it.
                 readFileBuilder.OnFileData(readFileDataParameters);
             }
             catch(Exception ex)
             {
                 OnFileException(ex);
+                return;
             }
             OnFileProgress(readFileBuilder);
         }
