@@ -335,7 +335,7 @@ namespace OfficeApplication.MSExcel
 
 			Console.WriteLine("DISPOSING Excel Application and releasing ComObject...");
 			// Drops every runtime reference to the application object at once.
-			System.Runtime.InteropServices.Marshal.FinalReleaseComObject(this.Application);
+			if (System.Runtime.InteropServices.Marshal.IsComObject(this.Application)) System.Runtime.InteropServices.Marshal.FinalReleaseComObject(this.Application);
 
 			workbookWrappers.Clear();
 			if (this.TimerEnable()) { this.saveAsTimer.Stop(); }

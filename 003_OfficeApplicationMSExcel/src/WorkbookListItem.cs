@@ -15,5 +15,10 @@ namespace OfficeApplication.MSExcel
         }
 
         #endregion
+
+        public new WorkbookWrapper Wrapper
+        {
+            get { return (WorkbookWrapper)base.Wrapper; }
+        }
     }
 }

@@ -541,7 +541,7 @@ namespace OfficeApplication.MSExcel
       this.DetachEventHandlers();
       this.DetachEventListeners();
       
-      Marshal.FinalReleaseComObject(this.Workbook);
+      if (Marshal.IsComObject(this.Workbook)) Marshal.FinalReleaseComObject(this.Workbook);
       this.worksheetWrappers.Clear();
       this.worksheetsNames.Clear();
 

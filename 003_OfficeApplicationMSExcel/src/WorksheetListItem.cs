@@ -16,5 +16,10 @@ namespace OfficeApplication.MSExcel
         }
 
         #endregion
+
+        public new WorksheetWrapper Wrapper
+        {
+            get { return (WorksheetWrapper)base.Wrapper; }
+        }
     }
 }

@@ -195,7 +195,7 @@ namespace OfficeApplication.MSExcel
 
       // FinalReleaseComObject drops every reference this runtime holds to the sheet, so other
       // wrappers of the same sheet cannot use it afterwards.
-      Marshal.FinalReleaseComObject(this.Worksheet);
+      if (Marshal.IsComObject(this.Worksheet)) Marshal.FinalReleaseComObject(this.Worksheet);
 
       this.Parent = null;
       this.Worksheet = null;
