@@ -70,7 +70,7 @@ namespace Seldanor.View.Domain
 
             ConnectionsHandler = new ConnectionsHandler(this, appSettings, dispatcher);
             FileIO = new FileIO.FileIO(fileVersion);
-            SessionsHandler = new SessionsHandler(this, dispatcher);
+            SessionsHandler = new SessionsHandler(this, dispatcher, fileVersion);
             SessionsHandler.ActiveSessionChanged += SessionsHandlerActiveSessionChanged;
         }
 

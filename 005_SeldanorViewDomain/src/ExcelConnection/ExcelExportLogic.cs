@@ -32,6 +32,29 @@ namespace Seldanor.View.Domain.ExcelConnection
         private int chartDatacol;
         private int currentChartDatacol;
         private SpreadsheetModel mySpreadsheetModel;
+        private SpreadsheetWrapper mySpreadsheetWrapper;
+        /// <summary>
+        /// Static like the history, since the static CheckDateTime collects into them; Reset
+        /// renews them for each export.
+        /// </summary>
+        private static List<ICellDataFormat> dateCells = new List<ICellDataFormat>();
+        private static List<ICellDataFormat> timeCells = new List<ICellDataFormat>();
+        private Dictionary<IMeasurement, List<ICellDataFormat>> ExportContent { get; set; }
+
+        /// <summary>
+        /// Cells that hold a comment, widened and wrapped after the export.
+        /// </summary>
+        protected List<ExcelCell> CommentCells { get; private set; }
+
+        /// <summary>
+        /// The right-hand cell of the last row written.
+        /// </summary>
+        public ExcelCell LastRowStopCell { get; private set; }
+
+        /// <summary>
+        /// The cells of one measurement's row, placed from the given start cell.
+        /// </summary>
+        protected abstract List<ICellDataFormat> GetRowValues(IMeasurement measurement, ExcelCell cell);
 
         public ExcelExportLogic()
         {
@@ -255,9 +278,9 @@ namespace Seldanor.View.Domain.ExcelConnection
             // The new sheet is added after the current last sheet. The COM references are released
             // right after use so Excel is not left holding them.
             Excel.Worksheet chartWorksheet = worksheets.Add(Type.Missing, worksheets[worksheets.Count], 1, Excel.XlSheetType.xlWorksheet);
-            Marshal.ReleaseComObject(worksheets);
+            if (Marshal.IsComObject(worksheets)) Marshal.ReleaseComObject(worksheets);
             chartWorksheet.Name = chartSheetName;
-            Marshal.ReleaseComObject(chartWorksheet);
+            if (Marshal.IsComObject(chartWorksheet)) Marshal.ReleaseComObject(chartWorksheet);
             // The wrappers must be refreshed before the lookup below, or the new sheet would not
             // be found and null would be returned.
             mySpreadsheetModel.SelectedWorkbookWrapper.DetectWorksheetChanges();
@@ -695,9 +718,9 @@ namespace Seldanor.View.Domain.ExcelConnection
 
         private static void CheckDateTime(CellDataFormat cellDataFormat)
         {
-            // Only the exact forms "yyyy-MM-dd" and "HH:mm:ss" count. A date match is checked
-            // first, so a cell is never added to both lists.
-            bool isDate = DateTime.TryParseExact(cellDataFormat.Data, "yyyy-MM-dd", CultureInfo.InvariantCulture,
+            // Only the exact forms "MM/dd/yyyy", as the formats write dates, and "HH:mm:ss"
+            // count. A date match is checked first, so a cell is never added to both lists.
+            bool isDate = DateTime.TryParseExact(cellDataFormat.Data, "MM/dd/yyyy", CultureInfo.InvariantCulture,
                 DateTimeStyles.None, out _);
             bool isTime = DateTime.TryParseExact(cellDataFormat.Data, "HH:mm:ss", CultureInfo.InvariantCulture,
                 DateTimeStyles.None, out _);

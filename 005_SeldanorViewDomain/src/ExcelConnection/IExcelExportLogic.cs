@@ -1,5 +1,7 @@
 using OfficeApplication.MSExcel;
 using Seldanor.View.Domain.Session;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 
 namespace Seldanor.View.Domain.ExcelConnection
@@ -10,6 +12,20 @@ namespace Seldanor.View.Domain.ExcelConnection
     public interface IExcelExportLogic
     {
         ExcelArea ExportArea { get; }
+        /// <summary>
+        /// The right-hand cell of the last row written.
+        /// </summary>
+        ExcelCell LastRowStopCell { get; }
+        /// <summary>
+        /// Lays out one row per measurement from the given cell; Export writes them.
+        /// </summary>
+        void SetExportData(ObservableCollection<PanelLayout> layouts, IEnumerable<IMeasurement> measurements, ExcelCell cell);
+        /// <summary>
+        /// The measurement last exported to the row of the given cell, or null.
+        /// </summary>
+        IMeasurement GetExportHistoryAt(ExcelCell cell);
+        bool CanUndo(ExcelCell cell);
+        bool CanRedo(ExcelCell cell);
         bool ContainsDataCells();
         void Unmerge();
         void ClearContents();

@@ -16,6 +16,7 @@ namespace Seldanor.View.Domain.ExcelConnection
     public sealed partial class SpreadsheetController : ThreadHandler, ISpreadsheetController
     {
         private SpreadsheetModel mySpreadsheetModel;
+        private readonly SpreadsheetWrapper mySpreadsheetWrapper;
         private readonly ISessionController mySessionController;
 
         private IMeasurement lastExportedMeasurement;

@@ -14,6 +14,7 @@ namespace Seldanor.View.Domain.ExcelConnection
         /// sheet list at the same moment.
         /// </summary>
         private readonly object updateLock;
+        private readonly SpreadsheetWrapper mySpreadsheetWrapper;
         private IEnumerable<string> worksheetNames;
         private readonly ObservableCollection<WorkbookListItem> workbookListItemsBase;
         private readonly ObservableCollection<WorksheetListItem> worksheetListItemsBase;
@@ -23,6 +24,10 @@ namespace Seldanor.View.Domain.ExcelConnection
         private WorksheetListItem selectedWorksheetListItem;
 
         public ReadOnlyObservableCollection<WorkbookListItem> WorkbookListItems { get; }
+        /// <summary>
+        /// The cell the next export starts at.
+        /// </summary>
+        public ExcelCell SelectedCell { get; set; }
         public ReadOnlyObservableCollection<WorksheetListItem> WorksheetListItems => worksheetListItemsBaseRo;
 
         internal SpreadsheetModel(SpreadsheetWrapper spreadsheetWrapper)

@@ -12,5 +12,8 @@ namespace Seldanor.View.Domain.ExcelConnection
         NoSelected,
         NoUnits,
         UnitsInColumns,
+        // The names the GUI uses for the same choices.
+        InColumns = UnitsInColumns,
+        NoRelevant = NoSelected,
     }
 }

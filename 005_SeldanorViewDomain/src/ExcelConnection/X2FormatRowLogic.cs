@@ -1,3 +1,4 @@
+using Seldanor.View.Domain.Extensions;
 using Seldanor.View.Domain.Session;
 using System;
 using System.Collections.Generic;
@@ -5,6 +6,7 @@ using System.Globalization;
 using OfficeApplication.MSExcel;
 using System.Linq;
 using R1Sdk.Models;
+using MeasurementValue = Seldanor.View.Domain.Session.MeasurementValue;
 
 namespace Seldanor.View.Domain.ExcelConnection
 {
@@ -27,6 +29,8 @@ namespace Seldanor.View.Domain.ExcelConnection
         private PanelLayout layout;
         private IMeasurement measurement;
         private int columnOffset;
+        private ExcelCell cell;
+        private List<ExcelCell> commentCells;
 
         /// <summary>
         /// The row is built in a fixed column order: index, sensor, date and time; values with

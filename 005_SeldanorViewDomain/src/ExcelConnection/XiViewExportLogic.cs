@@ -314,13 +314,13 @@ namespace Seldanor.View.Domain.ExcelConnection
             {
                 // For CT the value and unit pass through the dose-length-product prefix change:
                 // element 0 is the value, element 1 the unit.
-                rowItems.Add(new CellNumberFormat(startCell, columnOffset, 0, sensor == XiViewExportLogic.ctKey ? PrefixForDoseLengthProduct.ChangePrefixForDoseLengthProduct(item, this.ctDoseLengthProduct.Key)[0] : item.Value));
-                rowItems.Add(new CellDataFormat(startCell, columnOffset + 1, 0, sensor == XiViewExportLogic.ctKey ? PrefixForDoseLengthProduct.ChangePrefixForDoseLengthProduct(item, this.ctDoseLengthProduct.Key)[1] : item.Unit));
+                rowItems.Add(new CellNumberFormat(startCell, columnOffset, 0, sensor == XiViewExportLogic.ctKey ? (decimal?)PrefixForDoseLengthProduct.ChangePrefixForDoseLengthProduct(item, this.ctDoseLengthProduct.Key)[0] : item.Value));
+                rowItems.Add(new CellDataFormat(startCell, columnOffset + 1, 0, sensor == XiViewExportLogic.ctKey ? (string)PrefixForDoseLengthProduct.ChangePrefixForDoseLengthProduct(item, this.ctDoseLengthProduct.Key)[1] : item.Unit));
                 return;
             }
 
             rowItems.Add(new CellDataFormat(startCell, columnOffset, 0, String.Format("{0}", item.Error.Key)));
-            rowItems.Add(new CellDataFormat(startCell, columnOffset + 1, 0, sensor == XiViewExportLogic.ctKey ? PrefixForDoseLengthProduct.ChangePrefixForDoseLengthProduct(item, this.ctDoseLengthProduct.Key)[1] : item.Unit));
+            rowItems.Add(new CellDataFormat(startCell, columnOffset + 1, 0, sensor == XiViewExportLogic.ctKey ? (string)PrefixForDoseLengthProduct.ChangePrefixForDoseLengthProduct(item, this.ctDoseLengthProduct.Key)[1] : item.Unit));
         }
 
         private int GetColumnOffset(string sensor, MeasurementValue item)

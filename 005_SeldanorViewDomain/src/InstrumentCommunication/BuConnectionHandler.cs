@@ -11,7 +11,6 @@ using X2Sdk.Connections;
 using X2Sdk.Discovery;
 using X2Sdk.Exceptions;
 using X2Sdk.Interfaces;
-using Seldanor.View.Domain.Domain;
 
 namespace Seldanor.View.Domain.InstrumentCommunication
 {

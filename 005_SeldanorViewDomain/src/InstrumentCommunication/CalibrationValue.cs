@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Seldanor.View.Domain.Domain;
 using X2Sdk.Discovery;
 using Seldanor.View.Domain.Session;
 

@@ -8,6 +8,10 @@ namespace Seldanor.View.Domain.InstrumentCommunication
         Usb,
         Bluetooth,
         Ethernet,
-        None
+        None,
+        // The names the GUI uses for the same connection types.
+        BT = Bluetooth,
+        Network = Ethernet,
+        NotDefined = None
     }
 }

@@ -18,6 +18,7 @@ namespace Seldanor.View.Domain.InstrumentCommunication
         BackgroundException,
         ConnectionLost,
         EthernetUnreachable,
-        EthernetNotCompatible
+        EthernetNotCompatible,
+        SessionAlreadyConnected
     }
 }

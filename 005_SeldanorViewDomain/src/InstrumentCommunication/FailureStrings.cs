@@ -40,6 +40,8 @@ namespace Seldanor.View.Domain.InstrumentCommunication
                     return Strings.Ethernet_Error_BaseUnit_NoFound;
                 case Failure.EthernetNotCompatible:
                     return Strings.Ethernet_Error_Not_Compatible;
+                case Failure.SessionAlreadyConnected:
+                    return Strings.Error_SessionAlreadyConnected;
                 default:
                     return Strings.Error_UnknownErrorOccurred;
             }

@@ -12,6 +12,8 @@ namespace Seldanor.View.Domain.InstrumentCommunication
         /// Other is a connected but unrecognised type; NotAvailable means no instrument.
         /// </summary>
         Other,
-        NotAvailable
+        NotAvailable,
+        // The name the GUI uses for a session without an instrument type.
+        Undefined = NotAvailable
     }
 }

@@ -47,7 +47,7 @@ namespace Seldanor.View.Domain.InstrumentCommunication
             // Only the first measurement decides NotAvailable; a Progressed first measurement has
             // no instrument type.
             var measurement = sessionController.Session.Measurements.FirstOrDefault();
-            if (measurement == null || measurement.Type == MeasurementType.Progressed)
+            if (measurement == null || measurement.Type == Session.MeasurementType.Progressed)
             {
                 return InstrumentType.NotAvailable;
             }

@@ -41,7 +41,7 @@ namespace Seldanor.View.Domain.InstrumentCommunication
             myDispatcher = dispatcher ?? throw new ArgumentNullException(nameof(dispatcher));
 
             // Reconnecting is never allowed for a connection type of None.
-            mayReconnect = InstrumentStatus.ConnectionType != BuConnectionType.None;
+            mayReconnect = InstrumentStatus.ConnectionType != ConnectionType.None;
             baseUnit = new BaseUnit(connection);
             log.Debug("WILL OPEN CONNECTION");
             connection.Open();
@@ -750,7 +750,7 @@ namespace Seldanor.View.Domain.InstrumentCommunication
 
             // Icons and panel layouts are added for every read measurement, session-file ones
             // included, before those are filtered out here.
-            return new List<IMeasurement>(allSurveyMeasurements.ConvertAll(MeasurementParserSdk.ParseMeasurementFromBaseUnit).Where(x => x.Type != MeasurementFileType.SessionFile).ToList());
+            return new List<IMeasurement>(allSurveyMeasurements.ConvertAll(MeasurementParserSdk.ParseMeasurementFromBaseUnit).Where(x => x.Type != Session.MeasurementType.Template).ToList());
         }
 
         protected override void CancelRetrieveMeasurements()

@@ -45,7 +45,7 @@ namespace Seldanor.View.Domain.Session
         /// Measurements are added in the background and progress is reported through the given
         /// worker.
         /// </summary>
-        void AddSessionMeasurementsWithProgress(Session session, System.ComponentModel.BackgroundWorker backgroundWorker);
+        void AddSessionMeasurementsWithProgress(Session session, System.ComponentModel.BackgroundWorker backgroundWorker = null);
         /// <summary>
         /// liveMeasurement separates values arriving live from stored or imported ones.
         /// </summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using X2SDK;
 
 namespace Seldanor.View.Domain.Session
 {
@@ -40,7 +39,7 @@ namespace Seldanor.View.Domain.Session
         [XmlIgnore]
         public bool IsEmpty { get; set; }
 
-        public MeasurementValue(string label, string key, string unit, decimal? value, int? digits, KeyValuePair<string, string> error, Metadata metadata, bool isEmpty = false)
+        public MeasurementValue(string label, string key, string unit, decimal? value, int? digits = null, KeyValuePair<string, string> error = default(KeyValuePair<string, string>), Metadata metadata = null, bool isEmpty = false)
         {
             Unit = unit;
             Label = label;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using X2SDK;
 namespace Seldanor.View.Domain.Session
 {
     public class SimpleSession

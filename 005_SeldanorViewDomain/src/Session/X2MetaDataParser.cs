@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using X2SDK;
 
 namespace Seldanor.View.Domain.Session {
     public class DeviceInfo {

@@ -472,9 +472,9 @@ namespace Seldanor.View.Domain.InstrumentCommunication.R1
                 UpdateIconAndPanelForMeasurement(data);
             }
 
-            // Icons and panels are updated for every read measurement, but EndOfHistory entries
-            // are dropped only after parsing.
-            return new List<IMeasurement>(result.Select(measurement => R1MeasurementParser.ParseR1MeasurementReport(measurement, myDevice, productionInfo)).Where(x => x.Type != MeasurementType.EndOfHistory).ToList());
+            // Icons and panels are updated for every read measurement; EndOfHistory entries are
+            // not measurements and are dropped before parsing.
+            return new List<IMeasurement>(result.Where(x => x.Type != R1Sdk.Models.MeasurementType.EndOfHistory).Select(measurement => R1MeasurementParser.ParseR1MeasurementReport(measurement, myDevice, productionInfo)).ToList());
         }
 
         protected override void CancelRetrieveMeasurements()
@@ -507,7 +507,7 @@ namespace Seldanor.View.Domain.InstrumentCommunication.R1
             {
                 // leaveOpen is true so zipstream can still be read once the archive is disposed.
                 // The archive must be disposed before ToArray, or the zip is incomplete.
-                using (var archive = new ZipArchive(zipstream, ZipArchiveMode.Create, true))
+                using (var archive = new System.IO.Compression.ZipArchive(zipstream, ZipArchiveMode.Create, true))
                 {
                     try
                     {

@@ -1,0 +1,14 @@
+using System;
+
+namespace Seldanor.View.Domain.Properties
+{
+  /// <summary>
+  /// Marks an element whose value is never null.
+  /// </summary>
+  [AttributeUsage(
+    AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property |
+    AttributeTargets.Delegate | AttributeTargets.Field | AttributeTargets.Event)]
+  public sealed class NotNullAttribute : Attribute
+  {
+  }
+}
