@@ -13,7 +13,6 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using Seldanor.View.Domain.Session;
 using Seldanor.View.Domain.Utilities;
-using Seldanor.View.GUI.Controls.Menu;
 using Seldanor.View.GUI.Dialogs;
 using Seldanor.View.GUI.Utilities;
 using Seldanor.View.GUI.ViewModels;

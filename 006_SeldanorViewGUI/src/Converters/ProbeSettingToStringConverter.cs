@@ -23,13 +23,13 @@ namespace Seldanor.View.GUI.Converters
 
             // The exact type is compared, so subclasses of these setting types fall through to the
             // empty string.
-            if (value.GetType() == typeof(EnumSetting))
+            if (value.GetType() == typeof(Seldanor.View.Domain.InstrumentCommunication.EnumSetting))
             {
                 // The setting's current value is shown by the name of the entry whose key matches
                 // it. If no key matches, an empty string is returned.
-                foreach (var settingType in ((EnumSetting)value).Entries)
+                foreach (var settingType in ((Seldanor.View.Domain.InstrumentCommunication.EnumSetting)value).Entries)
                 {
-                    if (settingType.Key.Equals(((EnumSetting)value).Value))
+                    if (settingType.Key.Equals(((Seldanor.View.Domain.InstrumentCommunication.EnumSetting)value).Value))
                     {
                         return CultureTranslator.ConvertStringWithNumbersToCurrentCulture(settingType.Name);
                     }
@@ -41,11 +41,11 @@ namespace Seldanor.View.GUI.Converters
                 // domain value is formatted by the settings view's helper.
                 return CultureTranslator.ConvertStringWithNumbersToCurrentCulture(Seldanor.View.GUI.Views.Settings.RangeSetting.FormatSettingsValue((Seldanor.View.Domain.InstrumentCommunication.RangeSetting)value));
             }
-            else if (value.GetType() == typeof(BooleanSetting))
+            else if (value.GetType() == typeof(Seldanor.View.Domain.InstrumentCommunication.BooleanSetting))
             {
                 // Booleans come from localized on/off strings rather than the culture number
                 // conversion.
-                return ((BooleanSetting)value).Value ? Strings.SettingOn : Strings.SettingOff;
+                return ((Seldanor.View.Domain.InstrumentCommunication.BooleanSetting)value).Value ? Strings.SettingOn : Strings.SettingOff;
             }
 
             return string.Empty;

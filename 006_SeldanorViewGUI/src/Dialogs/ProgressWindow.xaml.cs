@@ -16,7 +16,7 @@ namespace Seldanor.View.GUI.Dialogs
         {
             InitializeComponent();
 
-            CancelButtonText = Seldanor.Language.Strings.Button_Cancel;
+            CancelButtonText = Seldanor.View.Language.Strings.Button_Cancel;
             if (canCancel) _cancelButton.Focus();
             _cancelButton.Visibility = canCancel ? Visibility.Visible : Visibility.Collapsed;
 
@@ -57,13 +57,13 @@ namespace Seldanor.View.GUI.Dialogs
 
         private void _cancelButton_OnClick(object sender, RoutedEventArgs e)
         {
-            CancelButtonText = Seldanor.Language.Strings.Button_Cancelling;
+            CancelButtonText = Seldanor.View.Language.Strings.Button_Cancelling;
             // Handlers receive the cancel button as sender, and every further click raises
             // Cancelled again.
             Cancelled?.Invoke(sender, EventArgs.Empty);
         }
 
-        private string cancelButtonText = Seldanor.Language.Strings.Button_Cancel;
+        private string cancelButtonText = Seldanor.View.Language.Strings.Button_Cancel;
         public string CancelButtonText
         {
             get

@@ -304,6 +304,16 @@ namespace Seldanor.View.GUI.Utilities
         }
 
         /// <summary>
+        ///     Shows the custom message box with an OK button.
+        /// </summary>
+        /// <param name="message">The message.</param>
+        /// <param name="title">The title.</param>
+        public static CustomDialogResult ShowCustomMessageBox(string message, string title)
+        {
+            return ShowCustomMessageBox(message, title, MessageBoxButtons.OK);
+        }
+
+        /// <summary>
         ///     Shows the custom message box.
         /// </summary>
         /// <param name="message">The message.</param>

@@ -108,7 +108,7 @@ namespace Seldanor.View.GUI.Utilities
             // so Outlook raises its access prompt.
             outlook.GetNamespace("MAPI");
             //clean up
-            Marshal.FinalReleaseComObject(outlook);
+            if (Marshal.IsComObject(outlook)) Marshal.FinalReleaseComObject(outlook);
             outlook = null;
 
         }
@@ -170,10 +170,10 @@ namespace Seldanor.View.GUI.Utilities
                 mailItem.Send();
 
                 //clean up
-                Marshal.FinalReleaseComObject(mailItem);
+                if (Marshal.IsComObject(mailItem)) Marshal.FinalReleaseComObject(mailItem);
                 // Release happens only on the success path; if any earlier step throws, the COM
                 // objects are left for the finalizer.
-                Marshal.FinalReleaseComObject(outlook);
+                if (Marshal.IsComObject(outlook)) Marshal.FinalReleaseComObject(outlook);
                 outlook = null;
             }
             catch (System.Exception ex)
@@ -234,8 +234,8 @@ namespace Seldanor.View.GUI.Utilities
                 mailItem.Display(false);
 
                 //clean up
-                Marshal.FinalReleaseComObject(mailItem);
-                Marshal.FinalReleaseComObject(outlook);
+                if (Marshal.IsComObject(mailItem)) Marshal.FinalReleaseComObject(mailItem);
+                if (Marshal.IsComObject(outlook)) Marshal.FinalReleaseComObject(outlook);
                 outlook = null;
             }
             catch (System.Exception ex)

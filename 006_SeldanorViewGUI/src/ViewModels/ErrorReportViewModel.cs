@@ -1,15 +1,11 @@
 using Seldanor.View.GUI.Utilities;
-using Seldanor.View.GUI.ViewModels.BaseUnits;
 using Seldanor.View.Language;
 using System;
 using Seldanor.View.Domain.Utilities;
 using System.Windows.Input;
 using System.IO;
 using System.Configuration;
-using Seldanor.View.GUI.Logic;
-using Xceed.Wpf.Toolkit;
 using System.Windows;
-using Seldanor.View.Domain.Domain;
 
 namespace Seldanor.View.GUI.ViewModels
 {

@@ -14,7 +14,6 @@ namespace Seldanor.View.GUI.ViewModels
     using Seldanor.View.GUI.Converters;
     using Seldanor.View.GUI.Utilities;
     using Seldanor.View.GUI.Views.Common;
-    using Seldanor.View.GUI.Views.MeasMode;
     using Seldanor.View.Language;
 
     /// <summary>

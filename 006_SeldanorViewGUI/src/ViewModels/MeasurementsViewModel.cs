@@ -12,7 +12,6 @@ using Seldanor.View.Domain.Session;
 using Seldanor.View.GUI.Dialogs;
 using Seldanor.View.GUI.Utilities;
 using Seldanor.View.GUI.Views.MeasurementView;
-using Seldanor.View.GUI.Windows;
 
 namespace Seldanor.View.GUI.ViewModels
 {

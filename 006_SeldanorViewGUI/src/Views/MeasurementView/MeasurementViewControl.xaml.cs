@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Collections;
-using System.Windows.Interactivity;
 using System.Windows.Input;
 using System.Windows.Media;
 using Seldanor.View.Domain.Session;

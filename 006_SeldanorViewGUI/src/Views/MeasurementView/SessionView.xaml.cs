@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Seldanor.View.GUI.ViewModels;
 using Seldanor.View.GUI.Views.Chart;
-using Seldanor.View.GUI.Views.Common.ResizableHeader;
+using static Seldanor.View.GUI.Views.Common.ResizableHeader;
 using Seldanor.View.GUI.Views.ConnectedSystems;
 using Seldanor.View.GUI.Views.MeasurementInformation;
 

@@ -9,18 +9,16 @@ namespace Seldanor.View.GUI.Views.Settings
 {
     public partial class RangeSetting
     {
-        public static RoutedCommand IncreaseCommand { get; private set; } 
-        public static RoutedCommand DecreaseCommand { get; private set; }
-        private Domain.InstrumentCommunication.RangeSetting rangeSetting = null;
         /// <summary>
-        /// Every new instance replaces the static commands, so the buttons of earlier instances
-        /// keep the earlier command objects.
+        /// Created once, before any instance, because the buttons read them while the XAML loads;
+        /// each instance handles them through its own CommandBindings.
         /// </summary>
+        public static RoutedCommand IncreaseCommand { get; private set; } = new RoutedCommand();
+        public static RoutedCommand DecreaseCommand { get; private set; } = new RoutedCommand();
+        private Domain.InstrumentCommunication.RangeSetting rangeSetting = null;
         public RangeSetting()
         {
             InitializeComponent();
-            IncreaseCommand = new RoutedCommand();
-            DecreaseCommand = new RoutedCommand();
             Loaded += OnLoaded;
         }
 
