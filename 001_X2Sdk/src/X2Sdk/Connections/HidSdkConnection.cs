@@ -273,10 +273,10 @@ namespace X2Sdk.Connections
         /// A callback method that will be invoked with progress events.
         /// This may run on another thread, so please dispatch to a UI thread if needed.
         /// </param>
-        /// <param name="messageTimeouts">Maximum time allowed between transferred data when transferring the file in milliseconds.</param>
+        /// <param name="waitTimeoutMs">Maximum time allowed between transferred data when transferring the file in milliseconds.</param>
         /// <exception cref="FileException">Thrown when there was an error transferring the file.</exception>
         public void WriteFile(string fileName, byte[] fileData, FileProgressEventHandler progressCallback = null,
-            long? messageTimeouts = null)
+            long? waitTimeoutMs = null)
         {
             // Pings are suspended so a slow transfer is not taken for a lost link.
             pinger?.Suspend();
@@ -285,17 +285,19 @@ namespace X2Sdk.Connections
                 args => progressCallback?.Invoke(args.UserState as string, args.CurrentProgress, args.MaxProgress);
             try
             {
-                commands.WriteFile(fileName, fileData, wrappedCallback, fileName, messageTimeouts);
+                commands.WriteFile(fileName, fileData, wrappedCallback, fileName, waitTimeoutMs);
             }
             catch (Exception e)
             {
                 throw new FileException("An exception occured while writing file " + fileName + ".",
                     FileError.WriteError, e);
             }
+            finally
+            {
+                pinger?.Resume();
+            }
 
             log.Debug("Wrote file {0}.", fileName);
-
-            pinger?.Resume();
         }
 
         /// <summary>
@@ -306,10 +308,10 @@ namespace X2Sdk.Connections
         /// A callback method that will be invoked with progress events.
         /// This may run on another thread, so please dispatch to a UI thread if needed.
         /// </param>
-        /// <param name="timeout">Maximum time allowed between transferred data when transferring the file in milliseconds.</param>
+        /// <param name="waitTimeoutMs">Maximum time allowed between transferred data when transferring the file in milliseconds.</param>
         /// <returns>An array of bytes containing the file contents.</returns>
         /// <exception cref="FileException">Thrown when there was an error transferring the file.</exception>
-        public byte[] ReadFile(string fileName, FileProgressEventHandler progressCallback = null, long? timeout = null)
+        public byte[] ReadFile(string fileName, FileProgressEventHandler progressCallback = null, long? waitTimeoutMs = null)
         {
             pinger?.Suspend();
 
@@ -324,7 +326,7 @@ namespace X2Sdk.Connections
             byte[] returnData;
             try
             {
-                returnData = commands.ReadFile(fileName, wrappedCallback, fileName, timeout);
+                returnData = commands.ReadFile(fileName, wrappedCallback, fileName, waitTimeoutMs);
                 if (returnData.Length == 0)
                 {
                     immediateThrow = new FileException($"The file {fileName} is empty.", FileError.EmptyFile);
@@ -346,6 +348,10 @@ namespace X2Sdk.Connections
                 throw new FileException("An unknown exception occured while reading file " + fileName + ".",
                     FileError.Unknown, e);
             }
+            finally
+            {
+                pinger?.Resume();
+            }
 
             if (immediateThrow != null)
             {
@@ -354,7 +360,6 @@ namespace X2Sdk.Connections
 
             // A ping that failed while the read was running is not reported.
             pinger?.IgnoreCurrentPing();
-            pinger?.Resume();
 
             return returnData;
         }

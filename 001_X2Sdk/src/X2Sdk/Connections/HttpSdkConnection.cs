@@ -188,7 +188,7 @@ namespace X2Sdk.Connections
         }
 
         public void WriteFile(string fileName, byte[] fileData, FileProgressEventHandler progressCallback = null,
-            long? messageTimeouts = null)
+            long? waitTimeoutMs = null)
         {
             // HTTP transfers report only 0 and 100, with nothing in between.
             if (progressCallback != null)
@@ -224,7 +224,7 @@ namespace X2Sdk.Connections
             }
         }
 
-        public byte[] ReadFile(string fileName, FileProgressEventHandler progressCallback = null, long? timeout = null)
+        public byte[] ReadFile(string fileName, FileProgressEventHandler progressCallback = null, long? waitTimeoutMs = null)
         {
             if (progressCallback != null)
             {
@@ -236,7 +236,15 @@ namespace X2Sdk.Connections
                 byte[] data;
                 lock (lockObject)
                 {
-                    data = readWriteClient.GetAsync(fileName).Result.Content.ReadAsByteArrayAsync().Result;
+                    var response = readWriteClient.GetAsync(fileName).Result;
+                    if (!response.IsSuccessStatusCode)
+                    {
+                        // The unit answers a missing file with an error status; its body is not file data.
+                        throw new FileException($"Reading {fileName} failed with status {(int)response.StatusCode}.",
+                            response.StatusCode == HttpStatusCode.NotFound ? FileError.NotFound : FileError.ReadError);
+                    }
+
+                    data = response.Content.ReadAsByteArrayAsync().Result;
                 }
 
                 log.Debug("Read file {0}.", fileName);
@@ -250,6 +258,10 @@ namespace X2Sdk.Connections
                 }
 
                 return data;
+            }
+            catch (FileException)
+            {
+                throw;
             }
             catch (Exception e)
             {

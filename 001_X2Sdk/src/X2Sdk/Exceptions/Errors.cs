@@ -16,7 +16,10 @@ namespace X2Sdk.Exceptions
         BaseUnitConnectedOtherPcBth,
         BaseUnitConnectedOtherPcUsb,
         BaseUnitNotCompatibleHttp,
-        BaseUnitUnreachableHttp
+        BaseUnitUnreachableHttp,
+        ConnectionAlreadyCreated = AlreadyConnected,
+        InvalidIpAddress = BaseUnitNotCompatibleHttp,
+        EthernetUnreachable = BaseUnitUnreachableHttp
     }
 
     /// <summary>

@@ -34,11 +34,11 @@ namespace X2Sdk.Interfaces
         /// <exception cref="FileException.FileError.NotFound">The requested file does not exist.</exception>
         /// <exception cref="FileException.FileError.Unknown">Unknown error.</exception>
         void WriteFile(
-            string fileName, byte[] fileData, FileProgressEventHandler progressCallback = null, long? messageTimeouts = null);
+            string fileName, byte[] fileData, FileProgressEventHandler progressCallback = null, long? waitTimeoutMs = null);
 
         /// <exception cref="FileException.FileError.NotFound">The requested file does not exist.</exception>
         /// <exception cref="FileException.FileError.Unknown">Unknown error.</exception>
-        byte[] ReadFile(string fileName, FileProgressEventHandler progressCallback = null, long? timeout = null);
+        byte[] ReadFile(string fileName, FileProgressEventHandler progressCallback = null, long? waitTimeoutMs = null);
 
         /// <summary>
         /// Callback for when an async file is received.

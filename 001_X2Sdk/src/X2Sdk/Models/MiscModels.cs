@@ -11,7 +11,7 @@ namespace X2Sdk.Models
 		ZeroReset
 	}
 
-	public enum SensorStatus { Ready, NotReady, Disconnected, Failed }
+	public enum SensorStatus { Ready, NotReady, Disconnected, Failed, Booting = NotReady }
 
 	/// <summary>
 	/// Intermittent and Continuous describe how a sensor reports readings.

@@ -89,7 +89,7 @@ namespace X2Sdk.Communication.Commands
         public void Ping()
         {
             // Tries up to 3 times with 1 s each for a ping ack.
-            SendSyncedCommand((ushort)BuCommandIds.Ping, (ushort)BuCommandIds.PingAck, 1000, 3);
+            SendSyncedCommand((ushort)BuCommandIds.Ping, (ushort)BuCommandIds.Pong, 1000, 3);
         }
 
         public void WriteFile(string fileName, byte[] fileData, Action<ProgressEventArgs> progressCallback = null, object userState = null, long? messageTimeouts = null)

@@ -16,6 +16,11 @@ namespace X2Sdk.Communication.Commands
             AckInterval = ackInterval;
         }
 
+        public SetAckParameters(PelnorenMessageClass messageClasses)
+            : this((UInt16)messageClasses)
+        {
+        }
+
         public void Serialize(EndianBinaryWriter writer)
         {
             // Written as an unsigned 16-bit value, so 28 goes out as 2 bytes.

@@ -110,7 +110,16 @@ namespace X2Sdk.Communication.Files
         private void BuEventHandlerFileProgress(object sender, FileProgressEventArgs e)
         {
             // Every progress event overwrites the stored exception, so only the last one counts.
-            fileException = e.Exception;
+            // A failed transfer raises no file-received event, so the error ends the wait itself.
+            lock (responseLock)
+            {
+                fileException = e.Exception;
+                if (fileException != null)
+                {
+                    Monitor.PulseAll(responseLock);
+                }
+            }
+
             progressCallback?.Invoke(e);
         }
     }

@@ -15,6 +15,7 @@ namespace X2Sdk.Communication.Files
 
         private const int headerBytes = 6;
         private const int extraBytes = 1;
+        private const int writeAttempts = 3;
         private readonly int maxDataBytesPerFrame;
 
         private readonly BuCommands buCommands;
@@ -28,6 +29,29 @@ namespace X2Sdk.Communication.Files
             // Payload per frame is the link's output packet size minus 6 header bytes and 1 extra
             // byte; a 64-byte packet carries 57 data bytes.
             this.maxDataBytesPerFrame = linkDevice.OutputPacketSize - headerBytes - extraBytes;
+        }
+
+        /// <summary>
+        /// One write at a time; a failed attempt is started again from the open, up to
+        /// <see cref="writeAttempts"/> times, and the last failure is thrown.
+        /// </summary>
+        public void WriteFile(string fileName, byte[] fileData, Action<ProgressEventArgs> progressCallback, object userState, long? messageTimeouts = null)
+        {
+            lock (lockObject)
+            {
+                for (var attempt = 1; ; attempt++)
+                {
+                    try
+                    {
+                        WriteFileWithoutRetry(fileName, fileData, progressCallback, userState, messageTimeouts);
+                        return;
+                    }
+                    catch (Exception e) when (attempt < writeAttempts)
+                    {
+                        log.Warn(e, "Writing {0} failed (attempt {1} of {2}), retrying.", fileName, attempt, writeAttempts);
+                    }
+                }
+            }
         }
 
         private void WriteFileWithoutRetry(string fileName, byte[] fileData, Action<ProgressEventArgs> progressCallback, object userState, long? messageTimeouts = null)
