@@ -172,8 +172,8 @@ namespace HidLib.Bth
         private void OnTimeElapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             StopTimeoutTimer();
-            Stop();
             NotifyScanningTimedOut();
+            Stop();
         }
 
 
