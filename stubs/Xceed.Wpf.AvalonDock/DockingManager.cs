@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Markup;
 using Xceed.Wpf.AvalonDock.Controls;
@@ -20,8 +21,9 @@ namespace Xceed.Wpf.AvalonDock
 {
     /// <summary>
     /// Hosts the items of <see cref="DocumentsSource"/> as documents. <see cref="ActiveContent"/> is
-    /// the item of the selected document; <see cref="LayoutItemTemplate"/> shows an item and
-    /// <see cref="DocumentHeaderTemplate"/> its tab header (both get the item as DataContext).
+    /// the item of the selected document and <see cref="LayoutItemTemplate"/> shows an item. Each
+    /// document has a <see cref="LayoutItem"/> (styled by <see cref="LayoutItemContainerStyle"/>)
+    /// that gives its tab title and close command.
     /// </summary>
     public class DockingManager : TabControl
     {
@@ -38,20 +40,12 @@ namespace Xceed.Wpf.AvalonDock
             "LayoutItemTemplate", typeof(DataTemplate), typeof(DockingManager),
             new PropertyMetadata(null, (d, e) => ((DockingManager)d).ContentTemplate = (DataTemplate)e.NewValue));
 
-        public static readonly DependencyProperty DocumentHeaderTemplateProperty = DependencyProperty.Register(
-            "DocumentHeaderTemplate", typeof(DataTemplate), typeof(DockingManager),
-            new PropertyMetadata(null, (d, e) => ((DockingManager)d).UpdateHeaderTemplate()));
-
-        /// <summary>
-        /// Closes the document whose item is the command parameter.
-        /// </summary>
-        public static readonly RoutedCommand CloseDocumentCommand = new RoutedCommand("CloseDocument", typeof(DockingManager));
+        public static readonly DependencyProperty LayoutItemContainerStyleProperty = DependencyProperty.Register(
+            "LayoutItemContainerStyle", typeof(Style), typeof(DockingManager));
 
         public DockingManager()
         {
             Layout = new LayoutRoot();
-            CommandBindings.Add(new CommandBinding(CloseDocumentCommand, (s, e) => CloseDocument(e.Parameter)));
-            UpdateHeaderTemplate();
         }
 
         public LayoutRoot Layout { get; }
@@ -79,23 +73,16 @@ namespace Xceed.Wpf.AvalonDock
             set { SetValue(LayoutItemTemplateProperty, value); }
         }
 
-        public DataTemplate DocumentHeaderTemplate
+        public Style LayoutItemContainerStyle
         {
-            get { return (DataTemplate)GetValue(DocumentHeaderTemplateProperty); }
-            set { SetValue(DocumentHeaderTemplateProperty, value); }
+            get { return (Style)GetValue(LayoutItemContainerStyleProperty); }
+            set { SetValue(LayoutItemContainerStyleProperty, value); }
         }
 
         /// <summary>
         /// Raised when the divider between two panes has been dragged; there are no panes here.
         /// </summary>
         public event EventHandler SplitterDragCompleted;
-
-        /// <summary>
-        /// Raised before a document closes; setting Cancel keeps it open.
-        /// </summary>
-        public event EventHandler<DocumentClosingEventArgs> DocumentClosing;
-
-        public event EventHandler<DocumentClosedEventArgs> DocumentClosed;
 
         protected override void OnSelectionChanged(SelectionChangedEventArgs e)
         {
@@ -104,70 +91,104 @@ namespace Xceed.Wpf.AvalonDock
         }
 
         /// <summary>
-        /// A closed document's item is removed from DocumentsSource when that is a list.
+        /// Gives the tab of an item its layout item: a header with the title and a close button.
         /// </summary>
-        private void CloseDocument(object content)
+        protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
         {
-            var document = new LayoutDocument { Content = content };
-            var closing = new DocumentClosingEventArgs(document);
-            DocumentClosing?.Invoke(this, closing);
-            if (closing.Cancel)
+            base.PrepareContainerForItemOverride(element, item);
+
+            var layoutItem = new LayoutItem(this, item) { Style = LayoutItemContainerStyle };
+
+            var title = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
+            title.SetBinding(TextBlock.TextProperty, new Binding(nameof(LayoutItem.Title)) { Source = layoutItem });
+
+            var close = new Button
             {
-                return;
-            }
+                Content = "\u00D7",
+                Margin = new Thickness(6, 0, 0, 0),
+                Padding = new Thickness(3, 0, 3, 0),
+                Command = layoutItem.ActualCloseCommand
+            };
 
-            var list = DocumentsSource as IList;
-            if (list != null && list.Contains(content))
-            {
-                list.Remove(content);
-            }
-
-            DocumentClosed?.Invoke(this, new DocumentClosedEventArgs(document));
-        }
-
-        /// <summary>
-        /// The tab header: the header template (or the item's text), then a close button.
-        /// </summary>
-        private void UpdateHeaderTemplate()
-        {
-            var panel = new FrameworkElementFactory(typeof(StackPanel));
-            panel.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
-
-            var header = new FrameworkElementFactory(typeof(ContentPresenter));
-            header.SetBinding(ContentPresenter.ContentProperty, new System.Windows.Data.Binding());
-            header.SetValue(ContentPresenter.ContentTemplateProperty, DocumentHeaderTemplate);
-            header.SetValue(VerticalAlignmentProperty, VerticalAlignment.Center);
-            panel.AppendChild(header);
-
-            var close = new FrameworkElementFactory(typeof(Button));
-            close.SetValue(ContentControl.ContentProperty, "\u00D7");
-            close.SetValue(MarginProperty, new Thickness(6, 0, 0, 0));
-            close.SetValue(PaddingProperty, new Thickness(3, 0, 3, 0));
-            close.SetValue(Button.CommandProperty, CloseDocumentCommand);
-            close.SetBinding(Button.CommandParameterProperty, new System.Windows.Data.Binding());
-            panel.AppendChild(close);
-
-            ItemTemplate = new DataTemplate { VisualTree = panel };
+            var header = new StackPanel { Orientation = Orientation.Horizontal, Tag = layoutItem };
+            header.Children.Add(title);
+            header.Children.Add(close);
+            ((TabItem)element).Header = header;
         }
     }
 
-    public class DocumentClosingEventArgs : System.ComponentModel.CancelEventArgs
+    /// <summary>
+    /// The document of one item; it is its own DataContext, so a style binds e.g. "Model.Title".
+    /// Without a CloseCommand, closing removes the item from DocumentsSource when that is a list.
+    /// </summary>
+    public class LayoutItem : FrameworkElement
     {
-        public DocumentClosingEventArgs(LayoutDocument document)
+        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register(
+            "Title", typeof(string), typeof(LayoutItem));
+
+        public static readonly DependencyProperty CloseCommandProperty = DependencyProperty.Register(
+            "CloseCommand", typeof(ICommand), typeof(LayoutItem));
+
+        private readonly DockingManager manager;
+
+        internal LayoutItem(DockingManager manager, object model)
         {
-            Document = document;
+            this.manager = manager;
+            Model = model;
+            DataContext = this;
+            ActualCloseCommand = new CloseCommandRelay(this);
         }
 
-        public LayoutDocument Document { get; }
-    }
+        public object Model { get; }
 
-    public class DocumentClosedEventArgs : EventArgs
-    {
-        public DocumentClosedEventArgs(LayoutDocument document)
+        public string Title
         {
-            Document = document;
+            get { return (string)GetValue(TitleProperty); }
+            set { SetValue(TitleProperty, value); }
         }
 
-        public LayoutDocument Document { get; }
+        public ICommand CloseCommand
+        {
+            get { return (ICommand)GetValue(CloseCommandProperty); }
+            set { SetValue(CloseCommandProperty, value); }
+        }
+
+        internal ICommand ActualCloseCommand { get; }
+
+        private sealed class CloseCommandRelay : ICommand
+        {
+            private readonly LayoutItem item;
+
+            public CloseCommandRelay(LayoutItem item)
+            {
+                this.item = item;
+            }
+
+            public event EventHandler CanExecuteChanged
+            {
+                add { CommandManager.RequerySuggested += value; }
+                remove { CommandManager.RequerySuggested -= value; }
+            }
+
+            public bool CanExecute(object parameter)
+            {
+                return item.CloseCommand?.CanExecute(null) ?? true;
+            }
+
+            public void Execute(object parameter)
+            {
+                if (item.CloseCommand != null)
+                {
+                    item.CloseCommand.Execute(null);
+                    return;
+                }
+
+                var list = item.manager.DocumentsSource as IList;
+                if (list != null && list.Contains(item.Model))
+                {
+                    list.Remove(item.Model);
+                }
+            }
+        }
     }
 }
