@@ -623,13 +623,12 @@ namespace Seldanor.View.GUI.ViewModels
 
             // Reconnect only when the name saved for reconnect shows up again with the same
             // connection type; the flag is cleared first so it happens at most once.
-            if (this.shouldReconnect && instruments.Count(x => x.Name == this.sessionVm.SessionController.InstrumentNameForReconnect && x.ConnectionType == this.connectionType) > 0)
+            var nameForReconnect = this.sessionVm.SessionController.InstrumentNameForReconnect;
+            if (this.shouldReconnect && instruments.Count(x => x.Name == nameForReconnect && x.ConnectionType == this.connectionType) > 0)
             {
-                log.Info("Reconnecting to {0}.", this.instrumentName);
+                log.Info("Reconnecting to {0}.", nameForReconnect);
                 this.shouldReconnect = false;
-                // Connects by the tab's stored name, while the check above uses the session's
-                // reconnect name.
-                this.ConnectToInstrument(this.instrumentName, this.connectionType);
+                this.ConnectToInstrument(nameForReconnect, this.connectionType);
             }
 
             this.ListItems = this.GetItems();

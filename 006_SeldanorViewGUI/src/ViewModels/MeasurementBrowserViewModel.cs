@@ -428,10 +428,14 @@ namespace Seldanor.View.GUI.ViewModels
         /// </summary>
         private bool UpdateForOneSeries(DateTime date, string seriesKey)
         {
-            if (!ActiveDates.Contains(date))
+            // ActiveDates is bound to the calendar, so it is changed on the dispatcher thread.
+            myDispatcher.Invoke(() =>
             {
-                ActiveDates.Add(date);
-            }
+                if (!ActiveDates.Contains(date))
+                {
+                    ActiveDates.Add(date);
+                }
+            });
 
             if (!InIntervalForSelectedDate(date))
             {

@@ -65,9 +65,8 @@ namespace Seldanor.View.GUI.Views.Settings
         private void ContentComboBoxOnSelectionChanged(object sender, SelectionChangedEventArgs selectionChangedEventArgs)
         {
             var setting = (DataContext as SettingsViewModel)[Name] as Domain.InstrumentCommunication.EnumSetting;
-            // RemovedItems[0] assumes a previous selection existed; on the first selection with
-            // nothing removed this indexing throws.
-            var entry = selectionChangedEventArgs.RemovedItems[0] as EnumSettingEntry;
+            // The first selection removes nothing, so there is no old value then.
+            var entry = selectionChangedEventArgs.RemovedItems.Count > 0 ? selectionChangedEventArgs.RemovedItems[0] as EnumSettingEntry : null;
             var oldValue = entry?.Key;
             setting.Value = contentComboBox.SelectedValue.ToString();
             // BeginInvoke runs the handler on a thread-pool thread, so the view model handler must
