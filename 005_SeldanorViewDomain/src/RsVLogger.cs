@@ -1,4 +1,4 @@
-namespace Seldanor.View.Domain
+namespace Seldanor.View.Domain.Utilities
 {
     using System;
     using System.Diagnostics;
@@ -174,7 +174,15 @@ namespace Seldanor.View.Domain
             // every later header.
             if (systemInfo == null)
             {
-                systemInfo = new SystemInfo(GetHardwareString(), GetSoftwareString());
+                try
+                {
+                    systemInfo = new SystemInfo(GetHardwareString(), GetSoftwareString());
+                }
+                catch (Exception ex)
+                {
+                    // Without WMI (e.g. under Mono) the header says so and the log is still written.
+                    systemInfo = new SystemInfo("WMI not available: " + ex.Message, "OS Version: " + Environment.OSVersion);
+                }
             }
             stringBuilder.AppendLine("Hardware " + Environment.NewLine + systemInfo.HardwareString + Environment.NewLine);
             stringBuilder.AppendLine("Software " + Environment.NewLine + systemInfo.SoftwareString + Environment.NewLine);

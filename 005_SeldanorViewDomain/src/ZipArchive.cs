@@ -1,4 +1,4 @@
-namespace Seldanor.View.Domain
+namespace Seldanor.View.Domain.Utilities
 {
     using System;
     using System.IO;

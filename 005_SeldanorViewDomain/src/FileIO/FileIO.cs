@@ -105,9 +105,16 @@ namespace Seldanor.View.Domain.FileIO
             var result = _csvSessionExporter.ExportCsv(filename, sessionController);
             LastException = _csvSessionExporter.LastException;
 
-            // Unsubscribes right after starting; UnSubscribeEvents removes the general export
-            // handlers, not the CSV-specific completion and error handlers.
-            UnSubscribeEvents(_csvSessionExporter);
+            // The CSV export runs on the calling thread, so its outcome is raised here; both
+            // handlers unsubscribe the exporter.
+            if (result)
+            {
+                OnCsvExportTaskCompleted();
+            }
+            else
+            {
+                OnCsvExportErrorOccurred(LastException, LastException.Message);
+            }
             return result;
         }
         
@@ -228,8 +235,10 @@ namespace Seldanor.View.Domain.FileIO
         private void UnSubscribeEvents(ThreadHandler exporter)
         {
             exporter.TaskCompleted -= OnExportTaskCompleted;
+            exporter.TaskCompleted -= OnCsvExportTaskCompleted;
             exporter.ProgressChanged -= OnExportProgressChanged;
             exporter.ErrorOccurred -= OnExportErrorOccurred;
+            exporter.ErrorOccurred -= OnCsvExportErrorOccurred;
         }
 
         private void OnExportProgressChanged(int i)

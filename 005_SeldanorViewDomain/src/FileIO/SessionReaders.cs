@@ -183,9 +183,9 @@ namespace Seldanor.View.Domain.FileIO
                                 {
                                     foreach (XmlNode nodeSetting in childNode.ChildNodes)
                                     {
-                                        // Each setting is stored as its name and the text of its
-                                        // first child node.
-                                        measurementSettings.Add(new KeyValuePair<string, string>(nodeSetting.Attributes["name"].InnerText, nodeSetting.FirstChild.Value));
+                                        // Each setting is stored as its name and its text; a
+                                        // setting with empty text has no child node.
+                                        measurementSettings.Add(new KeyValuePair<string, string>(nodeSetting.Attributes["name"].InnerText, nodeSetting.InnerText));
                                     }
                                 }
                                 else if (childNode.Name.Equals("BaseUnitContext"))

@@ -88,7 +88,7 @@ namespace Seldanor.View.Domain.Session
         /// <param name="errorValue">The General error message</param>
         /// <param name="scaledValues">The collection of scaled values</param>
         /// <returns>A string containing a message corresponding to all errors</returns>
-        private static string GetDisplayError(string errorName, string errorValue, List<MeasurementValue> scaledValues)
+        internal static string GetDisplayError(string errorName, string errorValue, List<MeasurementValue> scaledValues)
         {
             var errorInfo = new List<string>();
 
