@@ -28,6 +28,7 @@ namespace Seldanor.View.GUI
         /// Plain text, one path per line, in the user storage folder.
         /// </summary>
         private const string recentFileListFileName = "RecentFileList.bin";
+        private const int maxRecentFiles = 5;
         private readonly string userStoragePath;
         private readonly string applicationPath;
         private ObservableCollection<MenuItem> recentFileListMenus;
@@ -128,7 +129,7 @@ namespace Seldanor.View.GUI
         {
             recentFilePaths.Enqueue(path);
             // Keeps at most five paths, dropping the oldest first.
-            while (recentFilePaths.Count > 5)
+            while (recentFilePaths.Count > maxRecentFiles)
                 recentFilePaths.Dequeue();
         }
 
@@ -160,6 +161,12 @@ namespace Seldanor.View.GUI
                 jumpList.JumpItems.Insert(0, CreateJumpTaskForPath(path));
                 recentFileListMenus.Insert(0, CreateMenuItemForPath(path));
             }
+
+            // The menu and the jump list show no more paths than the list keeps.
+            while (recentFileListMenus.Count > maxRecentFiles)
+                recentFileListMenus.RemoveAt(recentFileListMenus.Count - 1);
+            while (jumpList.JumpItems.Count > maxRecentFiles)
+                jumpList.JumpItems.RemoveAt(jumpList.JumpItems.Count - 1);
 
             // Changes to JumpItems reach the taskbar only after Apply.
             jumpList.Apply();
@@ -246,7 +253,8 @@ namespace Seldanor.View.GUI
         {
             var menus = new ObservableCollection<MenuItem>();
 
-            foreach (string path in filePaths)
+            // The queue holds the newest path last; the menu shows it first.
+            foreach (string path in filePaths.Reverse())
                 menus.Add(CreateMenuItemForPath(path));
 
             return menus;
@@ -277,7 +285,7 @@ namespace Seldanor.View.GUI
 
         private void UpdateRecentFiles(JumpList jList, IEnumerable<string> paths)
         {
-            foreach (string path in paths)
+            foreach (string path in paths.Reverse())
                 jList.JumpItems.Add(CreateJumpTaskForPath(path));
         }
 
