@@ -121,7 +121,7 @@ namespace Seldanor.View.GUI.ViewModels
             excelViewModel.ExportMeasurements(SessionController.SelectedMeasurements);
         }
 
-        public void SelectAllMeasurements() {   }
+        public void SelectAllMeasurements() { SelectionChanged(SessionController.Session.Measurements.GetEnumerator()); }
 
         public void DeleteSelectedMeasurements()
         {

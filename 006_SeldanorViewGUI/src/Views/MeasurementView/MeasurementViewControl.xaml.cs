@@ -3,6 +3,9 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Collections;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using Seldanor.View.Domain.Session;
@@ -38,6 +41,8 @@ namespace Seldanor.View.GUI.Views.MeasurementView
         ICommand SelectedAllMeasurements { get; set; }
         public event EventHandler<bool> UpdateUpDownHandler;
 
+        MeasurementsViewModel _viewModel;
+
         public MeasurementViewControl()
         {
             InitializeComponent();
@@ -60,6 +65,88 @@ namespace Seldanor.View.GUI.Views.MeasurementView
                                                         listGrid.ScrollIntoView(listGrid.SelectedItem);
                                                  }        
                                              };
+            listGrid.SelectionChanged += (sender, args) => _viewModel?.SelectedMeasurementsChanged.Execute(listGrid.SelectedItems.GetEnumerator());
+            DataContextChanged += OnDataContextChanged;
+        }
+
+        /// <summary>
+        /// A new view model (another session shown in this view) gets the value columns of its
+        /// measurements; its session controller and measurement list are followed for more.
+        /// </summary>
+        void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (_viewModel != null)
+            {
+                ((INotifyPropertyChanged)_viewModel.SessionController).PropertyChanged -= SessionControllerOnPropertyChanged;
+                _viewModel.SessionController.Session.Measurements.CollectionChanged -= MeasurementsOnCollectionChanged;
+            }
+
+            _viewModel = DataContext as MeasurementsViewModel;
+            if (_viewModel == null) return;
+
+            RemoveValueColumns();
+            _viewModel.MeasurementView = this;
+            ((INotifyPropertyChanged)_viewModel.SessionController).PropertyChanged += SessionControllerOnPropertyChanged;
+            _viewModel.SessionController.Session.Measurements.CollectionChanged += MeasurementsOnCollectionChanged;
+            AddValueColumns(_viewModel.SessionController.Session.Measurements);
+        }
+
+        /// <summary>
+        /// A bulk load hands its measurements over as SetupColumns (on the dispatcher thread) and
+        /// waits for ColumnLoaded before inserting them.
+        /// </summary>
+        void SessionControllerOnPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName != "SetupColumns") return;
+            var sessionController = (SessionController)sender;
+            AddValueColumns(sessionController.SetupColumns);
+            sessionController.ColumnLoaded = true;
+        }
+
+        void MeasurementsOnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                RemoveValueColumns();
+                return;
+            }
+            if (e.NewItems != null) AddValueColumns(e.NewItems.Cast<IMeasurement>());
+        }
+
+        void RemoveValueColumns()
+        {
+            // Column 0, the time, stays.
+            while (listGrid.Columns.Count > 1)
+            {
+                listGrid.Columns.RemoveAt(listGrid.Columns.Count - 1);
+            }
+        }
+
+        /// <summary>
+        /// One column per value key not shown yet. The key is kept in HeaderStringFormat, and the
+        /// clipboard content of a cell is the key; copying looks the value and unit up by it.
+        /// </summary>
+        void AddValueColumns(System.Collections.Generic.IEnumerable<IMeasurement> measurements)
+        {
+            foreach (var measurement in measurements)
+            {
+                foreach (var measurementValue in measurement.ScaledValues)
+                {
+                    var key = measurementValue.Key;
+                    if (listGrid.Columns.Any(column => column.HeaderStringFormat == key)) continue;
+
+                    var header = string.IsNullOrEmpty(measurementValue.Unit)
+                                     ? measurementValue.Label
+                                     : measurementValue.Label + " [" + measurementValue.Unit + "]";
+                    listGrid.Columns.Add(new DataGridTextColumn
+                    {
+                        Header = new TextBlock { Text = header },
+                        HeaderStringFormat = key,
+                        Binding = new Binding("[" + key + "].Value"),
+                        ClipboardContentBinding = new Binding("[" + key + "].Key")
+                    });
+                }
+            }
         }
 
         public void OnKeyAny(object sender, KeyEventArgs e)
