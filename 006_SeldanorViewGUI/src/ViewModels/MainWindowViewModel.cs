@@ -319,7 +319,8 @@ namespace Seldanor.View.GUI.ViewModels
         }
 
         /// <summary>
-        /// A file that cannot be read leaves no empty session behind.
+        /// Reports a file that cannot be read, which leaves no empty session behind, or a CSV file
+        /// that cannot be written.
         /// </summary>
         private void FileIoErrorOccurred(Exception exception, string message)
         {
@@ -386,10 +387,8 @@ namespace Seldanor.View.GUI.ViewModels
                 return;
             }
 
-            if (!Domain.FileIO.ExportCsvSession(dialog.FileName, SelectedSession.SessionController))
-            {
-                DialogManager.ShowCustomMessageBox(Domain.FileIO.LastException?.Message, Strings.Error_Title, MessageBoxButtons.OK);
-            }
+            // A failure is reported through FileIoErrorOccurred.
+            Domain.FileIO.ExportCsvSession(dialog.FileName, SelectedSession.SessionController);
         }
 
         /// <summary>
