@@ -95,11 +95,14 @@ namespace Seldanor.View.GUI.ViewModels
 
         /// <summary>
         /// A new item with the same key and the current label, for the same list of columns to
-        /// export.
+        /// export. It keeps the [+]/[x] handlers, so the dialog hears the [x] of the clones it puts
+        /// in the list of columns to export.
         /// </summary>
         public object Clone()
         {
-            return new CustomExportItemViewModel(new CustomExportItem(Key, Label), columnsToExport);
+            var clone = new CustomExportItemViewModel(new CustomExportItem(Key, Label), columnsToExport);
+            clone.PlusOrXButtonClick = PlusOrXButtonClick;
+            return clone;
         }
     }
 }
