@@ -466,8 +466,9 @@ namespace Seldanor.View.GUI.ViewModels
             }
             catch (System.IO.IOException) when (!isClosing)
             {
-                DialogManager.ShowCustomMessageBox(Strings.Error_BU_DisconnectedDuringTransfer,
-                    System.Windows.Forms.MessageBoxButtons.OK);
+                // This runs on a worker task; the message box is a window, made on the dispatcher thread.
+                myDispatcher.Invoke(() => DialogManager.ShowCustomMessageBox(Strings.Error_BU_DisconnectedDuringTransfer,
+                    System.Windows.Forms.MessageBoxButtons.OK));
                 return false;
             }
             catch (System.Exception) when (isClosing)
