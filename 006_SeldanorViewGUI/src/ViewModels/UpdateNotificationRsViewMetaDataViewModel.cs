@@ -1,6 +1,6 @@
 namespace Seldanor.View.GUI.ViewModels
 {
-    using RaySafe.X2.WebAPI.Models;
+    using SelvoDor.X2.WebAPI.Models;
     using Seldanor.View.GUI.OnLine;
     using Seldanor.View.GUI.Utilities;
     using Seldanor.View.Language;
@@ -68,7 +68,7 @@ namespace Seldanor.View.GUI.ViewModels
 
                         while (true)
                         {
-                            if (DateTime.Now.Subtract(timer).Seconds > 20)
+                            if (DateTime.Now.Subtract(timer).TotalSeconds > 20)
                             {
                                 worker.Abort();
                                 throw new CommunicationException(Strings.VmConnections_MetaDataOnUpdateX2BaseUnit_The_download_timed_out_);
