@@ -75,7 +75,8 @@ namespace Seldanor.View.Domain.FileIO
                     var item = collectedSettings.FirstOrDefault(it => it.Key == measurementSetting.Key);
                     if (item.Equals(default(KeyValuePair<string, List<string>>)))
                     {
-                        collectedSettings.Add(measurementSetting.Key, new List<string>
+                        // A key first seen in a later row gets empty cells for the rows before.
+                        collectedSettings.Add(measurementSetting.Key, new List<string>(Enumerable.Repeat(string.Empty, sessionRows.Count))
                         {
                             measurementSetting.Value
                         });
@@ -86,9 +87,9 @@ namespace Seldanor.View.Domain.FileIO
                     }
                 }
 
-                // Pads every list to the longest, so a key missing from this measurement gets an
-                // empty cell and keys first seen later are not aligned to earlier rows' positions.
-                NormalizeAddEmptySpace(collectedSettings);
+                // Pads every list to this row, so a key missing from this measurement gets an
+                // empty cell.
+                NormalizeAddEmptySpace(collectedSettings, sessionRows.Count + 1);
 
                 foreach (var metaData in measurement.Metadata.Data)
                 {
@@ -106,7 +107,7 @@ namespace Seldanor.View.Domain.FileIO
                         var item = collectedMetaData.FirstOrDefault(it => it.Key == key);
                         if (item.Equals(default(KeyValuePair<string, List<string>>)))
                         {
-                            collectedMetaData.Add(key, new List<string>{ deviceMeasurementMeta.Text});
+                            collectedMetaData.Add(key, new List<string>(Enumerable.Repeat(string.Empty, sessionRows.Count)) { deviceMeasurementMeta.Text });
                         }
                         else
                         {
@@ -115,7 +116,7 @@ namespace Seldanor.View.Domain.FileIO
                     }
                 }
 
-                NormalizeAddEmptySpace(collectedMetaData);
+                NormalizeAddEmptySpace(collectedMetaData, sessionRows.Count + 1);
 
                 row[0] = measurement.Number.ToString();
                 row[1] = measurement.DetectorName;
@@ -197,8 +198,8 @@ namespace Seldanor.View.Domain.FileIO
                     {
                         headerRow.Add(pair.Key);
                     }
-                    // Relies on each list having at least as many entries as there are rows;
-                    // padding in NormalizeAddEmptySpace keeps this true.
+                    // Each list has one entry per row; padding in NormalizeAddEmptySpace keeps
+                    // this true.
                     sessionRow.Add(pair.Value[i]);
                 }
             }
@@ -206,21 +207,13 @@ namespace Seldanor.View.Domain.FileIO
 
 
         /// <summary>
-        /// Pads all lists to the same length with empty strings; an empty dictionary is left as it
-        /// is.
+        /// Pads all lists to rowCount entries with empty strings.
         /// </summary>
-        private static void NormalizeAddEmptySpace(Dictionary<string, List<string>> data)
+        private static void NormalizeAddEmptySpace(Dictionary<string, List<string>> data, int rowCount)
         {
-            if (!data.Values.Any())
-            {
-                return;
-            }
-
-            var maxCount = data.Values.Max(it => it.Count);
-
             foreach (var item in data)
             {
-                var count = maxCount - item.Value.Count;
+                var count = rowCount - item.Value.Count;
                 if (count >= 1)
                 {
                     item.Value.AddRange(Enumerable.Repeat(string.Empty, count));
@@ -234,8 +227,8 @@ namespace Seldanor.View.Domain.FileIO
 
             foreach (var row in data)
             {
-                // Cells are wrapped in quotes but embedded quotes are not doubled.
-                var concataned = row.Select(x => "\"" + x + "\"");
+                // Cells are wrapped in quotes and embedded quotes are doubled.
+                var concataned = row.Select(x => "\"" + x?.Replace("\"", "\"\"") + "\"");
 
                 // Add each line to row, between each item in line is a ; / {current culture ToString()} character
                 lines.Add(string.Join(CultureInfo.CurrentCulture.TextInfo.ListSeparator, concataned));
