@@ -36,8 +36,8 @@ namespace Seldanor.View.GUI.Converters
             var sessionController = (ISessionController)values[1];
             var importedMeasurements = (List<MeasurementIdentifier>) values[2];
 
-            // This counts measurements of type Imported that belong to this session, taken from
-            // the controller's session.
+            // This counts completed (imported) measurements that belong to this session, taken
+            // from the controller's session.
             var measurementForCurrentSession = CountImportedMeasurementsOfSession(sessionId, sessionController.Session.Measurements);
 
             // The row is disabled only when at least one imported measurement exists and the count
@@ -57,7 +57,7 @@ namespace Seldanor.View.GUI.Converters
         /// </summary>
         private static int CountImportedMeasurementsOfSession(string sessionId, IEnumerable<IMeasurement> importedMeasurements)
         {
-            return importedMeasurements.Where(m => m.Type == MeasurementType.Imported).Count(m => m.MeasurementContext.SessionId.Equals(sessionId));
+            return importedMeasurements.Where(m => m.Type == MeasurementType.Completed).Count(m => m.MeasurementContext.SessionId.Equals(sessionId));
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter,

@@ -232,7 +232,7 @@ namespace Seldanor.View.GUI.ViewModels
             var measurementsInSession = session.MeasurementIds.Count;
             var nrOfImportedMeasurements = CountImportedMeasurementOf(session);
 
-            // A session counts as imported once at least as many scattermeter measurements with
+            // A session counts as imported once at least as many completed measurements with
             // its id exist locally as it lists; an empty session (0 ids) is therefore always
             // treated as imported.
             return nrOfImportedMeasurements >= measurementsInSession;
@@ -243,7 +243,7 @@ namespace Seldanor.View.GUI.ViewModels
             var count = 0;
             foreach (var importedMeasurement in SelectedInstrumentController?.SessionController.Session.Measurements)
             {
-                if (importedMeasurement.Type != MeasurementType.ScattermeterMeasurement)
+                if (importedMeasurement.Type != MeasurementType.Completed)
                 {
                     continue;
                 }
@@ -591,7 +591,7 @@ namespace Seldanor.View.GUI.ViewModels
         }
 
         /// <summary>
-        /// Collects the ids of the selected sessions, ordered by session start, whose scattermeter
+        /// Collects the ids of the selected sessions, ordered by session start, whose completed
         /// measurement is not yet present locally.
         /// </summary>
         private List<MeasurementIdentifier> GetUnimportedMeasurements()
@@ -609,7 +609,7 @@ namespace Seldanor.View.GUI.ViewModels
                     var measurement =
                         importedMeasurements.FirstOrDefault(
                             x => (x.Id == measurementId.MeasurementId) &&
-                                 (x.Type == MeasurementType.ScattermeterMeasurement));
+                                 (x.Type == MeasurementType.Completed));
 
                     if (measurement == null)
                     {

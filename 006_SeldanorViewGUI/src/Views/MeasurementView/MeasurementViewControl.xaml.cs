@@ -58,8 +58,8 @@ namespace Seldanor.View.GUI.Views.MeasurementView
                                                  var grid = (ListViewDataGrid) sender;
                                                  var items = grid.Items;
                                                  // Auto-scroll to the selection only when the last
-                                                 // item is a Mammo measurement.
-                                                 if (items.Count > 0 && ((BaseMeasurement) items[items.Count - 1]).Type == MeasurementType.Mammo)
+                                                 // item is a completed measurement.
+                                                 if (items.Count > 0 && ((BaseMeasurement) items[items.Count - 1]).Type == MeasurementType.Completed)
                                                  {
                                                      if(listGrid.SelectedItem !=null)
                                                         listGrid.ScrollIntoView(listGrid.SelectedItem);
