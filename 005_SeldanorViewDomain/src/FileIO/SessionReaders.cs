@@ -297,7 +297,7 @@ namespace Seldanor.View.Domain.FileIO
                             var icon = new Detector
                             {
                                 Key = childNode.Attributes["probeKey"].InnerText,
-                                Icon = Convert.FromBase64String(childNode.FirstChild.Value)
+                                Icon = Convert.FromBase64String(childNode.InnerText)
                             };
                             session.AddDetectorIcon(icon);
                         }
