@@ -111,7 +111,7 @@ namespace Seldanor.View.GUI.ViewModels
         {
             this.mySettingsViewModel = settingsViewModel;
 
-            this.ShowCalibrationFactorsInstructionCommand = new RelayCommand(param => this.OpenCalibrationFactorsInstruction());
+            this.ShowCalibrationFactorsInstructionCommand = new RelayCommand(param => OpenCalibrationFactorsInstruction());
             this.ResetToFactoryCalibrationCommand = new RelayCommand(param => this.OpenResetToFactoryCalibration());
             this.SaveFactorsCommand = new RelayCommand(param => this.OpenSaveFactors());
             this.ContinueCommand = new RelayCommand(param => this.Continue());
