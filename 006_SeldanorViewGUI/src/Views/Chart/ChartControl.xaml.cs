@@ -48,6 +48,7 @@ namespace Seldanor.View.GUI.Views.Chart
         private Mode mode = Mode.Zoom;
         private Mode? modeBeforeCtrl;
         private bool updatingRange;
+        private int[] sampleCounts = new int[0];
 
         public event Action ResetOccurred;
         public event Action<SizeChangedInfo> ResizeOccurred;
@@ -186,6 +187,7 @@ namespace Seldanor.View.GUI.Views.Chart
         private void ShowWaveforms()
         {
             var waveforms = viewModel.Waveforms.Take(mainChart.Series.Count).ToList();
+            sampleCounts = waveforms.Select(w => w.SampleCount).ToArray();
             for (var i = 0; i < mainChart.Series.Count; i++)
             {
                 IDataSeries original = null;
@@ -246,11 +248,9 @@ namespace Seldanor.View.GUI.Views.Chart
         {
             var xAxis = (LinearAxis)mainChart.XAxis;
             var width = Math.Max(1, mainChart.BehaviourCanvas.ActualWidth);
-            foreach (var series in mainChart.Series)
+            for (var i = 0; i < sampleCounts.Length; i++)
             {
-                var statisticalSeries = (StatisticalFilteredDataSeries)series.DataSeries;
-                var samples = statisticalSeries.OriginalDataSeries?.Cast<object>().Count() ?? 0;
-                statisticalSeries.SampleSize = (int)(samples * xAxis.Zoom.Scale / width);
+                ((StatisticalFilteredDataSeries)mainChart.Series[i].DataSeries).SampleSize = (int)(sampleCounts[i] * xAxis.Zoom.Scale / width);
             }
 
             if (rangeControl.Range != null && rangeControl.Range.Maximum > rangeControl.Range.Minimum)
