@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Markup;
@@ -97,7 +98,7 @@ namespace Xceed.Wpf.AvalonDock
         {
             base.PrepareContainerForItemOverride(element, item);
 
-            var layoutItem = new LayoutItem(this, item) { Style = LayoutItemContainerStyle };
+            var layoutItem = new LayoutItem(item) { Style = LayoutItemContainerStyle };
 
             var title = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
             title.SetBinding(TextBlock.TextProperty, new Binding(nameof(LayoutItem.Title)) { Source = layoutItem });
@@ -106,9 +107,9 @@ namespace Xceed.Wpf.AvalonDock
             {
                 Content = "\u00D7",
                 Margin = new Thickness(6, 0, 0, 0),
-                Padding = new Thickness(3, 0, 3, 0),
-                Command = layoutItem.ActualCloseCommand
+                Padding = new Thickness(3, 0, 3, 0)
             };
+            close.SetBinding(ButtonBase.CommandProperty, new Binding(nameof(LayoutItem.CloseCommand)) { Source = layoutItem });
 
             var header = new StackPanel { Orientation = Orientation.Horizontal, Tag = layoutItem };
             header.Children.Add(title);
@@ -119,7 +120,6 @@ namespace Xceed.Wpf.AvalonDock
 
     /// <summary>
     /// The document of one item; it is its own DataContext, so a style binds e.g. "Model.Title".
-    /// Without a CloseCommand, closing removes the item from DocumentsSource when that is a list.
     /// </summary>
     public class LayoutItem : FrameworkElement
     {
@@ -129,14 +129,10 @@ namespace Xceed.Wpf.AvalonDock
         public static readonly DependencyProperty CloseCommandProperty = DependencyProperty.Register(
             "CloseCommand", typeof(ICommand), typeof(LayoutItem));
 
-        private readonly DockingManager manager;
-
-        internal LayoutItem(DockingManager manager, object model)
+        internal LayoutItem(object model)
         {
-            this.manager = manager;
             Model = model;
             DataContext = this;
-            ActualCloseCommand = new CloseCommandRelay(this);
         }
 
         public object Model { get; }
@@ -151,44 +147,6 @@ namespace Xceed.Wpf.AvalonDock
         {
             get { return (ICommand)GetValue(CloseCommandProperty); }
             set { SetValue(CloseCommandProperty, value); }
-        }
-
-        internal ICommand ActualCloseCommand { get; }
-
-        private sealed class CloseCommandRelay : ICommand
-        {
-            private readonly LayoutItem item;
-
-            public CloseCommandRelay(LayoutItem item)
-            {
-                this.item = item;
-            }
-
-            public event EventHandler CanExecuteChanged
-            {
-                add { CommandManager.RequerySuggested += value; }
-                remove { CommandManager.RequerySuggested -= value; }
-            }
-
-            public bool CanExecute(object parameter)
-            {
-                return item.CloseCommand?.CanExecute(null) ?? true;
-            }
-
-            public void Execute(object parameter)
-            {
-                if (item.CloseCommand != null)
-                {
-                    item.CloseCommand.Execute(null);
-                    return;
-                }
-
-                var list = item.manager.DocumentsSource as IList;
-                if (list != null && list.Contains(item.Model))
-                {
-                    list.Remove(item.Model);
-                }
-            }
         }
     }
 }

@@ -19,15 +19,9 @@ namespace Xceed.Wpf.AvalonDock.Layout
         public LayoutDocument RootDocument { get; set; }
     }
 
-    public abstract class LayoutContent
+    public class LayoutDocument
     {
         public object Content { get; set; }
-
-        public string Title { get; set; }
-    }
-
-    public class LayoutDocument : LayoutContent
-    {
     }
 }
 

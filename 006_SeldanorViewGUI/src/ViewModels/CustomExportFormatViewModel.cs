@@ -413,6 +413,8 @@ namespace Seldanor.View.GUI.ViewModels
                     dynamicColumn =
                         new CustomExportItemViewModel(new CustomExportItem(exportColumn, columnLabelList[i]),
                             ColumnsToExport);
+                    // Like the other available items, so its clone's [x] removes the column.
+                    dynamicColumn.PlusOrXButtonClick += CustomExportItemViewModelPlusOrXButtonClick;
                     DynamicAvailable.Add(dynamicColumn);
                 }
                 ColumnsToExport.Add((CustomExportItemViewModel)dynamicColumn.Clone());

@@ -83,6 +83,7 @@ namespace Seldanor.View.GUI.ViewModels
 
             SessionController.PropertyChanged += SessionControllerOnPropertyChanged;
             SessionController.SessionDirtyChanged += SessionControllerOnSessionDirtyChanged;
+            SessionController.MeasurementReceivedFromInstrument += SessionControllerOnMeasurementReceivedFromInstrument;
         }
 
         public void ConnectInstrument(string name, ConnectionType connectionType)
@@ -120,10 +121,29 @@ namespace Seldanor.View.GUI.ViewModels
             OnPropertyChanged("Title");
         }
 
+        /// <summary>
+        /// A measurement with a general error shows it in the global error window, which closes
+        /// itself once a measurement without one arrives.
+        /// </summary>
+        private void SessionControllerOnMeasurementReceivedFromInstrument(IMeasurement measurement)
+        {
+            if (!dispatcher.CheckAccess())
+            {
+                dispatcher.BeginInvoke(new Action(() => SessionControllerOnMeasurementReceivedFromInstrument(measurement)));
+                return;
+            }
+
+            if (measurement.ErrorName != null)
+            {
+                DialogManager.ShowGlobalErrorWindow(measurement, SessionController);
+            }
+        }
+
         public void Dispose()
         {
             SessionController.PropertyChanged -= SessionControllerOnPropertyChanged;
             SessionController.SessionDirtyChanged -= SessionControllerOnSessionDirtyChanged;
+            SessionController.MeasurementReceivedFromInstrument -= SessionControllerOnMeasurementReceivedFromInstrument;
             VmInstruments.Dispose();
             VmExcel.Dispose();
         }

@@ -70,14 +70,23 @@ namespace Seldanor.View.GUI.ViewModels
                         CreateTemporaryStorageFolder();
 
                         // As for the software download: the read runs on its own thread and is
-                        // given up when no data arrived for 20 seconds.
+                        // given up when no data arrived for 20 seconds. A failed read is handed
+                        // to this worker, which reports it, instead of ending the program.
                         DateTime timer = DateTime.Now;
                         byte[] bytes = null;
+                        Exception readException = null;
                         Thread worker =
                             new Thread(
                                 () =>
                                     {
-                                        bytes = StreamUtilities.ReadToEndWithProgress(response.File, response.FileLength, BackgroundWorker, ref timer);
+                                        try
+                                        {
+                                            bytes = StreamUtilities.ReadToEndWithProgress(response.File, response.FileLength, BackgroundWorker, ref timer);
+                                        }
+                                        catch (Exception exception)
+                                        {
+                                            readException = exception;
+                                        }
                                     }) { IsBackground = true };
                         worker.Start();
 
@@ -88,6 +97,11 @@ namespace Seldanor.View.GUI.ViewModels
                                 worker.Abort();
                                 throw new CommunicationException(Strings.VmConnections_MetaDataOnUpdateX2BaseUnit_The_download_timed_out_);
                             }
+                        }
+
+                        if (readException != null)
+                        {
+                            throw readException;
                         }
 
                         File.WriteAllBytes(MyDirectoryName + MyZipFileName, bytes);
