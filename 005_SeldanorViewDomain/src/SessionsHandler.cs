@@ -179,10 +179,6 @@ namespace Seldanor.View.Domain
         /// </summary>
         private void ConnectionsHandlerInstrumentConnected(IInstrumentController instrumentController)
         {
-            if (GetSessionOf(instrumentController) != null)
-            {
-                return;
-            }
             var sessionController = TakeWaitingSession(instrumentController.DisplayId);
             if (sessionController == null)
             {

@@ -3,7 +3,6 @@ using System.Linq;
 using Moq;
 using R1Sdk.Device;
 using R1Sdk.Models;
-using Seldanor.View.Domain.Extensions;
 using Seldanor.View.Domain.InstrumentCommunication;
 using Seldanor.View.Domain.Session;
 using Seldanor.View.Language;
@@ -71,7 +70,7 @@ namespace SeldanorViewDomain.Tests
             Assert.Equal(new[] { 1f, 2f }, waveform.YSamples);
             var baseUnit = measurement.Metadata.Data.Single();
             Assert.Equal("4521", baseUnit.Data.Single(x => x.Key == "SerialNumber").Text);
-            Assert.Equal(0.95m, baseUnit.Data.GetCalibrationFactorValue(R1MeasurementParser.KeyGmCfPercent));
+            Assert.Equal(0.95m, R1MeasurementParser.GetCalibrationFactorValue(baseUnit.Data, R1MeasurementParser.KeyGmCfPercent));
         }
     }
 }

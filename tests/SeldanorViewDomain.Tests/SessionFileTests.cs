@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Xml;
 using Moq;
 using LidType = R1Sdk.Models.LidType;
 using Seldanor.View.Domain.FileIO;
 using Seldanor.View.Domain.Session;
+using Seldanor.View.Domain.Utilities;
 using Seldanor.View.Language;
 using Xunit;
 using DomainSession = Seldanor.View.Domain.Session.Session;
@@ -47,6 +49,28 @@ namespace SeldanorViewDomain.Tests
 
             Assert.IsType<InvalidDataException>(error);
             Assert.Equal(Strings.SessionReader_ReadSession_The_file_is_corrupted_, error.Message);
+        }
+
+        [Theory]
+        [InlineData(0)]
+        [InlineData(1)]
+        public void OlderFileVersionsOpen(int version)
+        {
+            new FileIO(2).ExportSession(file, Controller(NewSession()).Object, 2, false);
+            // Version 1 files have no waveform time origin; version 0 files also no metadata key.
+            var doc = new XmlDocument();
+            doc.Load(file);
+            doc.DocumentElement.SetAttribute("version", version.ToString());
+            foreach (var node in doc.SelectNodes("//Waveform").Cast<XmlElement>()) node.RemoveAttribute("timeOrigin");
+            if (version == 0) foreach (var node in doc.SelectNodes("//Metadata|//DebugMetadata").Cast<XmlElement>()) node.RemoveAttribute("key");
+            doc.DocumentElement.SetAttribute("md5", Md5Utilities.ComputeMd5(doc.DocumentElement.InnerXml));
+            doc.Save(file);
+
+            var (opened, error) = Open(file);
+
+            Assert.Null(error);
+            Assert.Equal(0f, opened.Measurements[0].Waveforms[0].TimeOrigin);
+            Assert.Equal(version == 0 ? "" : "BaseUnit", opened.Measurements[0].Metadata.Data[0].Key);
         }
 
         /// <summary>

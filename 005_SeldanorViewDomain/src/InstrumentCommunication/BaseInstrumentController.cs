@@ -160,27 +160,16 @@ namespace Seldanor.View.Domain.InstrumentCommunication
                 foreach (var measurement in measurements)
                 {
                     UpdateParameterKeyNames(measurement);
-                    SessionController?.AddMeasurement(measurement, false);
+                    SessionController.AddMeasurement(measurement, false);
                 }
             });
         }
 
         protected void UpdateParameterKeyNames(IMeasurement measurement)
         {
-            if (measurement?.ScaledValues == null)
+            foreach (var value in measurement.ScaledValues)
             {
-                return;
-            }
-            // Live measurements arrive on instrument threads, so the writes are serialized.
-            lock (ParameterKeyNames)
-            {
-                foreach (var value in measurement.ScaledValues)
-                {
-                    if (value.Key != null)
-                    {
-                        ParameterKeyNames[value.Key] = value.Label;
-                    }
-                }
+                ParameterKeyNames[value.Key] = value.Label;
             }
         }
 

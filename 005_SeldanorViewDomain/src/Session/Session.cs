@@ -51,7 +51,7 @@ namespace Seldanor.View.Domain.Session
 
         public bool HasDetectorIcon(string detectorKey)
         {
-            return detectorKey != null && DetectorIcons.ContainsKey(detectorKey);
+            return DetectorIcons.ContainsKey(detectorKey);
         }
 
         public bool HasPanelLayout(string detectorKey)
