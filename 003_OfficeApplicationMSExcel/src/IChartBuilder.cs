@@ -13,12 +13,5 @@ namespace OfficeApplication.MSExcel
             IList<ChartBuilderData<T>> valueAxisData,
             string sheetName,
             string chartTitle);
-
-        void CreateScatterChart<T>(
-            WorkbookWrapper workbookWrapper,
-            IList<ChartBuilderData<T>> times,
-            IList<ChartBuilderData<T>> values,
-            string sheetName,
-            string title);
     }
 }

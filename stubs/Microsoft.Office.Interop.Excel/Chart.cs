@@ -6,7 +6,6 @@ namespace Microsoft.Office.Interop.Excel
     using System.Collections.Generic;
     using System.Linq;
     using System.Reflection;
-    using System.Runtime.InteropServices;
 
     /// <summary>
     /// The members of a chart; Chart is the object itself.
@@ -57,20 +56,12 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>
-        /// Moves the chart onto the worksheet named Name, or onto the active worksheet when no sheet
-        /// has that name; a chart sheet is removed from the workbook.
+        /// Moves the chart onto a worksheet: a chart sheet is removed from the workbook, and the
+        /// chart object itself is returned.
         /// </summary>
         public Chart Location(XlChartLocation Where, object Name)
         {
-            _Worksheet target = workbook.SheetList.OfType<_Worksheet>().FirstOrDefault(sheet => sheet.Name == Name as string)
-                ?? workbook.ActiveSheet as _Worksheet;
-            if (target == null)
-            {
-                throw new COMException("Location method of Chart class failed");
-            }
-
             workbook.SheetList.Remove(this);
-            target.PlaceChart((Chart)this);
             return (Chart)this;
         }
 

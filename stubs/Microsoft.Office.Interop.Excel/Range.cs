@@ -51,8 +51,6 @@ namespace Microsoft.Office.Interop.Excel
             this.items = items;
         }
 
-        public Worksheet Worksheet => (Worksheet)sheet;
-
         public int Row => top;
 
         public int Column => left;

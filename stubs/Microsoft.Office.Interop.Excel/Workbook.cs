@@ -19,7 +19,7 @@ namespace Microsoft.Office.Interop.Excel
             Name = name;
         }
 
-        public Application Application { get; }
+        internal Application Application { get; }
 
         public string Name { get; internal set; }
 
@@ -100,10 +100,9 @@ namespace Microsoft.Office.Interop.Excel
         public int Count => Items.Count;
 
         /// <summary>
-        /// Index is a 1-based position in this view or a sheet name.
+        /// Index is a 1-based position in this view.
         /// </summary>
-        public object this[object Index] =>
-            Index is string name ? Items.First(sheet => _Workbook.SheetName(sheet) == name) : Items[Convert.ToInt32(Index) - 1];
+        public object this[object Index] => Items[Convert.ToInt32(Index) - 1];
 
         private List<object> Items =>
             workbook.SheetList.Where(sheet => sheetType == null || sheetType.IsInstanceOfType(sheet)).ToList();

@@ -1,9 +1,8 @@
 // Stand-in for Excel's interop assembly (Microsoft.Office.Interop.Excel): an in-memory worksheet
-// that stores cell values and formats, column widths, hidden rows/columns and the charts placed on it.
+// that stores cell values and formats, column widths and hidden rows/columns.
 namespace Microsoft.Office.Interop.Excel
 {
     using System.Collections.Generic;
-    using System.Collections.ObjectModel;
 
     /// <summary>
     /// The members of a worksheet; Worksheet is the object itself.
@@ -15,7 +14,6 @@ namespace Microsoft.Office.Interop.Excel
         internal const double StandardWidth = 8.43;
         internal const double StandardHeight = 15.0;
 
-        private readonly List<Chart> charts = new List<Chart>();
         private string name;
 
         internal _Worksheet(Workbook workbook, string name)
@@ -74,16 +72,9 @@ namespace Microsoft.Office.Interop.Excel
         public Range Rows => new Range(this, 1, 1, MaxRows, MaxColumns, RangeItems.Rows);
 
         /// <summary>
-        /// Stand-in only: the charts placed on this sheet, so they can be read back.
-        /// </summary>
-        public ReadOnlyCollection<Chart> EmbeddedCharts => charts.AsReadOnly();
-
-        /// <summary>
         /// Makes this the workbook's active sheet, raising SheetDeactivate and SheetActivate.
         /// </summary>
         public void Activate() => Workbook.ActivateSheet(this);
-
-        internal void PlaceChart(Chart chart) => charts.Add(chart);
     }
 
     public class Worksheet : _Worksheet

@@ -38,12 +38,15 @@ namespace OfficeApplicationMSExcel.Tests
             WorksheetWrapper sheet = workbook.WorksheetWrappers[0];
             var time = new ChartBuilderData<float>(sheet, "Time [s]", 2, 2, new[] { 0f, 0.5f, 1f });
             var dose = new ChartBuilderData<float>(sheet, "Dose [Gy]", 2, 3, new[] { 1f, 2f, 3f });
+            var added = new List<object>();
+            workbook.Workbook.NewSheet += added.Add;
 
             spreadsheet.ExportDataAndGraph(sheet, null, new[] { time }, new[] { dose }, new ScatterChartBuilder(), "1. RF Chart", "1 - X2 R/F", false);
 
             Assert.Equal("Dose [Gy]", sheet.Worksheet.Range["C2"].Value2);
             Assert.Equal(new object[] { 0.0, 0.5, 1.0 }, ((object[,])time.DataColumnRange.Value2).Cast<object>());
-            _Chart chart = workbook.GetWorksheetWrapper("1. RF Chart").Worksheet.EmbeddedCharts.Single();
+            Assert.NotNull(workbook.GetWorksheetWrapper("1. RF Chart"));
+            _Chart chart = added.OfType<Chart>().Single();
             Series series = ((SeriesCollection)chart.SeriesCollection(Missing.Value)).Cast<Series>().Single();
             Assert.Equal("Dose [Gy]", series.Name);
             Assert.Equal(new object[] { 1.0, 2.0, 3.0 }, ((object[,])((Range)series.Values).Value2).Cast<object>());

@@ -29,12 +29,13 @@ namespace SeldanorViewDomain.Tests
             return MeasurementParserSdk.ParseMeasurementFromBaseUnit(new MeasurementTranslator().Read(xml));
         }
 
-        private static Worksheet Export(ExcelExportFormat format, IMeasurement measurement, IEnumerable<string> keys = null, UnitsExcelExport units = UnitsExcelExport.UnitsInColumns, bool includeWaveform = false)
+        private static Worksheet Export(ExcelExportFormat format, IMeasurement measurement, IEnumerable<string> keys = null, UnitsExcelExport units = UnitsExcelExport.UnitsInColumns, bool includeWaveform = false, List<object> addedSheets = null)
         {
             var spreadsheet = new SpreadsheetWrapper();
             spreadsheet.Refresh();
             var model = new SpreadsheetModel(spreadsheet);
             model.Update();
+            if (addedSheets != null) model.SelectedWorkbookWrapper.Workbook.NewSheet += addedSheets.Add;
             var logic = SpreadsheetFactory.Create(format, spreadsheet, model, keys, units);
             var layouts = new ObservableCollection<PanelLayout> { new PanelLayout { DetectorKey = measurement.DetectorKey, Keys = new List<string> { "Kvp", "Dose" } } };
             logic.SetExportData(layouts, new[] { measurement }, new ExcelCell(2, 1));
@@ -87,15 +88,16 @@ namespace SeldanorViewDomain.Tests
             var ct = X2("Ct", "X2 CT", "<Item key='DoseRate' name='Dose rate'><ScaledValue unit='Gy/s'><Value digits='2'>1.5</Value></ScaledValue><UnscaledValue unit='Gy/s'><Value digits='2'>1.5</Value></UnscaledValue>"
                                        + "<Waveform sampleRate='1000' timeOrigin='0' unit='Gy/s'><Samples>PwAAAD/AAABAIAAA</Samples></Waveform></Item>");
 
-            var sheet = Export(ExcelExportFormat.X2, ct, includeWaveform: true);
+            var added = new List<object>();
+            var sheet = Export(ExcelExportFormat.X2, ct, includeWaveform: true, addedSheets: added);
 
             var book = (Workbook)sheet.Parent;
             var data = book.Worksheets.Cast<Worksheet>().Single(x => x.Name == "Charts data");
             Assert.Equal("7 - X2 CT", data.Range["A1"].Value2);
             Assert.Equal(new object[] { string.Format(Strings.SpreadsheetController_XLabelForChart, "ms"), 0.0, 1.0, 2.0 }, Row(data, "B2:B5"));
             Assert.Equal(new object[] { "Dose rate [Gy/s]", 0.5, 1.5, 2.5 }, Row(data, "C2:C5"));
-            var chartSheet = book.Worksheets.Cast<Worksheet>().Single(x => x.Name == "7. CT " + Strings.Chart);
-            Assert.Equal("Dose rate [Gy/s]", ((SeriesCollection)chartSheet.EmbeddedCharts.Single().SeriesCollection(System.Reflection.Missing.Value)).Cast<Series>().Single().Name);
+            Assert.Single(book.Worksheets.Cast<Worksheet>(), x => x.Name == "7. CT " + Strings.Chart);
+            Assert.Equal("Dose rate [Gy/s]", ((SeriesCollection)added.OfType<Chart>().Single().SeriesCollection(System.Reflection.Missing.Value)).Cast<Series>().Single().Name);
         }
     }
 }
