@@ -12,7 +12,7 @@ namespace InTheHand.Net
     {
         private readonly long value;
 
-        public BluetoothAddress(long value)
+        private BluetoothAddress(long value)
         {
             this.value = value & 0xFFFFFFFFFFFFL;
         }
@@ -22,11 +22,6 @@ namespace InTheHand.Net
         /// </summary>
         public static BluetoothAddress Parse(string text)
         {
-            if (text == null)
-            {
-                throw new ArgumentNullException(nameof(text));
-            }
-
             var digits = text.Replace(":", string.Empty).Replace("-", string.Empty);
             if (digits.Length != 12 || !long.TryParse(digits, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var value))
             {

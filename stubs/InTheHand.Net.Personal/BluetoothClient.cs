@@ -22,10 +22,6 @@ namespace InTheHand.Net.Sockets
 
         public void Connect(BluetoothEndPoint remoteEP)
         {
-            if (remoteEP == null)
-            {
-                throw new ArgumentNullException(nameof(remoteEP));
-            }
             throw new SocketException(TimedOut);
         }
 

@@ -11,7 +11,7 @@ namespace InTheHand.Net.Sockets
     {
         public BluetoothDeviceInfo(BluetoothAddress address)
         {
-            DeviceAddress = address ?? throw new ArgumentNullException(nameof(address));
+            DeviceAddress = address;
             DeviceName = address.ToString();
         }
 

@@ -5,21 +5,13 @@ using System;
 namespace InTheHand.Net
 {
     /// <summary>
-    /// A device address, service class and RFCOMM channel to connect to.
+    /// A device address, service class and RFCOMM channel to connect to. With no radio, nothing
+    /// connects to it.
     /// </summary>
     public class BluetoothEndPoint
     {
         public BluetoothEndPoint(BluetoothAddress address, Guid service, int port)
         {
-            Address = address;
-            Service = service;
-            Port = port;
         }
-
-        public BluetoothAddress Address { get; }
-
-        public Guid Service { get; }
-
-        public int Port { get; }
     }
 }

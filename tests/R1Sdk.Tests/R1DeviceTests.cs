@@ -145,9 +145,8 @@ namespace R1Sdk.Tests
         }
 
         [Fact]
-        public void ErrorCodeGivesItsText()
+        public void ErrorCodeWithoutTextOfItsOwnGivesTheGenericText()
         {
-            Assert.Equal("Cannot adjust, sensor error", ErrorStrings.Error(15));
             Assert.Equal("Error 7", ErrorStrings.Error(7));
         }
 

@@ -26,7 +26,7 @@ namespace PelnorenLib.General
 
         public CommandQueue(IMessageSocket messageSocket)
         {
-            MessageSocket = messageSocket ?? throw new ArgumentNullException(nameof(messageSocket));
+            MessageSocket = messageSocket;
             messageSocket.MessageReceived += MessageSocketMessageReceived;
         }
 

@@ -57,7 +57,7 @@ namespace PelnorenLib.General
 
         public MessageSocket(ILinkDevice linkDevice, ushort ackKey)
         {
-            LinkDevice = linkDevice ?? throw new ArgumentNullException(nameof(linkDevice));
+            LinkDevice = linkDevice;
             this.ackKey = ackKey;
             readerThread = new Thread(ReadLoop) { IsBackground = true, Name = "MessageSocket reader" };
             readerThread.Start();
@@ -106,15 +106,8 @@ namespace PelnorenLib.General
             return Thread.CurrentThread == readerThread;
         }
 
-        private int MaxPayloadLength => LinkDevice.OutputPacketSize - FrameParser.HeaderLength - 1;
-
         private void SendFrame(ushort key, byte frameType, byte[] payload)
         {
-            if (payload.Length > MaxPayloadLength)
-            {
-                throw new ArgumentException($"Payload of {payload.Length} bytes exceeds the frame's {MaxPayloadLength}.");
-            }
-
             lock (sendLock)
             {
                 WaitForAckWindow();

@@ -19,7 +19,7 @@ namespace PelnorenLib.Hid
 
         public PelnorenCommands(ICommandQueue commandQueue, Type errorCodeEnum)
         {
-            this.commandQueue = commandQueue ?? throw new ArgumentNullException(nameof(commandQueue));
+            this.commandQueue = commandQueue;
             this.errorCodeEnum = errorCodeEnum;
         }
 

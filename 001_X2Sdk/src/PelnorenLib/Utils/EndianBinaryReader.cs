@@ -14,7 +14,7 @@ namespace PelnorenLib.Utils
 
         public EndianBinaryReader(BinaryReader reader, bool bigEndian)
         {
-            this.reader = reader ?? throw new ArgumentNullException(nameof(reader));
+            this.reader = reader;
             this.bigEndian = bigEndian;
         }
 

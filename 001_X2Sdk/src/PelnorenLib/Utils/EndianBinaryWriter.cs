@@ -14,7 +14,7 @@ namespace PelnorenLib.Utils
 
         public EndianBinaryWriter(BinaryWriter writer, bool bigEndian)
         {
-            this.writer = writer ?? throw new ArgumentNullException(nameof(writer));
+            this.writer = writer;
             this.bigEndian = bigEndian;
         }
 
