@@ -331,6 +331,9 @@ namespace X2Sdk.Connections
                 {
                     immediateThrow = new FileException($"The file {fileName} is empty.", FileError.EmptyFile);
                 }
+
+                // A ping that failed while the read was running is not reported.
+                pinger?.IgnoreCurrentPing();
             }
             catch (IOException e)
             {
@@ -357,9 +360,6 @@ namespace X2Sdk.Connections
             {
                 throw immediateThrow;
             }
-
-            // A ping that failed while the read was running is not reported.
-            pinger?.IgnoreCurrentPing();
 
             return returnData;
         }
