@@ -1,7 +1,6 @@
 // Stand-in for the chart library Visiblox.Charts: ranges, zoom and the linear axis that maps data
 // values to render positions.
 using System;
-using System.ComponentModel;
 using System.Windows.Controls;
 
 namespace Visiblox.Charts
@@ -64,25 +63,15 @@ namespace Visiblox.Charts
         double GetDataValueAsRenderPositionWithZoom(IComparable value);
 
         event EventHandler ZoomChanged;
-
-        event EventHandler RangeChanged;
     }
 
-    [Flags]
     public enum AxisEventTypes
     {
-        ZoomChanged = 1,
-        RangeChanged = 2
+        ZoomChanged
     }
 
     public class AxisEventRelayEventArgs : EventArgs
     {
-        public AxisEventRelayEventArgs(AxisEventTypes eventType)
-        {
-            EventType = eventType;
-        }
-
-        public AxisEventTypes EventType { get; }
     }
 
     /// <summary>
@@ -100,7 +89,6 @@ namespace Visiblox.Charts
             foreach (var axis in axes)
             {
                 axis.ZoomChanged += OnZoomChanged;
-                axis.RangeChanged += OnRangeChanged;
             }
         }
 
@@ -111,19 +99,14 @@ namespace Visiblox.Charts
             foreach (var axis in axes)
             {
                 axis.ZoomChanged -= OnZoomChanged;
-                axis.RangeChanged -= OnRangeChanged;
             }
         }
 
-        private void OnZoomChanged(object sender, EventArgs e) => Relay(sender, AxisEventTypes.ZoomChanged);
-
-        private void OnRangeChanged(object sender, EventArgs e) => Relay(sender, AxisEventTypes.RangeChanged);
-
-        private void Relay(object axis, AxisEventTypes eventType)
+        private void OnZoomChanged(object sender, EventArgs e)
         {
-            if ((eventTypes & eventType) != 0)
+            if (eventTypes == AxisEventTypes.ZoomChanged)
             {
-                AxisEvent?.Invoke(axis, new AxisEventRelayEventArgs(eventType));
+                AxisEvent?.Invoke(sender, new AxisEventRelayEventArgs());
             }
         }
     }
@@ -132,7 +115,7 @@ namespace Visiblox.Charts
     /// An axis with a linear scale. Horizontal positions grow to the right, vertical ones
     /// downwards, so the vertical axis' minimum is at the bottom.
     /// </summary>
-    public class LinearAxis : IAxis, INotifyPropertyChanged
+    public class LinearAxis : IAxis
     {
         private DoubleRange range;
         private DoubleRange fittedRange = new DoubleRange(0, 1);
@@ -143,25 +126,18 @@ namespace Visiblox.Charts
         {
         }
 
-        public LinearAxis(Orientation orientation)
+        internal LinearAxis(Orientation orientation)
         {
             Orientation = orientation;
         }
 
         public event EventHandler ZoomChanged;
 
-        public event EventHandler RangeChanged;
-
-        public event PropertyChangedEventHandler PropertyChanged;
+        internal event EventHandler RangeChanged;
 
         public Orientation Orientation { get; internal set; }
 
         public string Title { get; set; }
-
-        /// <summary>
-        /// Format of the labels, e.g. "0.0"; the default shows up to four significant digits.
-        /// </summary>
-        public string LabelFormatString { get; set; } = "G4";
 
         public DoubleRange Range
         {
@@ -169,8 +145,6 @@ namespace Visiblox.Charts
             set
             {
                 range = value;
-                OnChanged(nameof(Range));
-                OnChanged(nameof(ActualRange));
                 RangeChanged?.Invoke(this, EventArgs.Empty);
             }
         }
@@ -178,7 +152,7 @@ namespace Visiblox.Charts
         /// <summary>
         /// Range, or the range fitted to the data when Range is null.
         /// </summary>
-        public DoubleRange ActualRange => range ?? fittedRange;
+        private DoubleRange ActualRange => range ?? fittedRange;
 
         /// <summary>
         /// The data range that is visible with the zoom.
@@ -201,8 +175,6 @@ namespace Visiblox.Charts
             {
                 var scale = Math.Min(1, Math.Max(1e-12, value.Scale));
                 zoom = new Zoom(Math.Min(1 - scale, Math.Max(0, value.Offset)), scale);
-                OnChanged(nameof(Zoom));
-                OnChanged(nameof(VisibleRange));
                 ZoomChanged?.Invoke(this, EventArgs.Empty);
             }
         }
@@ -210,7 +182,7 @@ namespace Visiblox.Charts
         /// <summary>
         /// Render length of the axis, set by the chart from its plot area.
         /// </summary>
-        public double Length { get; internal set; }
+        internal double Length { get; set; }
 
         public Zoom GetZoom(double start, double end)
         {
@@ -265,15 +237,6 @@ namespace Visiblox.Charts
             }
 
             fittedRange = new DoubleRange(minimum, maximum);
-            if (range == null)
-            {
-                OnChanged(nameof(ActualRange));
-            }
-        }
-
-        private void OnChanged(string property)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
         }
     }
 }

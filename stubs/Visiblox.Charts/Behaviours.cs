@@ -6,7 +6,6 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Markup;
 using System.Windows.Media;
 
 namespace Visiblox.Charts
@@ -15,8 +14,7 @@ namespace Visiblox.Charts
     {
         None,
         Left,
-        Right,
-        Middle
+        Right
     }
 
     public class PointerEventContext
@@ -53,12 +51,10 @@ namespace Visiblox.Charts
             "IsEnabled", typeof(bool), typeof(BehaviourBase),
             new PropertyMetadata(true, (d, e) => ((BehaviourBase)d).OnIsEnabledPropertyChanged()));
 
+        /// <param name="name">The behaviour's name; the chart does not use it.</param>
         protected BehaviourBase(string name)
         {
-            Name = name;
         }
-
-        public string Name { get; }
 
         public bool IsEnabled
         {
@@ -127,7 +123,6 @@ namespace Visiblox.Charts
     /// <summary>
     /// Several behaviours on one chart: each enabled one gets every pointer event, in order.
     /// </summary>
-    [ContentProperty("Behaviours")]
     public class BehaviourManager : BehaviourBase
     {
         public BehaviourManager()

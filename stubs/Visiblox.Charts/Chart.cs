@@ -139,12 +139,12 @@ namespace Visiblox.Charts
         private void SetAxis(ref IAxis axis, IAxis value, Orientation orientation)
         {
             if (axis != null) axis.ZoomChanged -= AxisChanged;
-            if (axis != null) axis.RangeChanged -= AxisChanged;
+            if (axis is LinearAxis) ((LinearAxis)axis).RangeChanged -= AxisChanged;
             axis = value;
             var linear = axis as LinearAxis;
             if (linear != null) linear.Orientation = orientation;
             if (axis != null) axis.ZoomChanged += AxisChanged;
-            if (axis != null) axis.RangeChanged += AxisChanged;
+            if (linear != null) linear.RangeChanged += AxisChanged;
             InvalidateData();
         }
 
@@ -199,7 +199,7 @@ namespace Visiblox.Charts
             if (axis == null || length <= 0) return;
 
             var linear = axis as LinearAxis;
-            var format = linear?.LabelFormatString ?? "G4";
+            const string format = "G4";
             var horizontal = axis.Orientation == Orientation.Horizontal;
             for (var i = 0; i <= tickCount; i++)
             {
@@ -270,7 +270,6 @@ namespace Visiblox.Charts
             {
                 case MouseButton.Left: return PointerButton.Left;
                 case MouseButton.Right: return PointerButton.Right;
-                case MouseButton.Middle: return PointerButton.Middle;
                 default: return PointerButton.None;
             }
         }

@@ -25,11 +25,6 @@ namespace Visiblox.Charts
         /// A further Y value of the point by key, e.g. <see cref="BandSeries.Upper"/>.
         /// </summary>
         IComparable this[object key] { get; }
-
-        /// <summary>
-        /// The object the point stands for.
-        /// </summary>
-        object Model { get; }
     }
 
     public class DataPoint<TX, TY> : IDataPoint where TX : IComparable where TY : IComparable
@@ -38,7 +33,7 @@ namespace Visiblox.Charts
         {
         }
 
-        public DataPoint(TX x, TY y)
+        protected DataPoint(TX x, TY y)
         {
             X = x;
             Y = y;
@@ -60,8 +55,6 @@ namespace Visiblox.Charts
         /// A point with one value gives its Y for every key.
         /// </summary>
         public virtual IComparable this[object key] => Y;
-
-        public object Model => this;
     }
 
     /// <summary>
@@ -90,28 +83,11 @@ namespace Visiblox.Charts
     public interface IDataSeries : IEnumerable, INotifyCollectionChanged
     {
         string Title { get; set; }
-
-        /// <summary>
-        /// The points sorted by X, or null when the series cannot give them.
-        /// </summary>
-        Primitives.ISearchableSeries GetSearchableSeries();
-
-        Primitives.ISearchableSeries GetSearchableSeries(Comparison<IDataPoint> comparisonMethod);
     }
 
     public class DataSeries<TX, TY> : ObservableCollection<DataPoint<TX, TY>>, IDataSeries where TX : IComparable where TY : IComparable
     {
         public string Title { get; set; }
-
-        public Primitives.ISearchableSeries GetSearchableSeries()
-        {
-            return GetSearchableSeries((a, b) => a.X.CompareTo(b.X));
-        }
-
-        public Primitives.ISearchableSeries GetSearchableSeries(Comparison<IDataPoint> comparisonMethod)
-        {
-            return new Primitives.SearchableSeries(this.Cast<IDataPoint>(), comparisonMethod);
-        }
     }
 
     /// <summary>
@@ -125,7 +101,7 @@ namespace Visiblox.Charts
 
         public event NotifyCollectionChangedEventHandler CollectionChanged;
 
-        public FilteredDataSeries()
+        protected FilteredDataSeries()
         {
         }
 
@@ -161,20 +137,10 @@ namespace Visiblox.Charts
             return Filter(original).GetEnumerator();
         }
 
-        public Primitives.ISearchableSeries GetSearchableSeries()
-        {
-            return GetSearchableSeries((a, b) => a.X.CompareTo(b.X));
-        }
-
-        public Primitives.ISearchableSeries GetSearchableSeries(Comparison<IDataPoint> comparisonMethod)
-        {
-            return new Primitives.SearchableSeries(this.Cast<IDataPoint>(), comparisonMethod);
-        }
-
         /// <summary>
         /// Tells the listeners that the filtered points have changed, e.g. after a filter setting.
         /// </summary>
-        public void Refresh()
+        protected void Refresh()
         {
             CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
@@ -239,8 +205,7 @@ namespace Visiblox.Charts
     }
 
     /// <summary>
-    /// Sums up a run of consecutive points (a sample) into <see cref="NumberOfSampledPointsPerSample"/>
-    /// points.
+    /// Sums up a run of consecutive points (a sample) into its <see cref="SampledPoints"/>.
     /// </summary>
     public interface IStatisticalAlgorithm
     {
@@ -255,8 +220,6 @@ namespace Visiblox.Charts
         /// </summary>
         bool IsValid { get; }
 
-        int NumberOfSampledPointsPerSample { get; }
-
         IEnumerable<IDataPoint> SampledPoints { get; }
     }
 }
@@ -264,28 +227,9 @@ namespace Visiblox.Charts
 namespace Visiblox.Charts.Primitives
 {
     /// <summary>
-    /// The points of a series in a fixed order.
+    /// The points of a series in a fixed order; the GUI only names the type.
     /// </summary>
-    public interface ISearchableSeries : IReadOnlyList<IDataPoint>
+    public interface ISearchableSeries
     {
-    }
-
-    internal sealed class SearchableSeries : ISearchableSeries
-    {
-        private readonly List<IDataPoint> points;
-
-        public SearchableSeries(IEnumerable<IDataPoint> points, Comparison<IDataPoint> comparison)
-        {
-            this.points = points.ToList();
-            this.points.Sort(comparison);
-        }
-
-        public int Count => points.Count;
-
-        public IDataPoint this[int index] => points[index];
-
-        public IEnumerator<IDataPoint> GetEnumerator() => points.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => points.GetEnumerator();
     }
 }

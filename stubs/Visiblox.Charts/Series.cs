@@ -57,9 +57,9 @@ namespace Visiblox.Charts
         protected abstract void Render(DrawingContext drawingContext, IAxis xAxis, IAxis yAxis);
 
         /// <summary>
-        /// The line through the points' values of one key (null: their Y).
+        /// The line through the points' Y values.
         /// </summary>
-        protected StreamGeometry Line(IEnumerable<IDataPoint> points, IAxis xAxis, IAxis yAxis, object key)
+        protected StreamGeometry Line(IEnumerable<IDataPoint> points, IAxis xAxis, IAxis yAxis)
         {
             var geometry = new StreamGeometry();
             using (var context = geometry.Open())
@@ -67,8 +67,7 @@ namespace Visiblox.Charts
                 var first = true;
                 foreach (var point in points)
                 {
-                    var y = key == null ? point.Y : point[key];
-                    var position = new Point(xAxis.GetDataValueAsRenderPositionWithZoom(point.X), yAxis.GetDataValueAsRenderPositionWithZoom(y));
+                    var position = new Point(xAxis.GetDataValueAsRenderPositionWithZoom(point.X), yAxis.GetDataValueAsRenderPositionWithZoom(point.Y));
                     if (first) context.BeginFigure(position, false, false);
                     else context.LineTo(position, true, false);
                     first = false;
@@ -84,43 +83,26 @@ namespace Visiblox.Charts
         }
     }
 
-    public class LineSeries : ChartSeriesBase
+    /// <summary>
+    /// A line through the points' Y with a band between their <see cref="Upper"/> and
+    /// <see cref="Lower"/> values (e.g. the maximum and minimum of each sample).
+    /// </summary>
+    public class BandSeries : ChartSeriesBase
     {
-        public static readonly DependencyProperty LineStrokeProperty = DependencyProperty.Register(
-            "LineStroke", typeof(Brush), typeof(LineSeries), new FrameworkPropertyMetadata(Brushes.SteelBlue, FrameworkPropertyMetadataOptions.AffectsRender));
+        public static readonly object Upper = "Upper";
+        public static readonly object Lower = "Lower";
 
-        public static readonly DependencyProperty LineStrokeThicknessProperty = DependencyProperty.Register(
-            "LineStrokeThickness", typeof(double), typeof(LineSeries), new FrameworkPropertyMetadata(1.0, FrameworkPropertyMetadataOptions.AffectsRender));
+        public static readonly DependencyProperty LineStrokeProperty = DependencyProperty.Register(
+            "LineStroke", typeof(Brush), typeof(BandSeries), new FrameworkPropertyMetadata(Brushes.SteelBlue, FrameworkPropertyMetadataOptions.AffectsRender));
+
+        public static readonly DependencyProperty AreaFillProperty = DependencyProperty.Register(
+            "AreaFill", typeof(Brush), typeof(BandSeries), new FrameworkPropertyMetadata(new SolidColorBrush(Color.FromArgb(64, 70, 130, 180)), FrameworkPropertyMetadataOptions.AffectsRender));
 
         public Brush LineStroke
         {
             get { return (Brush)GetValue(LineStrokeProperty); }
             set { SetValue(LineStrokeProperty, value); }
         }
-
-        public double LineStrokeThickness
-        {
-            get { return (double)GetValue(LineStrokeThicknessProperty); }
-            set { SetValue(LineStrokeThicknessProperty, value); }
-        }
-
-        protected override void Render(DrawingContext drawingContext, IAxis xAxis, IAxis yAxis)
-        {
-            drawingContext.DrawGeometry(null, new Pen(LineStroke, LineStrokeThickness), Line(Points, xAxis, yAxis, null));
-        }
-    }
-
-    /// <summary>
-    /// A line through the points' Y with a band between their <see cref="Upper"/> and
-    /// <see cref="Lower"/> values (e.g. the maximum and minimum of each sample).
-    /// </summary>
-    public class BandSeries : LineSeries
-    {
-        public static readonly object Upper = "Upper";
-        public static readonly object Lower = "Lower";
-
-        public static readonly DependencyProperty AreaFillProperty = DependencyProperty.Register(
-            "AreaFill", typeof(Brush), typeof(BandSeries), new FrameworkPropertyMetadata(new SolidColorBrush(Color.FromArgb(64, 70, 130, 180)), FrameworkPropertyMetadataOptions.AffectsRender));
 
         public Brush AreaFill
         {
@@ -146,7 +128,7 @@ namespace Visiblox.Charts
                 drawingContext.DrawGeometry(AreaFill, null, band);
             }
 
-            base.Render(drawingContext, xAxis, yAxis);
+            drawingContext.DrawGeometry(null, new Pen(LineStroke, 1), Line(points, xAxis, yAxis));
         }
     }
 }
