@@ -42,7 +42,7 @@ namespace Seldanor.View.Domain.Session
         {
             InstrumentMovedAway?.Invoke();
         }
-        private IList<Metadata> mySelectedMeasurementData;
+        private IList<Metadata> mySelectedMeasurementData = new List<Metadata>();
         private IMeasurement mySelectedMeasurement;
         private string mySelectedMeasurementComment = string.Empty;
 

@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Windows.Data;
 using Seldanor.View.Domain.InstrumentCommunication;
 using Seldanor.View.GUI.Utilities;
-using Seldanor.View.GUI.Views.Settings;
 using Seldanor.View.Language;
 
 namespace Seldanor.View.GUI.Converters
@@ -23,13 +22,13 @@ namespace Seldanor.View.GUI.Converters
 
             // The exact type is compared, so subclasses of these setting types fall through to the
             // empty string.
-            if (value.GetType() == typeof(Seldanor.View.Domain.InstrumentCommunication.EnumSetting))
+            if (value.GetType() == typeof(EnumSetting))
             {
                 // The setting's current value is shown by the name of the entry whose key matches
                 // it. If no key matches, an empty string is returned.
-                foreach (var settingType in ((Seldanor.View.Domain.InstrumentCommunication.EnumSetting)value).Entries)
+                foreach (var settingType in ((EnumSetting)value).Entries)
                 {
-                    if (settingType.Key.Equals(((Seldanor.View.Domain.InstrumentCommunication.EnumSetting)value).Value))
+                    if (settingType.Key.Equals(((EnumSetting)value).Value))
                     {
                         return CultureTranslator.ConvertStringWithNumbersToCurrentCulture(settingType.Name);
                     }
@@ -41,11 +40,11 @@ namespace Seldanor.View.GUI.Converters
                 // domain value is formatted by the settings view's helper.
                 return CultureTranslator.ConvertStringWithNumbersToCurrentCulture(Seldanor.View.GUI.Views.Settings.RangeSetting.FormatSettingsValue((Seldanor.View.Domain.InstrumentCommunication.RangeSetting)value));
             }
-            else if (value.GetType() == typeof(Seldanor.View.Domain.InstrumentCommunication.BooleanSetting))
+            else if (value.GetType() == typeof(BooleanSetting))
             {
                 // Booleans come from localized on/off strings rather than the culture number
                 // conversion.
-                return ((Seldanor.View.Domain.InstrumentCommunication.BooleanSetting)value).Value ? Strings.SettingOn : Strings.SettingOff;
+                return ((BooleanSetting)value).Value ? Strings.SettingOn : Strings.SettingOff;
             }
 
             return string.Empty;

@@ -283,8 +283,7 @@ namespace Seldanor.View.GUI.Utilities
         /// </summary>
         public static string ShowConnectToX2Dialog(string address)
         {
-            // No owner window is set. Address is returned however the dialog was closed, so
-            // callers cannot tell a cancel from this value alone.
+            // No owner window is set. Address is null when the dialog was cancelled or closed.
             var window = new ConnectToX2Dialog(address);
             window.ShowDialog();
             return window.Address;
