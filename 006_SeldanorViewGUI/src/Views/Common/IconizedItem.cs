@@ -29,10 +29,5 @@ namespace Seldanor.View.GUI.Views.Common
         /// Highlights the icon when the mouse is over the entry.
         /// </summary>
         public bool IconHoverEffect { get; set; }
-
-        public override string ToString()
-        {
-            return Text;
-        }
     }
 }
