@@ -30,6 +30,9 @@ namespace Seldanor.View.GUI.ViewModels
             SpreadsheetController.NoExportColumnsSelected += SpreadsheetControllerOnNoExportColumnsSelected;
             SpreadsheetController.ExportWarning += SpreadsheetControllerOnExportWarning;
             SpreadsheetController.ExportCancelled += SpreadsheetControllerOnExportCancelled;
+
+            // Connects the session to Excel; until then Connected stays false and nothing exports.
+            SpreadsheetController.Refresh();
         }
 
         /// <summary>

@@ -70,6 +70,8 @@ namespace Seldanor.View.GUI.ViewModels
             Domain.FileIO.ErrorOccurred += FileIoErrorOccurred;
             Domain.ConnectionsHandler.InstrumentConnected += ConnectionsHandlerConnectedInstrumentsChanged;
             Domain.ConnectionsHandler.InstrumentDisconnected += ConnectionsHandlerConnectedInstrumentsChanged;
+            // An instrument whose clock is off is set to the PC's time.
+            Domain.ConnectionsHandler.TimeNeedsToBeSynchronized += instrumentController => instrumentController.SetDateTime(DateTime.Now);
 
             if (Application.Current is App app)
             {
