@@ -90,11 +90,20 @@ namespace OfficeApplication.MSExcel
     }
 
     /// <summary>
-    /// Wraps the running Excel, starting one when none runs, and marks the connection.
+    /// Wraps the running Excel, starting one when none runs, and marks the connection. Where no
+    /// Excel can be started, the connection stays as it is.
     /// </summary>
     public void Refresh()
     {
-      Application application = this.GetRunningApplicationInstance() ?? new Application();
+      Application application;
+      try
+      {
+        application = this.GetRunningApplicationInstance() ?? new Application();
+      }
+      catch (COMException)
+      {
+        return;
+      }
 
       if (this.applicationWrappers.All(wrapper => wrapper.Hwnd != application.Hwnd))
       {
