@@ -70,8 +70,7 @@ namespace Seldanor.View.GUI.ViewModels
             Domain.FileIO.ErrorOccurred += FileIoErrorOccurred;
             Domain.ConnectionsHandler.InstrumentConnected += ConnectionsHandlerConnectedInstrumentsChanged;
             Domain.ConnectionsHandler.InstrumentDisconnected += ConnectionsHandlerConnectedInstrumentsChanged;
-            // An instrument whose clock is off is set to the PC's time.
-            Domain.ConnectionsHandler.TimeNeedsToBeSynchronized += instrumentController => instrumentController.SetDateTime(DateTime.Now);
+            Domain.ConnectionsHandler.TimeNeedsToBeSynchronized += ConnectionsHandlerTimeNeedsToBeSynchronized;
 
             if (Application.Current is App app)
             {
@@ -514,6 +513,21 @@ namespace Seldanor.View.GUI.ViewModels
                 CheckForUpdates(() => OnLineUpdater.AddSelvoDorViewUpdate(pcInterfaceGeneration, Assembly.GetExecutingAssembly().GetName().Version.ToString()));
                 AddInstrumentUpdates();
             }));
+        }
+
+        /// <summary>
+        /// An instrument whose clock is off is set to the PC's time.
+        /// </summary>
+        private static void ConnectionsHandlerTimeNeedsToBeSynchronized(IInstrumentController instrumentController)
+        {
+            try
+            {
+                instrumentController.SetDateTime(DateTime.Now);
+            }
+            catch (Exception exception)
+            {
+                RsVLogger.Log(exception.Message, exception);
+            }
         }
 
         private void ConnectionsHandlerConnectedInstrumentsChanged(IInstrumentController instrumentController)
