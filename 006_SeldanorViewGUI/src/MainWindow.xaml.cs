@@ -488,6 +488,7 @@ namespace Seldanor.View.GUI
         {
             ((IThreadHandler)VmMainWindow.Domain).ErrorOccurred -= ErrorOccurredOnCrashRecovery;
             ((IThreadHandler)VmMainWindow.Domain).TaskCompleted -= CrashRecoveryTaskCompleted;
+            var recovered = true;
             foreach (Session recoveredSession in VmMainWindow.Domain.RecoveredSessions)
             {
                 try
@@ -529,6 +530,7 @@ namespace Seldanor.View.GUI
                         System.Windows.Forms.MessageBoxButtons.OK);
                     // After the first failure, no further sessions are recovered, but the stored
                     // state is still removed below.
+                    recovered = false;
                     break; // Dont allow recovery of next session
                 }
             }
@@ -538,7 +540,10 @@ namespace Seldanor.View.GUI
             ProgressManager.Close();
             VmMainWindowOnLeavingWelcomeScreen();
 
-            DialogManager.ShowCustomMessageBox(Strings.MainWindow_Successfully_recovered_session, System.Windows.Forms.MessageBoxButtons.OK);
+            if (recovered)
+            {
+                DialogManager.ShowCustomMessageBox(Strings.MainWindow_Successfully_recovered_session, System.Windows.Forms.MessageBoxButtons.OK);
+            }
         }
 
         private static void WaitForSessionVm()

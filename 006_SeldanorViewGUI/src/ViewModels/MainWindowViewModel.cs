@@ -71,6 +71,8 @@ namespace Seldanor.View.GUI.ViewModels
             Domain.ConnectionsHandler.InstrumentConnected += ConnectionsHandlerConnectedInstrumentsChanged;
             Domain.ConnectionsHandler.InstrumentDisconnected += ConnectionsHandlerConnectedInstrumentsChanged;
             Domain.ConnectionsHandler.TimeNeedsToBeSynchronized += ConnectionsHandlerTimeNeedsToBeSynchronized;
+            Domain.ConnectionsHandler.InstrumentFailure += ConnectionsHandlerInstrumentFailure;
+            Domain.ConnectionsHandler.ConnectionFailure += (sender, e) => ConnectionsHandlerInstrumentFailure(e);
 
             if (Application.Current is App app)
             {
@@ -528,6 +530,24 @@ namespace Seldanor.View.GUI.ViewModels
             {
                 RsVLogger.Log(exception.Message, exception);
             }
+        }
+
+        /// <summary>
+        /// A connection that fails or is lost goes to the error list, under the session of that
+        /// instrument (else the selected one); a lost connection offers Reconnect there.
+        /// </summary>
+        private void ConnectionsHandlerInstrumentFailure(InstrumentFailureArgs e)
+        {
+            // Queued, so the instrument drop-downs handle the event before the error list blocks;
+            // a connection failure also comes from the connecting thread.
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                var session = VmSessions.FirstOrDefault(it => it.SessionController.InstrumentNameForReconnect == e.InstrumentName) ?? SelectedSession;
+                // A background exception is shown as a lost connection, and the ConnectionLost
+                // that follows it is not listed again under the same instrument.
+                var lost = e.Failure == Failure.ConnectionLost || e.Failure == Failure.BackgroundException;
+                DialogManager.ShowRsViewError(e.InstrumentName ?? e.ConnectionAddress ?? string.Empty, FailureStrings.GetString(e.Failure), session, lost);
+            }));
         }
 
         private void ConnectionsHandlerConnectedInstrumentsChanged(IInstrumentController instrumentController)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Windows.Input;
@@ -8,6 +9,7 @@ using Seldanor.View.Domain.InstrumentCommunication;
 using Seldanor.View.Domain.Session;
 using Seldanor.View.GUI.Utilities;
 using Seldanor.View.GUI.Views.MeasurementView;
+using Seldanor.View.Language;
 
 namespace Seldanor.View.GUI.ViewModels
 {
@@ -19,6 +21,7 @@ namespace Seldanor.View.GUI.ViewModels
     {
         private readonly Dispatcher dispatcher;
         private IInstrumentController instrumentController;
+        private IDictionary<string, LiveValue> liveValues = new Dictionary<string, LiveValue>();
 
         /// <summary>
         /// Raised by SelectAll; the session view selects every row of its measurement list.
@@ -37,7 +40,10 @@ namespace Seldanor.View.GUI.ViewModels
             get => instrumentController;
             private set
             {
+                FollowInstrumentController(false);
                 instrumentController = value;
+                FollowInstrumentController(true);
+                LiveValues = new Dictionary<string, LiveValue>();
                 VmMeasurementView.InstrumentController = value;
                 VmInstruments.InstrumentController = value;
                 OnPropertyChanged("InstrumentController");
@@ -53,6 +59,20 @@ namespace Seldanor.View.GUI.ViewModels
         public ExcelViewModel VmExcel { get; }
 
         public ICommand CloseCommand { get; }
+
+        /// <summary>
+        /// The latest live value of each sensor of the instrument, by sensor key; replaced as a
+        /// whole on each reading, so the probes' entries update.
+        /// </summary>
+        public IDictionary<string, LiveValue> LiveValues
+        {
+            get => liveValues;
+            private set
+            {
+                liveValues = value;
+                OnPropertyChanged("LiveValues");
+            }
+        }
 
         /// <summary>
         /// The file name, or "Session n" for a session not saved yet; a star marks unsaved changes.
@@ -84,6 +104,7 @@ namespace Seldanor.View.GUI.ViewModels
             SessionController.PropertyChanged += SessionControllerOnPropertyChanged;
             SessionController.SessionDirtyChanged += SessionControllerOnSessionDirtyChanged;
             SessionController.MeasurementReceivedFromInstrument += SessionControllerOnMeasurementReceivedFromInstrument;
+            FollowInstrumentController(true);
         }
 
         public void ConnectInstrument(string name, ConnectionType connectionType)
@@ -116,6 +137,57 @@ namespace Seldanor.View.GUI.ViewModels
             }
         }
 
+        private void FollowInstrumentController(bool follow)
+        {
+            if (instrumentController == null)
+            {
+                return;
+            }
+
+            if (follow)
+            {
+                instrumentController.LocalErrorOccurred += InstrumentControllerOnLocalErrorOccurred;
+                instrumentController.LiveValueReceived += InstrumentControllerOnLiveValueReceived;
+            }
+            else
+            {
+                instrumentController.LocalErrorOccurred -= InstrumentControllerOnLocalErrorOccurred;
+                instrumentController.LiveValueReceived -= InstrumentControllerOnLiveValueReceived;
+            }
+        }
+
+        /// <summary>
+        /// An error of the instrument itself (a failed store, a failed set-up) is shown in a
+        /// message box; an R1 meter reports it from its own thread.
+        /// </summary>
+        private void InstrumentControllerOnLocalErrorOccurred(string message)
+        {
+            if (!dispatcher.CheckAccess())
+            {
+                dispatcher.BeginInvoke(new Action(() => InstrumentControllerOnLocalErrorOccurred(message)));
+                return;
+            }
+
+            DialogManager.ShowCustomMessageBox(message, Strings.Error_Title);
+        }
+
+        /// <summary>
+        /// Keeps the latest live value of its sensor; null (an import mutes the instrument)
+        /// clears them all. Live values come from the instrument's thread.
+        /// </summary>
+        private void InstrumentControllerOnLiveValueReceived(LiveValue liveValue)
+        {
+            if (!dispatcher.CheckAccess())
+            {
+                dispatcher.BeginInvoke(new Action(() => InstrumentControllerOnLiveValueReceived(liveValue)));
+                return;
+            }
+
+            LiveValues = liveValue == null
+                             ? new Dictionary<string, LiveValue>()
+                             : new Dictionary<string, LiveValue>(LiveValues) { [liveValue.SensorKey] = liveValue };
+        }
+
         private void SessionControllerOnSessionDirtyChanged()
         {
             OnPropertyChanged("Title");
@@ -144,6 +216,7 @@ namespace Seldanor.View.GUI.ViewModels
             SessionController.PropertyChanged -= SessionControllerOnPropertyChanged;
             SessionController.SessionDirtyChanged -= SessionControllerOnSessionDirtyChanged;
             SessionController.MeasurementReceivedFromInstrument -= SessionControllerOnMeasurementReceivedFromInstrument;
+            FollowInstrumentController(false);
             VmInstruments.Dispose();
             VmExcel.Dispose();
         }
