@@ -20,11 +20,7 @@ namespace PelnorenLib.Tests
 
             public void Serialize(EndianBinaryWriter writer) => writer.Write(Value);
 
-            public void Deserialize(EndianBinaryReader reader)
-            {
-                reader.ReadByte();
-                Value = reader.ReadUInt32();
-            }
+            public void Deserialize(EndianBinaryReader reader) => Value = reader.ReadUInt32();
         }
 
         /// <summary>
@@ -64,8 +60,11 @@ namespace PelnorenLib.Tests
             public void Disconnect() { }
         }
 
-        private static byte[] Frame(ushort key, byte sequence, params byte[] payload) =>
-            FrameParser.BuildFrame(key, FrameParser.MessageFrame, sequence, payload);
+        /// <summary>
+        /// A unit frame; byte 5 is the acked sequence in an ack, the status in a reply.
+        /// </summary>
+        private static byte[] Frame(ushort key, byte sequenceOrStatus, params byte[] payload) =>
+            FrameParser.BuildFrame(key, FrameParser.MessageFrame, sequenceOrStatus, payload);
 
         private static (FakeLink, MessageSocket, CommandQueue, PelnorenCommands) Open(Func<byte[], byte[]> reply)
         {
@@ -78,7 +77,7 @@ namespace PelnorenLib.Tests
         [Fact]
         public void SyncedCommandGetsItsReplyThroughSocketAndQueue()
         {
-            var (link, socket, queue, commands) = Open(f => Frame(0x0123, 0, 0, 0x78, 0x56, 0x34, 0x12));
+            var (link, socket, queue, commands) = Open(f => Frame(0x0123, 0, 0x78, 0x56, 0x34, 0x12));
             Message raised = null;
             var done = new ManualResetEventSlim();
             queue.MessageReceived += (s, e) => { raised = e.Message; done.Set(); };
@@ -96,7 +95,7 @@ namespace PelnorenLib.Tests
         [Fact]
         public void ErrorReplyThrowsAndMissingReplyTimesOut()
         {
-            var (link, socket, queue, commands) = Open(f => f[0] == 0x10 ? Frame(0x10, 0, 4) : null);
+            var (link, socket, queue, commands) = Open(f => f[0] == 0x10 ? Frame(0x10, 4) : null);
 
             var error = Assert.Throws<PelnorenResponseErrorException>(() => commands.SendSyncedCommand(0x10, null, 1000));
             Assert.Equal(4, error.PelnorenResponseMessage.ErrorCode);

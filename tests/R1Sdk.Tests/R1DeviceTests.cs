@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading;
 using HidLib;
 using PelnorenLib.General;
+using PelnorenLib.Hid;
 using PelnorenLib.Utils;
 using R1Sdk.Communication.Files;
 using R1Sdk.Device;
@@ -64,6 +65,18 @@ namespace R1Sdk.Tests
 
             Assert.False(device.IsProtocolVersionOk);
             Assert.Null(device.UserSettings);
+        }
+
+        [Fact]
+        public void MountedLidAndCalibrationAreReadAndAnErrorCodeStillThrows()
+        {
+            var device = Open();
+
+            Assert.Equal(LidType.AirKerma, device.GetStatus().LidType);
+            Assert.True(device.GetProductionInfo().CfIsAvailable);
+            meter.ProductionInfoError = 20;
+            var e = Assert.Throws<PelnorenResponseErrorException>(() => device.GetProductionInfo());
+            Assert.Equal(20, e.PelnorenResponseMessage.ErrorCode);
         }
 
         [Fact]
@@ -239,6 +252,7 @@ namespace R1Sdk.Tests
             public List<string> Log { get; } = new List<string>();
             public uint? EndCrc { get; set; }
             public bool FailFirmwareInfo { get; set; }
+            public byte ProductionInfoError { get; set; }
 
             public FakeMeter()
             {
@@ -267,10 +281,13 @@ namespace R1Sdk.Tests
             {
             }
 
-            public void Send(ushort key, byte[] payload)
+            /// <summary>
+            /// The status goes in header byte 5; a reply's data starts at the first payload byte.
+            /// </summary>
+            public void Send(ushort key, byte[] payload, byte status = 0)
             {
                 var report = new byte[65];
-                FrameParser.BuildFrame(key, FrameParser.MessageFrame, 0, payload).CopyTo(report, 1);
+                FrameParser.BuildFrame(key, FrameParser.MessageFrame, status, payload).CopyTo(report, 1);
                 toHost.Add(report);
             }
 
@@ -281,12 +298,12 @@ namespace R1Sdk.Tests
                 switch (message.Key)
                 {
                     case 0x22: // GetFirmwareInfo
-                        Send(0x22, FailFirmwareInfo ? new byte[] { 1 } : Payload(w =>
+                        Send(0x22, Payload(w =>
                         {
                             w.Write((byte)0);
                             foreach (ushort v in new ushort[] { 13, 0, 1, 2, 3 }) w.Write(v);
                             w.Write(Text("R1 firmware", 32));
-                        }));
+                        }), (byte)(FailFirmwareInfo ? 1 : 0));
                         break;
                     case 0x23: // GetIdentity
                         Send(0x23, Payload(w => { w.Write((byte)0); w.Write(4521u); w.Write(Text("R1 test", 32)); }));
@@ -298,11 +315,17 @@ namespace R1Sdk.Tests
                         break;
                     case 0x11: // SetSetting
                         Log.Add($"Set {r.ReadUInt16()}/{r.ReadUInt16()}={r.ReadSingle().ToString(System.Globalization.CultureInfo.InvariantCulture)}");
-                        Send(0x11, new byte[] { 0 });
+                        Send(0x11, new byte[0]);
                         break;
                     case 0x1C: // StoreSettings
                         Log.Add($"Store {r.ReadUInt16()}");
-                        Send(0x1C, new byte[] { 0 });
+                        Send(0x1C, new byte[0]);
+                        break;
+                    case 0x1D: // GetStatus: lid 2 mounted
+                        Send(0x1D, new byte[] { 2 });
+                        break;
+                    case 0x2F: // GetProductionInfo: CF available (top bit), then 20 bytes of CRC, time, revisions
+                        Send(0x2F, new byte[] { 0x80 }.Concat(new byte[20]).ToArray(), ProductionInfoError);
                         break;
                     case 0x0C: // ReadFile
                         var fileId = r.ReadUInt16();
@@ -310,7 +333,7 @@ namespace R1Sdk.Tests
                         SendFile(Files.TryGetValue(Paths[fileId] + (arg1 != 0 ? "#" + arg1 : ""), out var data) ? data : null);
                         break;
                     default:
-                        Send(message.Key, new byte[] { 0 });
+                        Send(message.Key, new byte[0]);
                         break;
                 }
                 return true;
@@ -320,7 +343,7 @@ namespace R1Sdk.Tests
             {
                 if (data == null)
                 {
-                    Send(0x0C, new byte[] { 5 }); // FileDoesNotExist
+                    Send(0x0C, new byte[0], 5); // FileDoesNotExist
                     return;
                 }
 

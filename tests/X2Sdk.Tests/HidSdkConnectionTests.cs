@@ -77,11 +77,11 @@ namespace X2Sdk.Tests
                 switch (key)
                 {
                     case 0x209: // HostReady -> DeviceReady
-                        Send(0x20A, new byte[] { 0 });
+                        Send(0x20A, new byte[0]);
                         break;
                     case 0x202: // ReadFile: ack, then the file as events
                         var data = Files[Encoding.UTF8.GetString(payload)];
-                        Send(key, new byte[] { 0 });
+                        Send(key, new byte[0]);
                         Send(0x203, BitConverter.GetBytes((uint)data.Length));
                         for (var i = 0; i < data.Length; i += 58)
                         {
@@ -91,7 +91,7 @@ namespace X2Sdk.Tests
                         Send(0x205, BitConverter.GetBytes(Crc32Calculator.CalculateCrc32(data) + CrcOffset));
                         break;
                     default:
-                        Send(key, new byte[] { 0 });
+                        Send(key, new byte[0]);
                         break;
                 }
 
@@ -104,7 +104,7 @@ namespace X2Sdk.Tests
 
             private void Send(ushort key, byte[] payload)
             {
-                // Report ID, key, length, type, sequence, payload.
+                // Report ID, key, length, type, status 0, payload.
                 var report = new byte[] { 0, (byte)key, (byte)(key >> 8), (byte)payload.Length, 0, 0, 0 }.Concat(payload).ToArray();
                 toHost.Add(report);
             }

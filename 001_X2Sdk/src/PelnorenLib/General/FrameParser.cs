@@ -21,7 +21,7 @@ namespace PelnorenLib.General
             var length = GetPayloadLength(frameData);
             var payload = new byte[length];
             Array.Copy(frameData, HeaderLength, payload, 0, length);
-            return new Message((ushort)(frameData[0] | frameData[1] << 8), payload);
+            return new Message((ushort)(frameData[0] | frameData[1] << 8), payload, GetSequence(frameData));
         }
 
         internal static byte GetFrameType(byte[] frameData)

@@ -3,7 +3,8 @@ using System;
 namespace PelnorenLib.General
 {
     /// <summary>
-    /// One message: its 16-bit key and its payload (no frame header, no padding).
+    /// One message: its 16-bit key, its payload (no frame header, no padding) and, from the unit,
+    /// the status byte of its frame header (see MessageSocket).
     /// </summary>
     internal class Message
     {
@@ -11,10 +12,13 @@ namespace PelnorenLib.General
 
         public byte[] Data { get; private set; }
 
-        public Message(ushort key, byte[] data)
+        public byte Status { get; private set; }
+
+        public Message(ushort key, byte[] data, byte status = 0)
         {
             Key = key;
             Data = data ?? new byte[0];
+            Status = status;
         }
 
         public override string ToString()

@@ -16,14 +16,15 @@ namespace PelnorenLib.General
     /// <item>byte 4: frame type, 0 = message, 1 = text (SendText, ASCII; the key is 0).</item>
     /// <item>byte 5: sequence number. The host numbers its frames 0..255 and round again; an ack
     /// message from the unit (key = the ack key given to the constructor) carries in this byte the
-    /// number of the last host frame it has taken in.</item>
-    /// <item>byte 6 on: the n payload bytes, then zero padding up to the link's frame size.</item>
+    /// number of the last host frame it has taken in. In any other message from the unit this byte
+    /// is the status (Message.Status): in a reply, 0 = no error, else the error code.</item>
+    /// <item>byte 6 on: the n payload bytes, then zero padding up to the link's frame size. A
+    /// reply's payload is its data alone, from the first byte.</item>
     /// </list>
     /// <para>ILinkDevice.Write takes the frame without the report ID (Hid puts report ID 0 before
     /// it, Bth pads it to 1024 bytes); ILinkDevice.Read returns the report with the report ID in
     /// byte 0, which is dropped here. A payload therefore holds at most OutputPacketSize - 7 bytes:
-    /// 58 on 65-byte HID reports, 1017 on 1024-byte Bluetooth frames. Replies start with a status
-    /// byte (0 = no error).</para>
+    /// 58 on 65-byte HID reports, 1017 on 1024-byte Bluetooth frames.</para>
     /// <para>Flow control: the unit sends an ack after every so many frames it has taken in (the
     /// interval the SDKs set with SetAck / SetAckInterval). Once the first ack has come, a send
     /// waits while AckWindow frames are unacknowledged, and gives up with a TimeoutException after

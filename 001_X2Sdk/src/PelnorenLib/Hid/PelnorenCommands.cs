@@ -60,7 +60,7 @@ namespace PelnorenLib.Hid
         }
 
         /// <summary>
-        /// Reads the whole reply payload, status byte included, into a new T.
+        /// Reads the whole reply payload into a new T.
         /// </summary>
         public T GetParameters<T>(ushort key, ICommandParameters parameters = null, int timeout = DefaultTimeout)
             where T : ICommandParameters, new()

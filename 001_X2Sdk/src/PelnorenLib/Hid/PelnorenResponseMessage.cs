@@ -3,8 +3,8 @@ using PelnorenLib.General;
 namespace PelnorenLib.Hid
 {
     /// <summary>
-    /// A reply; its first payload byte is the status, 0 when the command succeeded. An empty reply
-    /// counts as success.
+    /// A reply; the status byte of its frame header is the error code, 0 when the command
+    /// succeeded.
     /// </summary>
     internal class PelnorenResponseMessage : PelnorenEventMessage
     {
@@ -12,7 +12,7 @@ namespace PelnorenLib.Hid
 
         public PelnorenResponseMessage(Message message) : base(message)
         {
-            ErrorCode = message.Data.Length > 0 ? message.Data[0] : (byte)0;
+            ErrorCode = message.Status;
         }
     }
 }
