@@ -162,7 +162,12 @@ namespace Seldanor.View.GUI.ViewModels
                     // Resetting this makes the next list update show the loading progress window
                     // again, since the new instrument's calendar has to be rebuilt from scratch.
                     isCalenderLoaded = false;
+                    // An instrument is prepared for import while selected and reset when left,
+                    // unless it has disconnected (no session controller): its controller is gone.
+                    if (mySelectedInstrumentController?.SessionController != null)
+                        mySelectedInstrumentController.ResetAfterImport();
                     mySelectedInstrumentController = value;
+                    value?.PrepareForImport();
                     myDomain.SessionsHandler.SetActiveSessionByInstrumentController(value);
                     myAvailableMeasurementSeries = SelectedInstrumentController?.GetSessionList();
 
@@ -539,6 +544,7 @@ namespace Seldanor.View.GUI.ViewModels
             {
                 SelectedInstrumentController.TaskCompleted += SelectedInstrumentControllerTaskCompleted;
                 SelectedInstrumentController.ErrorOccurred += SelectedInstrumentControllerOnErrorOccurred;
+                SelectedInstrumentController.ProgressChanged += ProgressManager.SetProgress;
 
                 SelectedInstrumentController.RetrieveMeasurements(GetUnimportedMeasurements());
             }
@@ -557,7 +563,9 @@ namespace Seldanor.View.GUI.ViewModels
         /// </summary>
         private void CancelMeasurementsExecute(object obj)
         {
-            SelectedInstrumentController?.CancelImport();
+            // A cancel request stays with the controller until an import reads it.
+            if (myImporting)
+                SelectedInstrumentController?.CancelImport();
             HandleAfterClose();
             SelectedInstrumentControllerTaskCompleted();
         }
@@ -568,6 +576,7 @@ namespace Seldanor.View.GUI.ViewModels
             {
                 SelectedInstrumentController.TaskCompleted -= SelectedInstrumentControllerTaskCompleted;
                 SelectedInstrumentController.ErrorOccurred -= SelectedInstrumentControllerOnErrorOccurred;
+                SelectedInstrumentController.ProgressChanged -= ProgressManager.SetProgress;
             }
 
             myImporting = false;
@@ -580,6 +589,7 @@ namespace Seldanor.View.GUI.ViewModels
             {
                 SelectedInstrumentController.TaskCompleted -= SelectedInstrumentControllerTaskCompleted;
                 SelectedInstrumentController.ErrorOccurred -= SelectedInstrumentControllerOnErrorOccurred;
+                SelectedInstrumentController.ProgressChanged -= ProgressManager.SetProgress;
             }
 
             SelectedSessions.Clear();
@@ -659,12 +669,11 @@ namespace Seldanor.View.GUI.ViewModels
 
             SelectInstrumentControllerEnabled = selectInstrumentControllerEnabled;
 
-            // Goes through the setter so the session is activated and the day list is loaded.
+            // Goes through the setter so the session is activated, the instrument is prepared for
+            // import and the day list is loaded.
             // Because the field is still null, the setter does not take the dialog-closing path
             // even when selection is disabled.
             SelectedInstrumentController = startUpInstrumentController;
-
-            SelectedInstrumentController?.PrepareForImport();
         }
 
         private void SetInstrumentList()
