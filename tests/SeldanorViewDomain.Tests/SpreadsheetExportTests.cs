@@ -1,9 +1,15 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Configuration;
 using System.Linq;
+using System.Threading;
 using Microsoft.Office.Interop.Excel;
+using Moq;
 using OfficeApplication.MSExcel;
+using Seldanor.View.Domain;
 using Seldanor.View.Domain.ExcelConnection;
+using Seldanor.View.Domain.InstrumentCommunication;
 using Seldanor.View.Domain.Session;
 using Seldanor.View.Language;
 using X2Sdk.Translators;
@@ -21,9 +27,9 @@ namespace SeldanorViewDomain.Tests
         private const string CtMetadata = "<Metadata key='' name='' text=''><Metadata key='BaseUnit' name='X2' text=''><Metadata key='SerialNumber' name='SN' text='BU1'/></Metadata>"
                                           + "<Metadata key='Ct' name='X2 CT' text=''><Metadata key='SerialNumber' name='SN' text='CT9'/><Metadata key='Temperature' name='Temperature' text='21,5 °C'/></Metadata></Metadata>";
 
-        internal static X2Measurement X2(string probeKey, string probeName, string items, string extra = "")
+        internal static X2Measurement X2(string probeKey, string probeName, string items, string extra = "", string type = "Completed")
         {
-            var xml = $"<Measurement id='m1' dateTime='2024-03-07T10:20:30' type='Completed' probeKey='{probeKey}' probeName='{probeName}'>"
+            var xml = $"<Measurement id='m1' dateTime='2024-03-07T10:20:30' type='{type}' probeKey='{probeKey}' probeName='{probeName}'>"
                       + $"<Items>{items}</Items><Settings><Setting name='kV'>80</Setting></Settings>{extra}"
                       + "<BaseUnitContext><SessionId>s1</SessionId><SessionIndex>7</SessionIndex><SessionStartDate>2024-03-07T10:00:00</SessionStartDate></BaseUnitContext></Measurement>";
             return MeasurementParserSdk.ParseMeasurementFromBaseUnit(new MeasurementTranslator().Read(xml));
@@ -98,6 +104,40 @@ namespace SeldanorViewDomain.Tests
             Assert.Equal(new object[] { "Dose rate [Gy/s]", 0.5, 1.5, 2.5 }, Row(data, "C2:C5"));
             Assert.Single(book.Worksheets.Cast<Worksheet>(), x => x.Name == "7. CT " + Strings.Chart);
             Assert.Equal("Dose rate [Gy/s]", ((SeriesCollection)added.OfType<Chart>().Single().SeriesCollection(System.Reflection.Missing.Value)).Cast<Series>().Single().Name);
+        }
+
+        /// <summary>
+        /// Live measurements reach the spreadsheet controller as SessionController adds them; undo
+        /// and redo run on its worker.
+        /// </summary>
+        [Fact]
+        public void AutoSendExportsCompletedMeasurementsAddedToTheSessionAndUndoRedoTheLastRow()
+        {
+            var instrument = new Mock<IInstrumentController>();
+            instrument.SetupGet(i => i.InstrumentStatus).Returns(new InstrumentStatus { InstrumentState = InstrumentStates.Connected });
+            var domain = new Mock<IDomain>();
+            domain.SetupGet(d => d.AppSettings).Returns(new Mock<SettingsBase>().Object);
+            var session = new SessionController(Guid.NewGuid(), 1, domain.Object, instrument.Object, null, 2);
+            session.AddPanelLayout(new PanelLayout { DetectorKey = "Ct", Keys = new List<string> { "DoseLengthProduct" } });
+            var spreadsheet = session.SpreadsheetController;
+            spreadsheet.Refresh();
+            spreadsheet.AutoSend = true;
+
+            session.AddMeasurement(X2("Ct", "X2 CT", Ct, CtMetadata, "Progressed"), true);
+            session.AddMeasurement(X2("Ct", "X2 CT", Ct, CtMetadata), true);
+
+            var sheet = spreadsheet.SelectedWorksheet.Wrapper.Worksheet;
+            Assert.Equal(new object[] { 7.0, "CT", "03/07/2024", "10:20:30", 2500.0, "mGycm" }, Row(sheet, "A1:F1"));
+            Assert.Null(sheet.Range["A2"].Value2);
+            Assert.True(spreadsheet.CanUndo);
+            spreadsheet.DeleteLastExportedRow();
+            Assert.True(SpinWait.SpinUntil(() => !spreadsheet.Busy, 30000));
+            Assert.All(Row(sheet, "A1:H1"), Assert.Null);
+            Assert.True(spreadsheet.CanRedo);
+            spreadsheet.ExportLastDeletedRow();
+            Assert.True(SpinWait.SpinUntil(() => !spreadsheet.Busy, 30000));
+            Assert.Equal(7.0, sheet.Range["A1"].Value2);
+            Assert.Null(sheet.Range["A2"].Value2);
         }
     }
 }

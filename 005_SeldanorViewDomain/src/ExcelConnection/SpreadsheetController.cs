@@ -13,7 +13,7 @@ using Seldanor.View.Utils;
 
 namespace Seldanor.View.Domain.ExcelConnection
 {
-    public sealed partial class SpreadsheetController : ThreadHandler, ISpreadsheetController
+    public sealed partial class SpreadsheetController : ThreadHandler, ISpreadsheetController, INotifyPropertyChanged
     {
         private SpreadsheetModel mySpreadsheetModel;
         private readonly SpreadsheetWrapper mySpreadsheetWrapper;

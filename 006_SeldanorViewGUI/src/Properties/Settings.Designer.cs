@@ -82,10 +82,10 @@ namespace Seldanor.View.GUI.Properties {
             }
         }
         
-        /// <summary>UnitsExcelExport as int; 0 is NoSelected.</summary>
+        /// <summary>UnitsExcelExport as int; 2 is UnitsInColumns (0, NoSelected, is no choice).</summary>
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        [global::System.Configuration.DefaultSettingValueAttribute("2")]
         public int UnitsExcelExport {
             get {
                 return ((int)(this["UnitsExcelExport"]));

@@ -50,6 +50,8 @@ namespace Seldanor.View.GUI.ViewModels
 
             try
             {
+                // Picks up an Excel that was closed and started again since the last export.
+                SpreadsheetController.Refresh(true);
                 if (!SpreadsheetController.SetExportData(completedMeasurements))
                 {
                     return;
@@ -81,6 +83,16 @@ namespace Seldanor.View.GUI.ViewModels
                 RsVLogger.Log(exception.Message, exception);
                 ShowMessage(exception.Message);
             }
+        }
+
+        /// <summary>
+        /// Exports the waveform data and charts of the measurement to sheets of their own; failures
+        /// come back through ErrorOccurred.
+        /// </summary>
+        public void ExportWaveformChart(IMeasurement measurement)
+        {
+            SpreadsheetController.Refresh(true);
+            SpreadsheetController.ExportX2GraphToSpreadsheet(measurement);
         }
 
         private void SpreadsheetControllerOnErrorOccurred(Exception exception, string message)

@@ -86,6 +86,9 @@ namespace Seldanor.View.GUI.ViewModels
             SaveAsCommand = new RelayCommand(param => SaveSession(SelectedSession, true), param => SelectedSession != null);
             ExportCsvCommand = new RelayCommand(param => ExportCsv(), param => SelectedSession != null);
             ExportToExcelCommand = new RelayCommand(param => SelectedSession.VmExcel.ExportMeasurements(SelectedSession.SessionController.SelectedMeasurements), param => SelectedSession?.VmMeasurementView.CanExport == true);
+            ExportWaveformChartCommand = new RelayCommand(param => SelectedSession.VmExcel.ExportWaveformChart(SelectedSession.SessionController.SelectedMeasurement), param => SelectedSession?.SessionController.SelectedMeasurement?.Waveforms?.Count > 0 && !SelectedSession.VmExcel.SpreadsheetController.Busy);
+            UndoExcelExportCommand = new RelayCommand(param => SelectedSession.VmExcel.SpreadsheetController.DeleteLastExportedRow(), param => SelectedSession?.VmExcel.SpreadsheetController.CanUndo == true);
+            RedoExcelExportCommand = new RelayCommand(param => SelectedSession.VmExcel.SpreadsheetController.ExportLastDeletedRow(), param => SelectedSession?.VmExcel.SpreadsheetController.CanRedo == true);
             CustomExportFormatCommand = new RelayCommand(param => ShowCustomExportFormat(), param => SelectedSession != null);
             SettingsCommand = new RelayCommand(param => DialogManager.ShowSettingsWindow());
             ErrorReportCommand = new RelayCommand(param => ShowErrorReport());
@@ -174,6 +177,9 @@ namespace Seldanor.View.GUI.ViewModels
         public ICommand SaveAsCommand { get; }
         public ICommand ExportCsvCommand { get; }
         public ICommand ExportToExcelCommand { get; }
+        public ICommand ExportWaveformChartCommand { get; }
+        public ICommand UndoExcelExportCommand { get; }
+        public ICommand RedoExcelExportCommand { get; }
         public ICommand CustomExportFormatCommand { get; }
         public ICommand SettingsCommand { get; }
         public ICommand ErrorReportCommand { get; }

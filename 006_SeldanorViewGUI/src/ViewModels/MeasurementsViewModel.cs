@@ -231,9 +231,9 @@ namespace Seldanor.View.GUI.ViewModels
 
         private void UpdateCanExportProperty()
         {
-            // Export needs a selection containing at least one completed measurement and a
-            // connected spreadsheet.
-            CanExport = SessionController.SelectedMeasurements.Count > 0 && OnlyCompletedMeasurements.GetOnlyCompletedMeasurements(SessionController.SelectedMeasurements).Any() && SpreadsheetController.Connected;
+            // Export needs a selection containing at least one completed measurement; the export
+            // connects to Excel itself (ExcelViewModel.ExportMeasurements).
+            CanExport = SessionController.SelectedMeasurements.Count > 0 && OnlyCompletedMeasurements.GetOnlyCompletedMeasurements(SessionController.SelectedMeasurements).Any();
         }
     }
 }
