@@ -32,6 +32,8 @@ namespace HidLib.Bth
 
         public event Action DeviceDisconnected;
 
+        private bool disconnected;
+
         private readonly object rxLock = new object();
         private readonly object txLock = new object();
 
@@ -60,8 +62,10 @@ namespace HidLib.Bth
         {
             log.Debug("Disconnecting Bluetooth link. Called from {0}.", new StackFrame(1).GetMethod().Name);
 
-            if (Connected == false)
+            if (disconnected)
                 return;
+
+            disconnected = true;
 
             try
             {
