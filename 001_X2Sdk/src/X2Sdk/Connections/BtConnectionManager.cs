@@ -152,7 +152,7 @@ namespace X2Sdk.Connections
                 win32Exception = exception.InnerException as Win32Exception;
             }
 
-            return win32Exception?.ErrorCode ?? -1;
+            return win32Exception?.NativeErrorCode ?? -1;
         }
 
         /// <summary>
