@@ -165,7 +165,7 @@ namespace X2Sdk.Devices
             // otherwise.
             if (actionKey == keyStartStop)
             {
-                if ((myBaseUnit?.Sensors?.FirstOrDefault(sensor => sensor.Key == sensorKey) as SurveySensor)?.SurveyMode.State == SurveyState.Measuring)
+                if ((myBaseUnit?.Sensors?.FirstOrDefault(sensor => sensor.Key == sensorKey) as SurveySensor)?.SurveyMode?.State == SurveyState.Measuring)
                 {
                     myBaseUnit.StopRecordSurvey();
                     return;
