@@ -454,7 +454,10 @@ namespace X2Sdk.Devices
                 // A sensor joining or leaving may change which actions the unit offers, so support
                 // is probed again.
                 this.BuSupportsActions = null;
-                SensorDisconnected?.Invoke(sensor);
+                if (sensor != null)
+                {
+                    SensorDisconnected?.Invoke(sensor);
+                }
             }
             else
             {
