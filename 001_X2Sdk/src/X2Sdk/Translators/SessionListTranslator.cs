@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Xml;
 using X2Sdk.Models;
 
@@ -30,10 +31,9 @@ namespace X2Sdk.Translators
             foreach (XmlNode session in doc.SelectNodes("/Sessions/Session"))
             {
                 var id = session.Attributes["id"].Value;
-                // Unlike the other date fields in this kit, this one parses with the current
-                // culture, so the same reply can read differently on machines with different
-                // regional settings.
-                var date = DateTime.Parse(session.Attributes["date"].Value);
+                // Like the other date fields in this kit, this one parses with the invariant
+                // culture, so the same reply reads the same regardless of regional settings.
+                var date = DateTime.Parse(session.Attributes["date"].Value, CultureInfo.InvariantCulture);
                 sessions.Add(new KeyValuePair<string, DateTime>(id, date));
             }
 
