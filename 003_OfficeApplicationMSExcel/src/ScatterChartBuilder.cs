@@ -98,8 +98,8 @@ namespace OfficeApplication.MSExcel
 
             foreach (Excel._Chart ch in charts)
             {
-                // The charts move to the sheet named by chartTitle, not to sheetName.
-                var chart = ch.Location(Excel.XlChartLocation.xlLocationAutomatic, chartTitle);
+                // The charts move to the new sheet named by sheetName.
+                var chart = ch.Location(Excel.XlChartLocation.xlLocationAutomatic, sheetName);
                 chart.ChartArea.Left = left;
                 chart.ChartArea.Top = top;
                 // Each chart is placed one row height below the bottom of the previous chart.
