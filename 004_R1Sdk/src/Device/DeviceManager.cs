@@ -17,6 +17,7 @@ namespace R1Sdk.Device
         private const ushort R1Pid = 0x452;
         private readonly Collection<IDevice> devices = new Collection<IDevice>();
         private readonly Dictionary<UsbConnection, IDevice> usbDevices = new Dictionary<UsbConnection, IDevice>();
+        private readonly object usbDevicesLock = new object();
 
         private DeviceManager()
         {
@@ -40,13 +41,16 @@ namespace R1Sdk.Device
 
         private void InstanceConnectionUnavailable(UsbConnection connection)
         {
-            if (!usbDevices.TryGetValue(connection, out var device))
+            lock (usbDevicesLock)
             {
-                return;
-            }
+                if (!usbDevices.TryGetValue(connection, out var device))
+                {
+                    return;
+                }
 
-            usbDevices.Remove(connection);
-            RemoveDevice(device);
+                usbDevices.Remove(connection);
+                RemoveDevice(device);
+            }
         }
 
         private void InstanceConnectionAvailable(UsbConnection connection)
@@ -56,21 +60,24 @@ namespace R1Sdk.Device
             // event.
             Task.Run(() =>
             {
-                if (usbDevices.TryGetValue(connection, out _))
+                lock (usbDevicesLock)
                 {
-                    return;
+                    if (usbDevices.TryGetValue(connection, out _))
+                    {
+                        return;
+                    }
+
+                    connection.Open();
+                    if (!connection.IsOpen)
+                    {
+                        return;
+                    }
+
+                    var device = new R1Device(connection);
+
+                    usbDevices.Add(connection, device);
+                    AddDevice(device);
                 }
-
-                connection.Open();
-                if (!connection.IsOpen)
-                {
-                    return;
-                }
-
-                var device = new R1Device(connection);
-
-                usbDevices.Add(connection, device);
-                AddDevice(device);
             });
         }
 
