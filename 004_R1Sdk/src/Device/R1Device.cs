@@ -361,9 +361,9 @@ namespace R1Sdk.Device
         private void CommandsBarReportReceived(object sender, BarReport e)
         {
             var eventHandler = BarReportReceived;
-            // BeginInvoke runs subscribers on a thread-pool thread, so the thread delivering
+            // Subscribers run on a thread-pool thread, so the thread delivering
             // reports does not wait on them.
-            eventHandler?.BeginInvoke(this, e, null, null);
+            Task.Run(() => eventHandler?.Invoke(this, e));
         }
 
         private void CommandsCfPreviewReportReceived(object sender, CfPreviewReportParameters e)
@@ -372,7 +372,8 @@ namespace R1Sdk.Device
             // published.
             e.CreateReport(measurementInfo);
             var eventHandler = CfPreviewReportReceived;
-            eventHandler?.BeginInvoke(this, e.CfPreviewReport, null, null);
+            var report = e.CfPreviewReport;
+            Task.Run(() => eventHandler?.Invoke(this, report));
         }
 
         /// <summary>
