@@ -337,7 +337,7 @@ namespace Seldanor.View.Domain.ExcelConnection
 
             mySpreadsheetWrapper.LogConsole(nameof(SpreadsheetController), "Event - Workbook Close", "Workbook", e.WorkbookName);
 
-            if (SelectedWorkbook == null || SelectedWorkbook.Name != null) return;
+            if (SelectedWorkbook == null || SelectedWorkbook.Name != e.WorkbookName) return;
 
             mySpreadsheetModel.RefreshWorkbookListItems();
             ClearExportHistory();
@@ -426,7 +426,7 @@ namespace Seldanor.View.Domain.ExcelConnection
             if (string.IsNullOrEmpty(workbookName))
                 return;
 
-            if (!workbookName.Equals(SelectedWorkbook.Name))
+            if (!workbookName.Equals(SelectedWorkbook?.Name))
                 return;
 
             mySpreadsheetModel.RefreshWorksheetListItems();
