@@ -250,6 +250,10 @@ namespace Seldanor.View.Domain.ExcelConnection
 
             InsertWorksheetListItems(worksheetsToInsert);
             RemoveWorksheetListItems(worksheetsToRemove);
+            if (selectedWorksheetListItem != null && !worksheetListItemsBase.Contains(selectedWorksheetListItem))
+            {
+                SelectFirstWorksheet();
+            }
         }
 
         private IEnumerable<WorksheetListItem> GetWorksheetListItemsToInsert(
@@ -328,6 +332,7 @@ namespace Seldanor.View.Domain.ExcelConnection
             // Clearing first removes the current selection from the list, so Update picks the
             // first workbook again and rebuilds its sheets.
             workbookListItemsBase.Clear();
+            selectedWorkbookListItem = null;
             Update();
         }
 
