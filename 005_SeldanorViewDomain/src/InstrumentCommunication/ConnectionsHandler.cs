@@ -62,6 +62,15 @@ namespace Seldanor.View.Domain.InstrumentCommunication
             ConnectionFailure?.Invoke(sender, e);
         }
 
+        private void RaiseConnectionFailure(InstrumentFailureArgs failureArgs)
+        {
+            var handler = ConnectionFailure;
+            if (handler != null)
+            {
+                dispatcher.BeginInvoke(handler, this, failureArgs);
+            }
+        }
+
         /// <summary>
         /// Try connect to instrument. Name or address must be specified
         /// </summary>
@@ -196,7 +205,10 @@ namespace Seldanor.View.Domain.InstrumentCommunication
                 availableInstruments = value;
                 if (changed || isFirstInstrumentUpdateAfterSearch)
                 {
-                    AvailableInstrumentsChanged?.Invoke(value);
+                    if (AvailableInstrumentsChanged != null)
+                    {
+                        dispatcher.BeginInvoke(AvailableInstrumentsChanged, value);
+                    }
                     isFirstInstrumentUpdateAfterSearch = false;
                 }
             }
@@ -253,13 +265,13 @@ namespace Seldanor.View.Domain.InstrumentCommunication
                 var failure = connectionType == ConnectionType.Bluetooth ? 
                     Failure.BluetoothErrorAlreadyConnected : Failure.ConnectionFailUnknownReason;
                 failureArgs = new InstrumentFailureArgs(connection.Name, failure, ce, connectionType, connection.Address);
-                ConnectionFailure?.Invoke(this, failureArgs);
+                RaiseConnectionFailure(failureArgs);
                 return;
             }
             catch (ConnectionException ce) when (ce.Error == ConnectionError.InvalidIpAddress)
             {
                 failureArgs = new InstrumentFailureArgs(connection.Name, Failure.EthernetNotCompatible, ce, connectionType, connection.Address);
-                ConnectionFailure?.Invoke(this, failureArgs);
+                RaiseConnectionFailure(failureArgs);
                 return;
             }
             catch (ConnectionException ce) when (ce.Error == ConnectionError.EthernetUnreachable)
@@ -269,14 +281,14 @@ namespace Seldanor.View.Domain.InstrumentCommunication
                 if (!lastTimeManualConnect)
                 {
                     failureArgs = new InstrumentFailureArgs(connection.Name, Failure.EthernetUnreachable, ce, connectionType, connection.Address);
-                    ConnectionFailure?.Invoke(this, failureArgs);
+                    RaiseConnectionFailure(failureArgs);
                 }
                 return;
             }
             catch (FailureException fe) when (fe.Failure == Failure.BaseUnitNotCompatibleWithRsView)
             {
                 failureArgs = new InstrumentFailureArgs(connection.Name, Failure.BaseUnitNotCompatibleWithRsView, fe, connectionType, connection.Address);
-                ConnectionFailure?.Invoke(this, failureArgs);
+                RaiseConnectionFailure(failureArgs);
                 return;
             }
             catch(Exception e)
@@ -297,11 +309,24 @@ namespace Seldanor.View.Domain.InstrumentCommunication
 
                     var failure = connectionType == ConnectionType.Bluetooth ? Failure.BluetoothErrorConnectionFailedUnknownReason : Failure.ConnectionFailUnknownReason;
                     failureArgs = new InstrumentFailureArgs(connection.Name, failure, e, connectionType, connection.Address);
-                    ConnectionFailure?.Invoke(this, failureArgs);
+                    RaiseConnectionFailure(failureArgs);
                 }
                 return;
             }
-            var newInstrumentOk = NewX2ConnectionIsOk(x2Controller);
+            // The duplicate check and the add run as one step on the UI thread, so two
+            // connections cannot both pass the check.
+            var newInstrumentOk = dispatcher.Invoke(() =>
+            {
+                if (!NewX2ConnectionIsOk(x2Controller))
+                {
+                    return false;
+                }
+                // Subscribed only after acceptance, so rejected controllers never reach
+                // HandleDisconnectedInstrument.
+                x2Controller.InstrumentStatus.PropertyChanged += X2InstrumentStatusOnPropertyChanged; 
+                HandleConnectedInstrument(x2Controller);
+                return true;
+            });
             if (!newInstrumentOk)
             {
                 log.Info("Connection aborted. The connection is not OK.");
@@ -310,10 +335,6 @@ namespace Seldanor.View.Domain.InstrumentCommunication
                 x2Controller.DisconnectBu();
                 return;
             }
-            // Subscribed only after acceptance, so rejected controllers never reach
-            // HandleDisconnectedInstrument.
-            x2Controller.InstrumentStatus.PropertyChanged += X2InstrumentStatusOnPropertyChanged; 
-            HandleConnectedInstrument(x2Controller);
         }
 
         private void BuConnectionHandlerSearchFinished()
