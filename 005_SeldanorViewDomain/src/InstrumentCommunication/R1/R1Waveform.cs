@@ -167,7 +167,7 @@ namespace Seldanor.View.Domain.InstrumentCommunication.R1
                 }
                 catch (Exception) { }
 
-                if (range == null)
+                if (range == null || range.Count == 0)
                 {
                     fetchingWaveformFailed = true;
                     break;
