@@ -12,16 +12,17 @@ namespace Seldanor.View.Domain.Session
             if (other == null)            
                 return false;
             // A null Metadata is equal only to another null Metadata. When both sides are null the
-            // values count as equal right away, even if label, unit, value, key or error differ.
+            // values are equal only if label, unit, value, key and error also match.
             if(other.Metadata != null && this.Metadata == null)
                 return false;
             if (this.Metadata != null && other.Metadata == null)
                 return false;
             if(this.Metadata == null && other.Metadata == null)
-                return true;
+                return other.Label == Label && other.Unit == Unit &&
+                    other.Value.Equals(Value) && other.Key == Key && other.Error.Key == Error.Key && other.Error.Value == Error.Value;
             if (other.Metadata != null && this.Metadata != null && !other.Metadata.Equals(this.Metadata))
                 return false;
-            // The remaining fields are compared only when both sides carry Metadata that is equal.
+            // Here both sides carry Metadata that is equal, so the remaining fields decide.
             // Digits and IsEmpty are not part of equality.
             if (other.Label == Label && other.Unit == Unit &&
                 other.Value.Equals(Value) && other.Key == Key && other.Error.Key == Error.Key && other.Error.Value == Error.Value)
