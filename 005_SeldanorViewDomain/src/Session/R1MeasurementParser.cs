@@ -145,16 +145,16 @@ namespace Seldanor.View.Domain.Session
                     false
                     ));
 
-                var unscaledValue = item.UnscaledValue.Value;
+                var unscaledValue = item.UnscaledValue?.Value;
                 var unscaledValueDigits = GetDigits(unscaledValue);
                 error = string.IsNullOrEmpty(item.UnscaledValue?.Error) ? null : Strings.MeasurementItem_RangeError_Header;
                 unscaledValues.Add(new MeasurementValue(
                     KeyToMeasurementValueName(item.Key, item.Name),
                     KeyForPanel(item.Key),
-                    item.UnscaledValue.Unit,
+                    item.UnscaledValue?.Unit,
                     unscaledValue,
                     unscaledValueDigits,
-                    new KeyValuePair<string, string>(error, item.UnscaledValue.Error),
+                    new KeyValuePair<string, string>(error, item.UnscaledValue?.Error),
                     new Metadata(),
                     false));
 
