@@ -31,9 +31,9 @@ namespace Seldanor.View.GUI.Converters
             }
 
             var sessionController = values[0] as SessionController;
-            // This runs before the null check on the controller, so a null key value throws even
-            // when the controller is missing.
-            var imageKey = values[1].ToString();
+            // This runs before the null check on the controller, so a null key value yields a null
+            // key here even when the controller is missing.
+            var imageKey = values[1]?.ToString();
 
             if (sessionController == null)
             {
@@ -42,7 +42,7 @@ namespace Seldanor.View.GUI.Converters
                 return null;
             }
 
-            var bitmapImage = sessionController.Session.GetDetectorBitMapImage(imageKey);
+            var bitmapImage = imageKey == null ? null : sessionController.Session.GetDetectorBitMapImage(imageKey);
 
             // Return the bitmapimage if it exists in Session. Otherwise return an empty bitmapimage.
             return bitmapImage ?? emptyBitmapSource;
