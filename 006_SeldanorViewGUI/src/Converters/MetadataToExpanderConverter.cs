@@ -13,11 +13,11 @@ namespace Seldanor.View.GUI.Converters
     public sealed class MetadataToExpanderConverter : IValueConverter
     {
         /// <summary>
-        /// A value that is not a List&lt;Metadata&gt; makes the recursion throw on enumeration.
+        /// A value that is not a sequence of Metadata yields an empty view.
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            var metaData = value as List<Metadata>;
+            var metaData = value as IEnumerable<Metadata> ?? Enumerable.Empty<Metadata>();
             return CreateExpanderSerieFromMetadata(metaData);
         }
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
