@@ -121,7 +121,7 @@ namespace Seldanor.View.GUI.Utilities
             // Without an id, errorMessage is used as is and never passes through string.Format.
             var message = string.IsNullOrWhiteSpace(instrumentId)
                                         ? errorMessage
-                                        : string.Format(instrumentId+ ": " +errorMessage);
+                                        : string.Format(instrumentId+ ": " +(errorMessage ?? string.Empty).Replace("{", "{{").Replace("}", "}}"));
 
             // ShowDialog blocks until the list closes but keeps pumping the dispatcher. Calls
             // queued by BeginInvoke meanwhile take the branch below and append to this open
@@ -129,6 +129,7 @@ namespace Seldanor.View.GUI.Utilities
             if (errorListWindow == null || errorListWindow.IsClosed)
             {
                 devicesInErrorList.Clear();
+                sessionViewModelsInErrorList.Clear();
                 devicesInErrorList.Add(instrumentId);
                 if (sessionViewModel != null && !sessionViewModelsInErrorList.Contains(sessionViewModel))
                     sessionViewModelsInErrorList.Add(sessionViewModel);
