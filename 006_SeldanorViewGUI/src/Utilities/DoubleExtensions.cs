@@ -17,7 +17,7 @@ namespace Seldanor.View.GUI.Utilities
             // digits instead of rounded, so 1.23456 with maxDecimals 2 gives 1.23.
             if (significantDigits < 1)
             {
-                var numberString = number.ToString(CultureInfo.InvariantCulture);
+                var numberString = ((decimal)number).ToString(CultureInfo.InvariantCulture);
                 var indexOfDot = numberString.IndexOf('.');
                 if (maxDecimals < 0 || indexOfDot < 0)
                     return decimal.Parse(numberString, CultureInfo.InvariantCulture);
@@ -33,7 +33,7 @@ namespace Seldanor.View.GUI.Utilities
             var tmp = number;
             // Counts the digits of the integer part. This gives 3 for 123.4 and 0 for any value
             // below 1 in magnitude.
-            while (Math.Abs(tmp) >= 1)
+            while (Math.Abs(tmp) >= 1 && !double.IsInfinity(tmp))
             {
                 digitsBeforeDot++;
                 tmp = tmp / 10.0d;
@@ -62,7 +62,7 @@ namespace Seldanor.View.GUI.Utilities
 
             // Format which will define the precision
             var precisionFormat = new StringBuilder();
-            precisionFormat.Append('0', digitsBeforeDot);
+            precisionFormat.Append('0', Math.Max(1, digitsBeforeDot));
             // maxDecimals caps the decimals even if that leaves fewer significant digits than
             // asked. A negative value means no cap.
             var digitCount = maxDecimals >= 0 ? Math.Min(maxDecimals, digitsAfterDot) : digitsAfterDot;
