@@ -16,7 +16,7 @@ namespace Seldanor.View.GUI.Utilities
             // notifications and keep the same instances. Each IndexOf is a linear scan.
             var sorted = collection.OrderBy(x => x).ToList();
             for (var i = 0; i < sorted.Count(); i++)
-                collection.Move(collection.IndexOf(sorted[i]), i);
+                collection.Move(collection.Skip(i).ToList().IndexOf(sorted[i]) + i, i);
         }
     }
 }
