@@ -278,10 +278,10 @@ namespace Seldanor.View.GUI.ViewModels
         {
             try
             {
-                // Factors are sent as hundredths in a byte, so 1.05 becomes 105; the cast
-                // truncates, so 1.005 stored as 1.00499... becomes 100. Slider range 0.8–1.2 keeps
+                // Factors are sent as hundredths in a byte, so 1.05 becomes 105; the product is
+                // rounded to a whole number before the cast. Slider range 0.8–1.2 keeps
                 // this within 80–120, well inside the byte range.
-                mySettingsViewModel.InstrumentController.WriteFieldCalibration(true, (byte)LidTypeHelper.NameToLidType(CalibrationLidName),(byte)(myGmSliderViewModel.Value*100), (byte)(mySsSliderViewModel.Value*100));
+                mySettingsViewModel.InstrumentController.WriteFieldCalibration(true, (byte)LidTypeHelper.NameToLidType(CalibrationLidName),(byte)Math.Round(myGmSliderViewModel.Value*100), (byte)Math.Round(mySsSliderViewModel.Value*100));
             }
             catch (Exception e)
             {
@@ -338,7 +338,7 @@ namespace Seldanor.View.GUI.ViewModels
                 // Start the preview before (re)subscribing, so a failing start leaves no handler
                 // attached; the detach-then-attach pair keeps exactly one subscription however
                 // often the sliders move.
-                mySettingsViewModel.InstrumentController.StartFieldCalibration((byte)LidTypeHelper.NameToLidType(CalibrationLidName), (byte)(GmSliderVm.Value * 100), (byte)(SsSliderVm.Value*100));
+                mySettingsViewModel.InstrumentController.StartFieldCalibration((byte)LidTypeHelper.NameToLidType(CalibrationLidName), (byte)Math.Round(GmSliderVm.Value * 100), (byte)Math.Round(SsSliderVm.Value*100));
                 mySettingsViewModel.InstrumentController.CalibrationValueReceived -= InstrumentController_CalibrationValueReceived;
                 mySettingsViewModel.InstrumentController.CalibrationValueReceived += InstrumentController_CalibrationValueReceived;
             }
