@@ -393,18 +393,20 @@ namespace Seldanor.View.GUI.ViewModels
             foreach (var exportColumn in columnKeyList)
             {
                 i++;
-                // Static keys take the label of the matching StaticAvailable item; static keys
-                // that are not found are dropped.
+                // Static keys take a clone of the matching StaticAvailable item with the file's
+                // label; static keys that are not found are dropped.
                 if (CustomExportItemHelpers.IsStatic(exportColumn))
                 {
                     var staticColumn = StaticAvailable.FirstOrDefault(it => it.Key == exportColumn);
                     if (staticColumn == null)
                         continue;
-                    ColumnsToExport.Add((CustomExportItemViewModel)staticColumn.Clone());
+                    var staticClone = (CustomExportItemViewModel)staticColumn.Clone();
+                    staticClone.Label = columnLabelList[i];
+                    ColumnsToExport.Add(staticClone);
                     continue;
                 }
 
-                // A known dynamic key keeps its existing label and ignores the file's label. An
+                // A known dynamic key is exported with the file's label. An
                 // unknown key gets a new available item carrying the file's label, so the column
                 // is kept even when the current survey lacks it.
                 var dynamicColumn = DynamicAvailable.FirstOrDefault(it => it.Key == exportColumn);
@@ -417,7 +419,9 @@ namespace Seldanor.View.GUI.ViewModels
                     dynamicColumn.PlusOrXButtonClick += CustomExportItemViewModelPlusOrXButtonClick;
                     DynamicAvailable.Add(dynamicColumn);
                 }
-                ColumnsToExport.Add((CustomExportItemViewModel)dynamicColumn.Clone());
+                var dynamicClone = (CustomExportItemViewModel)dynamicColumn.Clone();
+                dynamicClone.Label = columnLabelList[i];
+                ColumnsToExport.Add(dynamicClone);
                 dynamicColumn.Visibility = Visibility.Hidden;
             }
             UnitsExcelExport = unitsExcelExport;
