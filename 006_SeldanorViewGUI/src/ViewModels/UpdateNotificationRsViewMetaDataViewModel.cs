@@ -55,11 +55,19 @@ namespace Seldanor.View.GUI.ViewModels
 
                         DateTime timer = DateTime.Now;
                         byte[] bytes = null;
+                        Exception workerError = null;
                         Thread worker =
                             new Thread(
                                 () =>
                                     {
-                                        bytes = StreamUtilities.ReadToEndWithProgress(response.File, response.FileLength, BackgroundWorker, ref timer);
+                                        try
+                                        {
+                                            bytes = StreamUtilities.ReadToEndWithProgress(response.File, response.FileLength, BackgroundWorker, ref timer);
+                                        }
+                                        catch (Exception ex)
+                                        {
+                                            workerError = ex;
+                                        }
                                     });
 
                         //Make the thread a background thread so it does not keep the software alive.
@@ -79,6 +87,11 @@ namespace Seldanor.View.GUI.ViewModels
                                 break;
                             }
                             Thread.Sleep(100);
+                        }
+
+                        if (workerError != null)
+                        {
+                            throw new CommunicationException(workerError.Message, workerError);
                         }
 
                         BackgroundWorker.ReportProgress(100);
