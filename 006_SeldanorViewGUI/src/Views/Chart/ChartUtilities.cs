@@ -447,7 +447,7 @@ namespace Seldanor.View.GUI.Views.Chart
             {
                 // The series hold filtered wrappers. The original series is used so every sample
                 // is counted, not only the drawn ones.
-                if (((FilteredDataSeries) series.DataSeries).OriginalDataSeries == null)
+                if (series.DataSeries == null || ((FilteredDataSeries) series.DataSeries).OriginalDataSeries == null)
                     continue;
                 allSeries.Add(((FilteredDataSeries)series.DataSeries).OriginalDataSeries);
             }
@@ -534,9 +534,9 @@ namespace Seldanor.View.GUI.Views.Chart
         /// Values are stored as doubles but rounded through float on set, so X and Y keep only
         /// float precision.
         /// </summary>
-        public IComparable X { get { return x; } set { x = (float)value; } }
+        public IComparable X { get { return x; } set { x = Convert.ToSingle(value); } }
 
-        public IComparable Y { get { return y; } set { y = (float)value; } }
+        public IComparable Y { get { return y; } set { y = Convert.ToSingle(value); } }
 
         /// <summary>
         /// A single Y serves as both maximum and minimum, so the Y-axis fit treats each point as
