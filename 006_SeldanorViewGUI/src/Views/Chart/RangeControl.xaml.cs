@@ -109,6 +109,8 @@ namespace Seldanor.View.GUI.Views.Chart
 			double n = this.Range.Maximum - this.Range.Minimum;
 			double width = this.ActualWidth;
 
+			if (width <= 0) return;
+
 			double leftWidth = this.rangeControlGrid.ColumnDefinitions[0].Width.Value;
 			double rightWidth = this.rangeControlGrid.ColumnDefinitions[2].Width.Value;
 
