@@ -258,10 +258,10 @@ namespace Seldanor.View.GUI.Views.Chart
 			if (!IsValidTimeUnit(perTimeUnit))
 				return string.Empty;
 
-			// The unit is expected as one bracket group, e.g. "Dose [uSv/h]" splits into "Dose "
+			// The unit is expected as one bracket group; with spaces removed, e.g. "Dose [uSv/h]" splits into "Dose"
 			// and "uSv/h]", which gives "uSv" and "h". A second '[' gives more than two parts and
 			// no sum.
-			string[] parts = perTimeUnit.Split('[');
+			string[] parts = perTimeUnit.Replace(" ", string.Empty).Split('[');
 			if (NotPair(parts))
 				return string.Empty;
 
