@@ -113,7 +113,9 @@ namespace Seldanor.View.GUI.Views.MeasurementView
         /// </summary>
         private static void PanelLayoutChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((GridViewDataGrid)d).OnGridViewActivationChanged();
+            var grid = (GridViewDataGrid)d;
+            grid.SetWorkingMeasurementValues();
+            grid.OnGridViewActivationChanged();
         }
 
         /// <summary>
@@ -445,11 +447,11 @@ namespace Seldanor.View.GUI.Views.MeasurementView
         /// </summary>
         private void Equalize()
         {
-            // With a single reading the panel stays maximized, matching
+            // With a single reading and a single panel, the panel stays maximized, matching
             // MaximizeIfOnlyOneItemExists.
             if (selectedView == null) return;
             if (Content == null) return;
-            if (Content.Count == 1) return;
+            if (Content.Count == 1 && Children.Count == 1) return;
 
             selectedView.Equalize();
             EqualizeHeights();
