@@ -56,14 +56,13 @@ namespace Seldanor.View.GUI.Views.Settings
 
         private void IncreaseCanExecute(object sender, CanExecuteRoutedEventArgs canExecuteRoutedEventArgs)
         {
-            // Reads the number back from the displayed text, i.e. the rounded value before the
-            // unit, not rangeSetting.Value itself.
-            canExecuteRoutedEventArgs.CanExecute = decimal.Parse(textBlock.Text.Split(' ')[0]) + rangeSetting.Step <= rangeSetting.Max;
+            // Checks rangeSetting.Value itself, not the rounded value in the displayed text.
+            canExecuteRoutedEventArgs.CanExecute = rangeSetting.Value + rangeSetting.Step <= rangeSetting.Max;
         }
 
         private void DecreaseCanExecute(object sender, CanExecuteRoutedEventArgs canExecuteRoutedEventArgs)
         {
-            canExecuteRoutedEventArgs.CanExecute = decimal.Parse(textBlock.Text.Split(' ')[0]) - rangeSetting.Step >= rangeSetting.Min;
+            canExecuteRoutedEventArgs.CanExecute = rangeSetting.Value - rangeSetting.Step >= rangeSetting.Min;
         }
         /// <summary>
         /// Raises the change as "ProbeSettings" for the whole view model rather than naming this
@@ -76,8 +75,9 @@ namespace Seldanor.View.GUI.Views.Settings
         public static string FormatSettingsValue(Domain.InstrumentCommunication.RangeSetting rangeSetting)
         {
             // Decimals shown come from Step: Step 0.01 gives Log10 = -2, Min(1, -2) = -2, Abs
-            // gives 2 places; Step 10 gives Min(1, 1) = 1 place.
-            return Math.Round(rangeSetting.Value, Math.Abs(Math.Min(1, (int)Math.Log10((double)rangeSetting.Step)))) + " " + rangeSetting.Unit;
+            // gives 2 places; Step 10 gives Min(1, 1) = 1 place. Step's own decimal places are
+            // the least shown, so Step 0.25 gives 2 places.
+            return Math.Round(rangeSetting.Value, Math.Max(Math.Abs(Math.Min(1, (int)Math.Log10((double)rangeSetting.Step))), (decimal.GetBits(rangeSetting.Step)[3] >> 16) & 0xFF)) + " " + rangeSetting.Unit;
         }
     }
 }
