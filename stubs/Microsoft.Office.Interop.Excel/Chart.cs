@@ -56,11 +56,16 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>
-        /// Moves the chart onto a worksheet: a chart sheet is removed from the workbook, and the
-        /// chart object itself is returned.
+        /// Moves the chart onto the worksheet named Name, which must exist: a chart sheet is
+        /// removed from the workbook, and the chart object itself is returned.
         /// </summary>
         public Chart Location(XlChartLocation Where, object Name)
         {
+            if (!workbook.SheetList.OfType<_Worksheet>().Any(sheet => sheet.Name == Name as string))
+            {
+                throw new System.Runtime.InteropServices.COMException("Location method of Chart class failed");
+            }
+
             workbook.SheetList.Remove(this);
             return (Chart)this;
         }
