@@ -72,6 +72,9 @@ namespace X2Sdk.Tests
             var samples = new[] { 1.5f, -2f }.SelectMany(f => BitConverter.GetBytes(f).Reverse()).ToArray();
             var received = new TaskCompletionSource<Measurement>();
             baseUnit.MeasurementReceived += m => received.TrySetResult(m);
+            var disconnected = new List<Sensor>();
+            baseUnit.SensorDisconnected += disconnected.Add;
+            events.Add(Tuple.Create("/probestate/probestate.xml", Encoding.UTF8.GetBytes("<ProbeState key=\"Rf\" name=\"RF\" type=\"Rf\"><Disconnected/></ProbeState>")));
             events.Add(Tuple.Create("/measurement/measurement.xml", Encoding.UTF8.GetBytes(
                 "<Measurement id=\"7\" dateTime=\"2020-01-02T03:04:05\" type=\"Completed\" probeKey=\"Rf\" probeName=\"RF\"><Items>" +
                 "<Item key=\"Kvp\" name=\"kVp\"><ScaledValue unit=\"kV\"><Value digits=\"1\">80.5</Value></ScaledValue><UnscaledValue unit=\"kV\"/>" +
@@ -83,6 +86,7 @@ namespace X2Sdk.Tests
             Assert.Equal(MeasurementType.Completed, measurement.Type);
             Assert.Equal(80.5m, measurement["Kvp"].ScaledValue.Value);
             Assert.Equal(new[] { 1.5f, -2f }, measurement["Kvp"].Waveform.Samples);
+            Assert.Empty(disconnected);
         }
 
         [Fact]
