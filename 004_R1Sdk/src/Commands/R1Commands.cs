@@ -99,8 +99,8 @@ namespace R1Sdk.Commands
         /// Null until first checked, then cached for the life of this object, so a meter swapped on
         /// the same queue is not rechecked.
         /// </summary>
-        private bool? myIsProtocolVersionMajorInvalid;
-        private bool? myIsProtocolVersionMinorInvalid;
+        private bool? myIsProtocolVersionMajorOk;
+        private bool? myIsProtocolVersionMinorOk;
 
         public event EventHandler<string> DebugMessageReceived;
         public event EventHandler<DiodeReport> DiodeReportReceived;
@@ -122,30 +122,27 @@ namespace R1Sdk.Commands
 
         public ushort ProtocolversionMinor => myProtocolVersionMinor;
 
-        /// <summary>
-        /// Despite the field name, the cached value is true when the versions match.
-        /// </summary>
         public bool IsProtocolVersionMajorOk
         {
             get
             {
                 // The first read sends GetFirmwareInfo to the meter, so this getter can block for
                 // up to the timeout.
-                if (!myIsProtocolVersionMajorInvalid.HasValue)
+                if (!myIsProtocolVersionMajorOk.HasValue)
                 {
                     try
                     {
                         // Compares only the major number; the minor check is cached separately, so
                         // reading both properties sends GetFirmwareInfo twice.
-                        myIsProtocolVersionMajorInvalid = GetFirmwareInfo().ProtocolVersionMajor == myProtocolVersionMajor;
+                        myIsProtocolVersionMajorOk = GetFirmwareInfo().ProtocolVersionMajor == myProtocolVersionMajor;
                     }
                     catch
                     {
                         // Any failure, including a timeout, is cached as false and never retried.
-                        myIsProtocolVersionMajorInvalid = false;
+                        myIsProtocolVersionMajorOk = false;
                     }
                 }
-                return myIsProtocolVersionMajorInvalid.Value;
+                return myIsProtocolVersionMajorOk.Value;
             }
         }
 
@@ -155,18 +152,18 @@ namespace R1Sdk.Commands
             {
                 // Same caching rule as the major check: first read queries the meter, later reads
                 // use the stored result.
-                if (!myIsProtocolVersionMinorInvalid.HasValue)
+                if (!myIsProtocolVersionMinorOk.HasValue)
                 {
                     try
                     {
-                        myIsProtocolVersionMinorInvalid = GetFirmwareInfo().ProtocolVersionMinor == myProtocolVersionMinor;
+                        myIsProtocolVersionMinorOk = GetFirmwareInfo().ProtocolVersionMinor == myProtocolVersionMinor;
                     }
                     catch
                     {
-                        myIsProtocolVersionMinorInvalid = false;
+                        myIsProtocolVersionMinorOk = false;
                     }
                 }
-                return myIsProtocolVersionMinorInvalid.Value;
+                return myIsProtocolVersionMinorOk.Value;
             }
         }
 
