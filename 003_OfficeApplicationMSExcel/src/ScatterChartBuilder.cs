@@ -49,16 +49,16 @@ namespace OfficeApplication.MSExcel
                 newWorksheet.Activate();
                 newChart.Visible = Excel.XlSheetVisibility.xlSheetVeryHidden;
 
-                Excel.SeriesCollection charSeriesCollection = (Excel.SeriesCollection)newChart.SeriesCollection(Type.Missing);
+                Excel.SeriesCollection chartSeriesCollection = (Excel.SeriesCollection)newChart.SeriesCollection(Type.Missing);
 
                 // Remove any series Excel added by itself, so the chart holds only the series
                 // built below.
-                foreach (Excel.Series seriesCollection in charSeriesCollection)
+                foreach (Excel.Series series in chartSeriesCollection)
                 {
-                       seriesCollection.Delete();
+                       series.Delete();
                 }
 
-                Excel.Series newSeries = charSeriesCollection.NewSeries();
+                Excel.Series newSeries = chartSeriesCollection.NewSeries();
                 newSeries.Name = data.ColumnHeader;
                 newSeries.Values = data.DataColumnRange;
                 // Every chart shares the first time column as its X values, so timeLine must be
@@ -137,24 +137,24 @@ namespace OfficeApplication.MSExcel
             // max is held at 1 so that one chart is still drawn, and it holds only column 0.
             int max = Math.Max(1, values.Count - 1);
 
-            for (int new1 = 0; new1 < max; new1++)
+            for (int firstColumn = 0; firstColumn < max; firstColumn++)
             {
-                for (int new2 = max; new2 > new1; new2--)
+                for (int secondColumn = max; secondColumn > firstColumn; secondColumn--)
                 {
                     Excel._Chart chart = AddNewChart(book);
                     SetChartTitle(chart, title);
 
-                    // With a single value column only one series is added, so the index new2,
+                    // With a single value column only one series is added, so the index secondColumn,
                     // which would be out of range, is never read.
-                    for (int charts_index = 0; charts_index < Math.Min(2, values.Count); charts_index++)
+                    for (int seriesIndex = 0; seriesIndex < Math.Min(2, values.Count); seriesIndex++)
                     {
                         // The first column of the pair goes on the primary value axis and the
                         // second on the secondary axis, so each keeps its own scale.
-                        int data_index = charts_index == 0 ? new1 : new2;
+                        int columnIndex = seriesIndex == 0 ? firstColumn : secondColumn;
 
-                        ChartBuilderData<T> data = values[ data_index ];
+                        ChartBuilderData<T> data = values[ columnIndex ];
                         string yAxisName = data.ColumnHeader;
-                        Excel.XlAxisGroup group = charts_index == 0 ? Excel.XlAxisGroup.xlPrimary : Excel.XlAxisGroup.xlSecondary;
+                        Excel.XlAxisGroup group = seriesIndex == 0 ? Excel.XlAxisGroup.xlPrimary : Excel.XlAxisGroup.xlSecondary;
 
                         Excel.Series newSeries = ((Excel.SeriesCollection)chart.SeriesCollection(Type.Missing)).NewSeries();
                         newSeries.AxisGroup = group;
@@ -185,7 +185,7 @@ namespace OfficeApplication.MSExcel
                         newSeries.XValues = timesData;
                         newSeries.Smooth = false;
 
-                        chart.Name = new1.ToString();
+                        chart.Name = firstColumn.ToString();
 
                     }
 
@@ -223,11 +223,11 @@ namespace OfficeApplication.MSExcel
 
         private static Excel._Chart AddNewChart(Excel._Workbook workbook)
         {
-            Excel._Chart the_chart = (Excel._Chart)workbook.Charts.Add(Type.Missing, Type.Missing, Type.Missing, Type.Missing);
-            ClearSeries(the_chart);
-            the_chart.HasLegend = true;
-            the_chart.ChartType = Excel.XlChartType.xlXYScatterSmoothNoMarkers;
-            return the_chart;
+            Excel._Chart chart = (Excel._Chart)workbook.Charts.Add(Type.Missing, Type.Missing, Type.Missing, Type.Missing);
+            ClearSeries(chart);
+            chart.HasLegend = true;
+            chart.ChartType = Excel.XlChartType.xlXYScatterSmoothNoMarkers;
+            return chart;
         }
 
         private static void ClearSeries(Excel._Chart chart)
@@ -254,10 +254,10 @@ namespace OfficeApplication.MSExcel
                 // Each chart's own height is used, so charts of unequal height can overlap or
                 // leave gaps.
                 double chart_area_height = chart.ChartArea.Height;
-                const double del = 15;
+                const double chartGap = 15;
                 // Charts stack with a 15 point gap. With a height of 200, index 2 gets a top of 10
                 // + 2 * 215 = 440.
-                double new_top = index * (chart_area_height + del);
+                double new_top = index * (chart_area_height + chartGap);
                 chart.ChartArea.Top = 10 + new_top;
             }
             catch (Exception ex)
