@@ -115,12 +115,12 @@ namespace OfficeApplication.MSExcel
 
     /// <summary>
     /// Writes the header and values of each column (date/time first, when given), then builds the
-    /// charts of the value columns over the first type column unless only data is wanted.
+    /// charts of the value columns over the first time-line column unless only data is wanted.
     /// </summary>
     public void ExportDataAndGraph(
       WorksheetWrapper worksheet,
       ChartBuilderData<DateTime> dateTime,
-      IList<ChartBuilderData<float>> types,
+      IList<ChartBuilderData<float>> timeLine,
       IList<ChartBuilderData<float>> values,
       IChartBuilder chartBuilder,
       string sheetName,
@@ -133,7 +133,7 @@ namespace OfficeApplication.MSExcel
         dateTime.DataColumnRange.NumberFormat = DateTimeFormat;
       }
 
-      foreach (ChartBuilderData<float> column in types.Concat(values))
+      foreach (ChartBuilderData<float> column in timeLine.Concat(values))
       {
         WriteColumn(column);
       }
@@ -143,7 +143,7 @@ namespace OfficeApplication.MSExcel
         return;
       }
 
-      chartBuilder.CreateChart(worksheet, types, values, sheetName, title);
+      chartBuilder.CreateChart(worksheet, timeLine, values, sheetName, title);
     }
 
     public void LogConsole(string source, string action, string label, string value)
