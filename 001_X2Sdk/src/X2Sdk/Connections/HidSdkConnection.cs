@@ -21,11 +21,6 @@ namespace X2Sdk.Connections
     /// </summary>
     public class HidSdkConnection : ISdkConnection
     {
-        /// <summary>
-        /// Service id passed to every MessageSocket this connection creates.
-        /// </summary>
-        private const ushort serviceId = 541;
-
         private static readonly NLog.Logger log = NLog.LogManager.GetCurrentClassLogger();
         private readonly ILinkDevice device;
         /// <summary>
@@ -135,7 +130,7 @@ namespace X2Sdk.Connections
 
             // Socket, command queue, event handler and commands are rebuilt on every Open. Close
             // nulls the previous ones.
-            messageSocket = new MessageSocket(device, serviceId);
+            messageSocket = new MessageSocket(device, (ushort)BuCommandIds.Ack);
             var commandQueue = new CommandQueue(messageSocket);
             eventHandler = new BuEventHandler(commandQueue);
             commands = new BuCommands(commandQueue, eventHandler);
@@ -377,7 +372,7 @@ namespace X2Sdk.Connections
             {
                 commands.MuteAsyncFiles(new MuteAsyncFilesParameters(mute));
             }
-            catch (PelnorenResponseErrorException e) when (e.PelnorenResponseMessage.ErrorCode == 1)
+            catch (PelnorenResponseErrorException e) when (e.PelnorenResponseMessage.ErrorCode == (byte)BuErrorCodes.CmdNotImplemented)
             {
                 // firmware may not implement this command
                 log.Debug("MuteAsyncFiles not implemented.");
@@ -406,7 +401,7 @@ namespace X2Sdk.Connections
             {
                 commands.SetAccessMode(new SetAccessModeParameters(0));
             }
-            catch (PelnorenResponseErrorException e) when (e.PelnorenResponseMessage.ErrorCode == 1)
+            catch (PelnorenResponseErrorException e) when (e.PelnorenResponseMessage.ErrorCode == (byte)BuErrorCodes.CmdNotImplemented)
             {
                 // firmware may not implement this command
                 log.Debug("SetAccessMode not implemented.");
