@@ -65,7 +65,7 @@ namespace R1Sdk.Device
         public void Open()
         {
             isOpening = true;
-            messageSocket = new MessageSocket(Device, 0x34);
+            messageSocket = new MessageSocket(Device, (ushort)R1CommandId.Ack);
             CommandQueue commandQueue = new CommandQueue(messageSocket);
             commands = new R1Commands(commandQueue);
             messageSocket.SocketException += MessageSocketSocketException;
