@@ -72,10 +72,9 @@ namespace X2Sdk.Communication.Files
                             }
                         }
 
-                        const int timeOutMiliseconds = 60000;
                         // The 60 s wait covers the whole transfer after the ack, separate from the
                         // timeout on the request itself.
-                        if (!Monitor.Wait(responseLock, timeOutMiliseconds))
+                        if (!Monitor.Wait(responseLock, BuConstants.ReadFileTimeout))
                         {
                             log.Debug("Timeout reading file " + fileName);
                             throw new TimeoutException("FileReader.ReadFile timed out.");
