@@ -62,7 +62,7 @@ namespace X2Sdk.Communication.Files
             {
                 //OpenWrite has to erase the flash which can take a long time
                 var openWriteParameters = new OpenWriteParameters(fileName, (uint)fileData.Length);
-                buCommands.OpenWrite(openWriteParameters, 2500);
+                buCommands.OpenWrite(openWriteParameters, BuCommands.DefaultTimeout);
             }
             else
             {
