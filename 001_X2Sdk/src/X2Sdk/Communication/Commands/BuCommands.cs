@@ -46,7 +46,7 @@ namespace X2Sdk.Communication.Commands
         public void WriteNext(WriteNextParameters writeNextParameters)
         {
             // Not acked one by one; the close that follows confirms delivery.
-            SendAsyncCommand((int)BuCommandIds.WriteNext, writeNextParameters);
+            SendAsyncCommand((ushort)BuCommandIds.WriteNext, writeNextParameters);
         }
 
         public void CloseFile(CloseFileParameters closeFileParameters, int closeFileTimeout = 180000)
