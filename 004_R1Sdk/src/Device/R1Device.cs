@@ -236,8 +236,7 @@ namespace R1Sdk.Device
                 para.Serialize(writer);
 
                 var customParameters = new CustomParameters(paraStream.ToArray());
-                int timeout = 2500;
-                connection.Commands.SendSyncedCommand((ushort)R1CommandId.SetCf, customParameters, timeout);
+                connection.Commands.SendSyncedCommand((ushort)R1CommandId.SetCf, customParameters, PelnorenCommands.DefaultTimeout);
             }
 
             ReadUserSettings();
