@@ -169,8 +169,7 @@ namespace R1Sdk.Device
         {
             Dictionary<string, byte[]> feedbackFiles = new Dictionary<string, byte[]>();
 
-            FileParser FileParser = new FileParser();
-            var FeedBackFileNames = FileParser.GetFeedbackFileNames(fileManager.ReadFile("info/feedback-files.txt", 0U, 0U));
+            var FeedBackFileNames = parser.GetFeedbackFileNames(fileManager.ReadFile("info/feedback-files.txt", 0U, 0U));
 
             foreach (var fileName in FeedBackFileNames)
             {
