@@ -71,7 +71,7 @@ namespace R1Sdk.Communication.Files
             {
                 // A nonzero device error code skips the builder and FileReceived entirely. The
                 // error is reported only as a ReadFileException carrying the FileError.
-                if((byte)readFileEndParameters.ErrorCode != 0)
+                if(readFileEndParameters.ErrorCode != ErrorCode.Success)
                 {
                     FileError fileError = readFileEndParameters.ErrorCode.ToFileError();
                     throw new ReadFileException($"Error when reading file: {fileError}", fileError);
