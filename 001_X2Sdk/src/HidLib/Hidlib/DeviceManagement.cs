@@ -128,7 +128,7 @@ namespace Hidlib
         {
             var deviceInfoSet = SetupDiGetClassDevs(ref classGuid, IntPtr.Zero, IntPtr.Zero,
                 Win32Constants.DIGCF_PRESENT | Win32Constants.DIGCF_DEVICEINTERFACE);
-            if (deviceInfoSet == IntPtr.Zero || deviceInfoSet == new IntPtr(-1))
+            if (deviceInfoSet == IntPtr.Zero || deviceInfoSet == new IntPtr(HidLib.FileIO.InvalidHandleValue))
             {
                 return false;
             }
