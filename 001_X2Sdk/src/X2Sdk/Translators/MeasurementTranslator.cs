@@ -202,13 +202,13 @@ namespace X2Sdk.Translators
 
         private static Collection<NamedString> ParseSettings(XmlNode settingsNode)
         {
-            var dict = new Collection<NamedString>();
+            var settings = new Collection<NamedString>();
             foreach (XmlNode settingNode in settingsNode.SelectNodes("Setting"))
             {
-                dict.Add(ParseNamedString(settingNode));
+                settings.Add(ParseNamedString(settingNode));
             }
 
-            return dict;
+            return settings;
         }
 
         private static BaseUnitContext ParseBaseUnitContext(XmlNode contextNode)
