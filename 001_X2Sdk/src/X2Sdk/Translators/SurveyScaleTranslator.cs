@@ -37,8 +37,8 @@ namespace X2Sdk.Translators
                 }
 
                 // The element text is the current value, separate from the peak attribute.
-                var p = float.Parse(node.InnerText, CultureInfo.InvariantCulture);
-                return new SurveyScale(peak, p, saturated);
+                var level = float.Parse(node.InnerText, CultureInfo.InvariantCulture);
+                return new SurveyScale(peak, level, saturated);
             }
             catch (Exception e)
             {
