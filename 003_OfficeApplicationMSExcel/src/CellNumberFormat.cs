@@ -41,7 +41,7 @@ namespace OfficeApplication.MSExcel
 
         public void WriteData(Worksheet worksheet, int retryTimeLimit)
         {
-            // US culture makes ToString use "." as the decimal separator, which NewGetNumberFormat
+            // US culture makes ToString use "." as the decimal separator, which GetNumberFormat
             // splits on.
             using (new ThreadCultureWrapper(ThreadCultureWrapper.UsCulture))
             {
@@ -53,7 +53,7 @@ namespace OfficeApplication.MSExcel
                     try
                     {
                         string value = Data.ToString();
-                        string cellFormat = NewGetNumberFormat(value);
+                        string cellFormat = GetNumberFormat(value);
 
                         ((Range)worksheet.Cells[Row, Column]).NumberFormat = cellFormat;
 
@@ -75,7 +75,7 @@ namespace OfficeApplication.MSExcel
         /// Builds "0" plus one "0" per digit after the point, e.g. "12.340" gives "0.000". A null
         /// Data gives an empty string and so "0".
         /// </summary>
-        private static string NewGetNumberFormat(string value)
+        private static string GetNumberFormat(string value)
         {
             var cellFormat = "0";
             if (value.Contains("."))
