@@ -159,7 +159,7 @@ namespace Seldanor.View.Domain.InstrumentCommunication
                 return true;
             }
 
-            if (buGeneration == 3 && rsViewGeneration == 4)
+            if (buGeneration == X2Sdk.Constants.InterfaceGeneration.OldestCompatibleGeneration && rsViewGeneration == X2Sdk.Constants.InterfaceGeneration.CurrentGeneration)
             {
                 return true;
             }
@@ -171,7 +171,7 @@ namespace Seldanor.View.Domain.InstrumentCommunication
         {
             var buGeneration = baseUnit.Firmware.PcInterfaceGeneration;
             // A base unit that reports no generation is treated as incompatible.
-            if (!buGeneration.HasValue || !AreCompatiblePcInterfaceGenerations(buGeneration.Value, 4))
+            if (!buGeneration.HasValue || !AreCompatiblePcInterfaceGenerations(buGeneration.Value, X2Sdk.Constants.InterfaceGeneration.CurrentGeneration))
             {
                 // Set before throwing so the status never shows Connected for an incompatible
                 // unit.
