@@ -308,9 +308,9 @@ namespace Seldanor.View.Domain.InstrumentCommunication
                 return;
             }
             UpdateIconAndPanelForMeasurement(measurement);
-            var dshMeasurement = MeasurementParserSdk.ParseMeasurementFromBaseUnit(measurement);
-            UpdateParameterKeyNames(dshMeasurement);
-            mySessionController.AddMeasurement(dshMeasurement, true);
+            var domainMeasurement = MeasurementParserSdk.ParseMeasurementFromBaseUnit(measurement);
+            UpdateParameterKeyNames(domainMeasurement);
+            mySessionController.AddMeasurement(domainMeasurement, true);
         }
 
         private void UpdateIconAndPanelForMeasurement(Measurement measurement)
@@ -499,11 +499,11 @@ namespace Seldanor.View.Domain.InstrumentCommunication
             switch (e.PropertyName)
             {
                 case nameof(Sensor.Settings):
-                    foreach (var variable in ProbeStatus)
+                    foreach (var probeStatus in ProbeStatus)
                     {
-                        if (variable.Key.Equals(sensor.Key))
+                        if (probeStatus.Key.Equals(sensor.Key))
                         {
-                            variable.UpdateSettings(ParseBuSensorSettings(sensor));
+                            probeStatus.UpdateSettings(ParseBuSensorSettings(sensor));
                         }
                     }
                     break;
@@ -632,24 +632,24 @@ namespace Seldanor.View.Domain.InstrumentCommunication
             // Changes are made on one settings object and written back once at the end; a key the
             // device does not know makes First throw before that write.
             var buSettings = baseUnit.SensorSettings;
-            var myBooleanSettings = buSettings.BooleanSettings;
-            var myEnumSettings = buSettings.EnumSettings;
-            var myRangeSettings = buSettings.RangeSettings;
+            var booleanSettings = buSettings.BooleanSettings;
+            var enumSettings = buSettings.EnumSettings;
+            var rangeSettings = buSettings.RangeSettings;
 
             foreach (var keyAndName in probeSettings.Items)
             {
                 switch (keyAndName)
                 {
                     case BooleanSetting bs:
-                        myBooleanSettings.First(x => x.Key == keyAndName.Key).Value = bs.Value;
+                        booleanSettings.First(x => x.Key == keyAndName.Key).Value = bs.Value;
                         break;
                     case EnumSetting _:
-                        var searchedEnum = myEnumSettings.First(x => x.Key == keyAndName.Key);
+                        var searchedEnum = enumSettings.First(x => x.Key == keyAndName.Key);
                         // The entry is matched by key; a value key with no matching entry throws.
                         searchedEnum.Value = searchedEnum.Entries.First(x => x.Key == (keyAndName as EnumSetting)?.Value);
                         break;
                     case RangeSetting rs:
-                        myRangeSettings.First(x => x.Key == keyAndName.Key).Value = (double)rs.Value;
+                        rangeSettings.First(x => x.Key == keyAndName.Key).Value = (double)rs.Value;
                         break;
                 }
             }
@@ -717,7 +717,7 @@ namespace Seldanor.View.Domain.InstrumentCommunication
             }
             var allSurveyMeasurements = new List<Measurement>();
             var measurementCount = 1;
-            foreach (var measurementId in measurements)
+            foreach (var ids in measurements)
             {
                 try
                 {
@@ -726,7 +726,7 @@ namespace Seldanor.View.Domain.InstrumentCommunication
                     // 38 (midpoints round to even, so 12.5 gives 12).
                     var progressPercentage = (double)measurementCount++ / totalMeasurements * 100;
                     BackgroundWorker.ReportProgress((int)Math.Round(progressPercentage));
-                    var measurement = baseUnit.ReadMeasurement(measurementId.Item1, measurementId.Item2);
+                    var measurement = baseUnit.ReadMeasurement(ids.Item1, ids.Item2);
                     allSurveyMeasurements.Add(measurement);
                     // Cancel is checked only after a successful read, so the measurement just read
                     // is kept; if the read throws, the flag stays set until the next successful
