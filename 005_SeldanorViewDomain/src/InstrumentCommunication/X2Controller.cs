@@ -551,8 +551,7 @@ namespace Seldanor.View.Domain.InstrumentCommunication
 
         public override ProbeSettings GetProbeSettings()
         {
-            var settings = ParseBuSensorSettings(baseUnit.SensorSettings);
-            return settings;
+            return ParseBuSensorSettings(baseUnit.SensorSettings);
         }
 
         private static ProbeSettings ParseBuSensorSettings(Sensor sensor)
@@ -773,8 +772,7 @@ namespace Seldanor.View.Domain.InstrumentCommunication
                     // of 0 ends the loop early.
                     while (bytesToRead > 0)
                     {
-                        var revBytesToRead = bytesToRead;
-                        var n = fileStream.Read(fileBuffer, pos, revBytesToRead);
+                        var n = fileStream.Read(fileBuffer, pos, bytesToRead);
                         if (n == 0)
                         {
                             break;
@@ -819,8 +817,7 @@ namespace Seldanor.View.Domain.InstrumentCommunication
         {
             var versionBytes = baseUnit.Connection.ReadFile("/update/check.xml");
             // check.xml is decoded as UTF-8.
-            var updateCheck = UpdateCheck.Deserialize(Encoding.UTF8.GetString(versionBytes));
-            return updateCheck;
+            return UpdateCheck.Deserialize(Encoding.UTF8.GetString(versionBytes));
         }
 
         public override byte[] GetInstrumentLogsAsZip()
