@@ -104,22 +104,22 @@ namespace Seldanor.View.Domain.InstrumentCommunication.R1
 
         private void SetWaveform(R1Measurement measurement, List<float> newWaveform)
         {
-            MeasurementValue mv = measurement.UnscaledValues.FirstOrDefault(x => R1MeasurementParser.IsR1Rate(x.Key));
-            MeasurementValue sv = measurement.ScaledValues.FirstOrDefault(x => R1MeasurementParser.IsR1Rate(x.Key));
+            MeasurementValue unscaledValue = measurement.UnscaledValues.FirstOrDefault(x => R1MeasurementParser.IsR1Rate(x.Key));
+            MeasurementValue scaledValue = measurement.ScaledValues.FirstOrDefault(x => R1MeasurementParser.IsR1Rate(x.Key));
 
-            if (mv == null || sv == null)
+            if (unscaledValue == null || scaledValue == null)
                 return;
 
             // The x axis runs 1..Duration, one point per second. For example, Duration 3 gives 1,
             // 2, 3.
-            float[] heights = new float[measurement.Duration];
+            float[] xSamples = new float[measurement.Duration];
             for (int i = 0; i < measurement.Duration; i++)
-                heights[i] = i + 1;
+                xSamples[i] = i + 1;
 
             // Falls back to three decimals when the scaled rate gives no digit count.
-            int decimals = sv.Digits ?? 3;
+            int decimals = scaledValue.Digits ?? 3;
 
-            measurement.Waveforms.Add(new Waveform(mv.Unit, mv.Key, mv.Label, 1, heights, newWaveform.ToArray(), decimals, 0, null));
+            measurement.Waveforms.Add(new Waveform(unscaledValue.Unit, unscaledValue.Key, unscaledValue.Label, 1, xSamples, newWaveform.ToArray(), decimals, 0, null));
             remainingFetchSeconds = 0;
 
             WaveformReady?.Invoke(this, measurement);
@@ -181,9 +181,9 @@ namespace Seldanor.View.Domain.InstrumentCommunication.R1
             {
                 // The history is topped up from the end of the live samples. This assumes the live
                 // samples cover the shortfall, or GetRange throws.
-                int count2 = (int)(measurement.Duration - waveformHistory.Count);
-                int start = initialWaveform.Count - count2;
-                waveformHistory.AddRange(initialWaveform.GetRange(start, count2));
+                int liveSampleCount = (int)(measurement.Duration - waveformHistory.Count);
+                int start = initialWaveform.Count - liveSampleCount;
+                waveformHistory.AddRange(initialWaveform.GetRange(start, liveSampleCount));
             }
 
             measurement.IsFetchingWaveform = false;
