@@ -218,13 +218,13 @@ namespace Seldanor.View.Domain.Session
         }
 
         /// <summary>
-        /// Create waveform data sctrucutre and fill simple waveform with numbers for x-axis
+        /// Create waveform data sctrucutre and fill the x samples with numbers for x-axis
         /// </summary>
         /// <param name="measurementItem">the parsed measurement item to parse from SDK</param>
         /// <returns>the new filled waveform</returns>
         private static Waveform CreateWaveform(MeasurementItem measurementItem)
         {
-            var numberSimpleWaveform = new float[measurementItem.Waveform.Samples.Length];
+            var xSamples = new float[measurementItem.Waveform.Samples.Length];
 
             // The start offset is converted from seconds to milliseconds by the factor 1000, as
             // the x values below are.
@@ -233,7 +233,7 @@ namespace Seldanor.View.Domain.Session
             {
                 // X values are in milliseconds shifted by the start offset, e.g. rate 200 and
                 // offset 0.01 s give 0, 5, 10 ms minus 10, that is -10, -5, 0.
-                numberSimpleWaveform[i] = ((1000 * i) / measurementItem.Waveform.SampleRate) - offset;
+                xSamples[i] = ((1000 * i) / measurementItem.Waveform.SampleRate) - offset;
             }
 
             // Four digits are used when the scaled value is absent or carries no digit count.
@@ -253,7 +253,7 @@ namespace Seldanor.View.Domain.Session
                                 measurementItem.Key,
                                 measurementItem.Name,
                                 measurementItem.Waveform.SampleRate,
-                                numberSimpleWaveform,
+                                xSamples,
                                 measurementItem.Waveform.Samples,
                                 digits,
                                 measurementItem.Waveform.TimeOrigin,

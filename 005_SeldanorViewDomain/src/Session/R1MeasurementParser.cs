@@ -123,7 +123,7 @@ namespace Seldanor.View.Domain.Session
         /// <returns>the new measurement object</returns>
         public static R1Measurement ParseR1MeasurementReport(Measurement measurement, IDevice device, ProductionInfo productionInfo)
         {
-            var zones = new List<Waveform>();
+            var waveforms = new List<Waveform>();
             var scaledValues = new List<MeasurementValue>();
             var unscaledValues = new List<MeasurementValue>();
             foreach (MeasurementItem item in measurement.Items)
@@ -158,11 +158,11 @@ namespace Seldanor.View.Domain.Session
                     new Metadata(),
                     false));
 
-                // Items without a waveform or unscaled value give null here and add no zone.
-                var zone = CreateWaveform(item);
-                if (zone != null)
+                // Items without a waveform or unscaled value give null here and add no waveform.
+                var waveform = CreateWaveform(item);
+                if (waveform != null)
                 {
-                    zones.Add(zone);
+                    waveforms.Add(waveform);
                 }
             }
 
@@ -244,7 +244,7 @@ namespace Seldanor.View.Domain.Session
                     measurement.SessionStartTime),
                 scaledValues,
                 unscaledValues,
-                zones,
+                waveforms,
                 header,
                 new List<KeyValuePair<string, string>>(),
                 null,
@@ -308,7 +308,7 @@ namespace Seldanor.View.Domain.Session
         }
 
         /// <summary>
-        /// Create waveform data sctrucutre and fill simple waveform with numbers for x-axis
+        /// Create waveform data sctrucutre and fill the x samples with numbers for x-axis
         /// </summary>
         /// <param name="measurementItem">the parsed measurement item to parse from SDK</param>
         /// <returns>the new filled waveform</returns>
@@ -323,13 +323,13 @@ namespace Seldanor.View.Domain.Session
             {
                 return null;
             }
-            var numberSimpleWaveform = new float[measurementItem.Waveform.Length];
+            var xSamples = new float[measurementItem.Waveform.Length];
 
             for (int i = 0; i < measurementItem.Waveform.Length; i++)
             {
                 // X values are sample positions counting from 1, matching the fixed rate of 1
                 // passed below.
-                numberSimpleWaveform[i] = i + 1;
+                xSamples[i] = i + 1;
             }
 
             var digits = GetDigits(measurementItem.ScaledValue.Value);
@@ -338,7 +338,7 @@ namespace Seldanor.View.Domain.Session
                                 KeyForPanel(measurementItem.Key),
                                 KeyToMeasurementValueName(measurementItem.Key, measurementItem.Name),
                                 1,
-                                numberSimpleWaveform,
+                                xSamples,
                                 measurementItem.Waveform,
                                 digits,
                                 0f,
