@@ -251,8 +251,8 @@ namespace Seldanor.View.Domain.Session
                 generalError,
                 false,
                 string.Empty,
-                (uint)measurement.Duration,
-                (float)measurement.WaveFormSample);
+                measurement.Duration,
+                measurement.WaveFormSample);
         }
 
         /// <summary>
