@@ -190,7 +190,7 @@ namespace Seldanor.View.Domain.ExcelConnection
         }
 
 
-        public void ExportX2DataAndGraph(IMeasurement measurement, IChartBuilder graphType, bool onlyData)
+        public void ExportX2DataAndGraph(IMeasurement measurement, IChartBuilder chartBuilder, bool onlyData)
         {
             if (measurement.Waveforms.Count <= 0)
             {
@@ -214,7 +214,7 @@ namespace Seldanor.View.Domain.ExcelConnection
 
             WorksheetWrapper chartSheet = SetupChartSheet(chartDataSheetName);
             WriteChartTitle(measurement.Number + " - " + measurement.DetectorName, chartSheet);
-            ExportGraphData(measurement, graphType, chartSheetName, measurement.Number + " - " + measurement.DetectorName, chartSheet, onlyData);
+            ExportGraphData(measurement, chartBuilder, chartSheetName, measurement.Number + " - " + measurement.DetectorName, chartSheet, onlyData);
         }
 
         public void GetSheetAndBookName(out string workSheetName, out string workBookName)
@@ -336,7 +336,7 @@ namespace Seldanor.View.Domain.ExcelConnection
             chartDatacol++;
         }
 
-        private void ExportGraphData(IMeasurement measurement, IChartBuilder graphType, string sheetName, string title,
+        private void ExportGraphData(IMeasurement measurement, IChartBuilder chartBuilder, string sheetName, string title,
             WorksheetWrapper sheet, bool onlyData)
         {
             //Get data in values and data types
@@ -350,7 +350,7 @@ namespace Seldanor.View.Domain.ExcelConnection
                 dateTime = GetDateTimeForWaveformSamples(measurement, dataTypes[0], sheet, longestWaveformInTime.SampleRate);
             }
 
-            mySpreadsheetWrapper.ExportDataAndGraph(sheet, dateTime, dataTypes, dataValues, graphType, sheetName, title, onlyData);
+            mySpreadsheetWrapper.ExportDataAndGraph(sheet, dateTime, dataTypes, dataValues, chartBuilder, sheetName, title, onlyData);
         }
 
         private ChartBuilderData<DateTime> GetDateTimeForWaveformSamples(IMeasurement measurement, ChartBuilderData<float> xValues, WorksheetWrapper sheet, float sampleRate)

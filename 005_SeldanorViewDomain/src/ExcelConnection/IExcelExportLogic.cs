@@ -36,7 +36,7 @@ namespace Seldanor.View.Domain.ExcelConnection
         /// </summary>
         int Export(BackgroundWorker progressReporter, bool includeWaveForm = false, bool onlyData = false);
         void ClearExportHistory();
-        void ExportX2DataAndGraph(IMeasurement measurement, IChartBuilder graphType, bool onlyData);
+        void ExportX2DataAndGraph(IMeasurement measurement, IChartBuilder chartBuilder, bool onlyData);
         /// <summary>
         /// Both names are returned through out parameters, so callers get them together from one
         /// lookup.
