@@ -339,18 +339,18 @@ namespace Seldanor.View.Domain.ExcelConnection
         private void ExportGraphData(IMeasurement measurement, IChartBuilder chartBuilder, string sheetName, string title,
             WorksheetWrapper sheet, bool onlyData)
         {
-            //Get data in values and data types
-            IList<ChartBuilderData<float>> dataTypes = GetDataTypes(measurement, sheet, out Waveform longestWaveformInTime);
+            //Get data in values and time columns
+            IList<ChartBuilderData<float>> timeColumns = GetTimeColumns(measurement, sheet, out Waveform longestWaveformInTime);
             IList<ChartBuilderData<float>> dataValues = GetDataValues(measurement, sheet);
             ChartBuilderData<DateTime> dateTime = null;
             // A date time column is only built when the longest waveform's key is an R1 rate.
             // Otherwise null is passed on.
             if (R1MeasurementParser.IsR1Rate(longestWaveformInTime.Key))
             {
-                dateTime = GetDateTimeForWaveformSamples(measurement, dataTypes[0], sheet, longestWaveformInTime.SampleRate);
+                dateTime = GetDateTimeForWaveformSamples(measurement, timeColumns[0], sheet, longestWaveformInTime.SampleRate);
             }
 
-            mySpreadsheetWrapper.ExportDataAndGraph(sheet, dateTime, dataTypes, dataValues, chartBuilder, sheetName, title, onlyData);
+            mySpreadsheetWrapper.ExportDataAndGraph(sheet, dateTime, timeColumns, dataValues, chartBuilder, sheetName, title, onlyData);
         }
 
         private ChartBuilderData<DateTime> GetDateTimeForWaveformSamples(IMeasurement measurement, ChartBuilderData<float> xValues, WorksheetWrapper sheet, float sampleRate)
@@ -369,7 +369,7 @@ namespace Seldanor.View.Domain.ExcelConnection
             return new ChartBuilderData<DateTime>(sheet, "Date Time", chartDatarow, currentChartDatacol, values);
         }
 
-        private IList<ChartBuilderData<float>> GetDataTypes(IMeasurement measurement, WorksheetWrapper sheet, out Waveform longestWaveformInTime)
+        private IList<ChartBuilderData<float>> GetTimeColumns(IMeasurement measurement, WorksheetWrapper sheet, out Waveform longestWaveformInTime)
         {
             IList<ChartBuilderData<float>> columns = new List<ChartBuilderData<float>>();
             // The fastest sample rate decides how many rows all resampled columns get.
