@@ -585,7 +585,7 @@ namespace Seldanor.View.Domain.ExcelConnection
             int countDone = 0;
             // This relies on SetExportData having run first. ExportArea and sortedMeasurements are
             // set there.
-            ExcelCell clone = ExportArea.StartCell;
+            ExcelCell rowCell = ExportArea.StartCell;
             progressReporter?.ReportProgress(0);
             foreach (IMeasurement measurement in sortedMeasurements)
             {
@@ -596,11 +596,11 @@ namespace Seldanor.View.Domain.ExcelConnection
                     break;
                 }
 
-                ExportRow(ExportContent[measurement], clone);
+                ExportRow(ExportContent[measurement], rowCell);
                 // Each written row is recorded in the shared history, so undo and redo can find
                 // which measurement it holds.
-                AddToCache(measurement, clone);
-                clone = new ExcelCell(clone.Row + 1, clone.Column);
+                AddToCache(measurement, rowCell);
+                rowCell = new ExcelCell(rowCell.Row + 1, rowCell.Column);
                 // Half a step is reported after the row is written and the rest after the optional
                 // waveform export. Example: with 4 measurements the first reports 12 and then 25.
                 progressReporter?.ReportProgress((int)(100.0f * (countDone + 0.5) / count));
