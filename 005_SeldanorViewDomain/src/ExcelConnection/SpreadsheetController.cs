@@ -575,12 +575,12 @@ namespace Seldanor.View.Domain.ExcelConnection
             if (myDomain.AppSettings["KeepSelectedCellInExcel"] as bool? ?? false)
                 return;
 
-            Worksheet array;
+            Worksheet activeSheet;
             Worksheet worksheet;
             try
             {
                 var application = SelectedWorkbook.Wrapper.Parent.Application;
-                array = (Worksheet)application.ActiveWorkbook.ActiveSheet;
+                activeSheet = (Worksheet)application.ActiveWorkbook.ActiveSheet;
                 worksheet = SelectedWorksheet.Wrapper.Worksheet;
             }
             catch (Exception)
@@ -588,13 +588,13 @@ namespace Seldanor.View.Domain.ExcelConnection
                 return;
             }
 
-            if (worksheet == null || array == null)
+            if (worksheet == null || activeSheet == null)
                 return;
             // The cell is selected only when the chosen sheet is the one active in Excel, since
             // Range.Select needs an active sheet.
-            if (!worksheet.Equals(array))
+            if (!worksheet.Equals(activeSheet))
                 return;
-            array.Range[cell.Name, cell.Name].Select();
+            activeSheet.Range[cell.Name, cell.Name].Select();
         }
 
         public void ClearExportHistory()
