@@ -231,7 +231,7 @@ namespace Seldanor.View.Domain
             foreach(var session in SessionsHandler.AllSessionControllers)
             {
                 string filename = GetIndexedCrashRecoveryFileName(sessionCounter);
-                ((ISessionExporter)FileIO).ExportSession(filename, session, myFileVersion, false);
+                FileIO.ExportSession(filename, session, myFileVersion, false);
                 sessionCounter++;
             }
         }
