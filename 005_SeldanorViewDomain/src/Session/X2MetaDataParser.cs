@@ -43,8 +43,7 @@ namespace Seldanor.View.Domain.Session {
             }
             // Every entry that is not the base unit becomes a sensor, including entries with a
             // null key. The result is empty, not null, when only the base unit is present.
-            var devices = metadata.Data.Where(item => !IsBaseUnitKey(item.Key)).Select(CreateDeviceInfo).ToList();
-            return devices;
+            return metadata.Data.Where(item => !IsBaseUnitKey(item.Key)).Select(CreateDeviceInfo).ToList();
         }
         
         /// <summary>
@@ -105,8 +104,7 @@ namespace Seldanor.View.Domain.Session {
 
             if (metadata != null) {
                 var node = metadata.Data.Where(item => item.Key == deviceKey).Select(CreateDeviceInfo);
-                var deviceInfo = node.FirstOrDefault();
-                return deviceInfo;
+                return node.FirstOrDefault();
             }
 
             return null;
