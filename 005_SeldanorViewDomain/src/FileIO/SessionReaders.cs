@@ -204,10 +204,9 @@ namespace Seldanor.View.Domain.FileIO
                                 }
                             }
 
-                            int tempI;
                             // A missing or non-numeric session index defaults to "1" so the
                             // int.Parse calls below succeed.
-                            if (!int.TryParse(metadataSessionIndex, out tempI))
+                            if (!int.TryParse(metadataSessionIndex, out _))
                             {
                                 metadataSessionIndex = "1";
                             }
