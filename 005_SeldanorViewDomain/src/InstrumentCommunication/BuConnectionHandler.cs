@@ -127,20 +127,20 @@ namespace Seldanor.View.Domain.InstrumentCommunication
 			switch (connectionType)
 			{
 				case ConnectionType.Bluetooth:
-					var tmp = foundBtBaseUnits.SingleOrDefault(x => x.Name == name);
-					if (tmp == null)
+					var btBaseUnit = foundBtBaseUnits.SingleOrDefault(x => x.Name == name);
+					if (btBaseUnit == null)
 						return;
 					// Told to the discovery as well, so that the unit is dropped there and not
 					// only from this list.
 					btBaseUnitDiscovery.ForgetBaseUnit(name);
-					foundBtBaseUnits.Remove(tmp);
+					foundBtBaseUnits.Remove(btBaseUnit);
 					break;
 				case ConnectionType.Ethernet:
-					var tmp2 = foundHttpBaseUnits.SingleOrDefault(x => x.Name == name);
-					if (tmp2 == null)
+					var httpBaseUnit = foundHttpBaseUnits.SingleOrDefault(x => x.Name == name);
+					if (httpBaseUnit == null)
 						return;
 					httpBaseUnitDiscovery.ForgetBaseUnit(name);
-					foundHttpBaseUnits.Remove(tmp2);
+					foundHttpBaseUnits.Remove(httpBaseUnit);
 					break;
 			}
 		}
