@@ -22,11 +22,11 @@ namespace Seldanor.View.Domain.Session {
             // Offsets and resolution are compared within a tolerance of 1E-9, and Digits must
             // match exactly.
             const float epsilon = 1E-9f;
-            var startOffset = Math.Abs(other.StartOffset - StartOffset) < epsilon;
-            var stopOffset = Math.Abs(other.StopOffset - StopOffset) < epsilon;
-            var resolution = Math.Abs(other.Resolution - Resolution) < epsilon;
-            var digits = other.Digits == Digits;
-            return startOffset && stopOffset && resolution && digits;
+            var startOffsetEqual = Math.Abs(other.StartOffset - StartOffset) < epsilon;
+            var stopOffsetEqual = Math.Abs(other.StopOffset - StopOffset) < epsilon;
+            var resolutionEqual = Math.Abs(other.Resolution - Resolution) < epsilon;
+            var digitsEqual = other.Digits == Digits;
+            return startOffsetEqual && stopOffsetEqual && resolutionEqual && digitsEqual;
         }
 
         /// <summary>
