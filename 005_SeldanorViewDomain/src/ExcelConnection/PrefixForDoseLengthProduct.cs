@@ -10,12 +10,12 @@ namespace Seldanor.View.Domain.ExcelConnection
         /// </summary>
         public static object[] ChangePrefixForDoseLengthProduct(MeasurementValue measurementValue, string doseLengtProduct = "DoseLengthProduct")
         {
-            const int offset = 1000;
+            const int factor = 1000;
 
             if (measurementValue.Key != doseLengtProduct)
                 return new object[] { measurementValue.Value, measurementValue.Unit };
 
-            return new object[2] { measurementValue.Value / offset, "Gycm" };
+            return new object[2] { measurementValue.Value / factor, "Gycm" };
         }
     }
 }
