@@ -49,9 +49,9 @@ namespace Seldanor.View.Domain.Utilities
             }
         }
 
-        private static RegistryKey ExcelRegKey(RegistryKey user)
+        private static RegistryKey ExcelRegKey(RegistryKey rootKey)
         {
-            return user.OpenSubKey(registeryAppPath + "excel.exe");
+            return rootKey.OpenSubKey(registeryAppPath + "excel.exe");
         }
 
         /// <summary>
