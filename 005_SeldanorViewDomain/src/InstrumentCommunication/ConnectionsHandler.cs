@@ -510,11 +510,11 @@ namespace Seldanor.View.Domain.InstrumentCommunication
         {
             // Each discovered device gets its own controller. It enters ConnectedInstruments only
             // after InstrumentInitialized.
-            var myR1ConnectionController = new R1Controller(selvoDorDomain, dispatcher, appSettings, device);
-            myR1ConnectionController.InstrumentStatus.PropertyChanged += R1InstrumentStatusOnPropertyChanged;
-            myR1ConnectionController.TimeNeedsToBeSynchronized += FromInstrumentControllerTimeNeedsToBeSynchronized;
-            myR1ConnectionController.InstrumentInitialized += MyR1ConnectionControllerOnInstrumentInitialized;
-            myR1ConnectionController.StartInit();
+            var r1Controller = new R1Controller(selvoDorDomain, dispatcher, appSettings, device);
+            r1Controller.InstrumentStatus.PropertyChanged += R1InstrumentStatusOnPropertyChanged;
+            r1Controller.TimeNeedsToBeSynchronized += FromInstrumentControllerTimeNeedsToBeSynchronized;
+            r1Controller.InstrumentInitialized += MyR1ConnectionControllerOnInstrumentInitialized;
+            r1Controller.StartInit();
         }
 
         private void MyR1ConnectionControllerOnInstrumentInitialized(IInstrumentController controller)
