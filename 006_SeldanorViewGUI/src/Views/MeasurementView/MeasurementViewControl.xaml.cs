@@ -77,7 +77,7 @@ namespace Seldanor.View.GUI.Views.MeasurementView
         {
             if (_viewModel != null)
             {
-                ((INotifyPropertyChanged)_viewModel.SessionController).PropertyChanged -= SessionControllerOnPropertyChanged;
+                _viewModel.SessionController.PropertyChanged -= SessionControllerOnPropertyChanged;
                 _viewModel.SessionController.Session.Measurements.CollectionChanged -= MeasurementsOnCollectionChanged;
             }
 
@@ -86,7 +86,7 @@ namespace Seldanor.View.GUI.Views.MeasurementView
 
             RemoveValueColumns();
             _viewModel.MeasurementView = this;
-            ((INotifyPropertyChanged)_viewModel.SessionController).PropertyChanged += SessionControllerOnPropertyChanged;
+            _viewModel.SessionController.PropertyChanged += SessionControllerOnPropertyChanged;
             _viewModel.SessionController.Session.Measurements.CollectionChanged += MeasurementsOnCollectionChanged;
             AddValueColumns(_viewModel.SessionController.Session.Measurements);
         }
@@ -191,9 +191,9 @@ namespace Seldanor.View.GUI.Views.MeasurementView
                 // The left-click flag lasts for one focus change only.
                 _leftMouseClick = false;
             }
-            catch (Exception ox)
+            catch (Exception ex)
             {
-                Console.WriteLine(ox);
+                Console.WriteLine(ex);
             }
         }
 
@@ -417,7 +417,7 @@ namespace Seldanor.View.GUI.Views.MeasurementView
                 Clipboard.SetText(DateTimeToTime(((IMeasurement)listGrid.LastRightClickedRow.Item).DateTime));
             }
             else
-                Clipboard.SetText(GetMeasurementRate((IMeasurement)listGrid.LastRightClickedRow.Item,
+                Clipboard.SetText(GetMeasurementValueText((IMeasurement)listGrid.LastRightClickedRow.Item,
                                             listGrid.LastRightClickedCell.Column.HeaderStringFormat));
 
         }
@@ -548,14 +548,14 @@ namespace Seldanor.View.GUI.Views.MeasurementView
 
         static System.Collections.Generic.IEnumerable<DataGridClipboardCellContent> CreateClipboardCellsFor(DataGridColumn dataGridColumn, IMeasurement measurement, string key)
         {
-            string apsrTag = GetMeasurementRate(measurement, key);
-            string apsrTipTag = GetMeasurementUnit(measurement, key);
-            var apsr = new DataGridClipboardCellContent(measurement, dataGridColumn, apsrTag);
-            var apsrUnit = new DataGridClipboardCellContent(measurement, dataGridColumn, apsrTipTag);
-            return new System.Collections.Generic.List<DataGridClipboardCellContent> { apsr, apsrUnit };
+            string valueText = GetMeasurementValueText(measurement, key);
+            string unitText = GetMeasurementUnit(measurement, key);
+            var valueCell = new DataGridClipboardCellContent(measurement, dataGridColumn, valueText);
+            var unitCell = new DataGridClipboardCellContent(measurement, dataGridColumn, unitText);
+            return new System.Collections.Generic.List<DataGridClipboardCellContent> { valueCell, unitCell };
         }
 
-        static string GetMeasurementRate(IMeasurement measurement, string key)
+        static string GetMeasurementValueText(IMeasurement measurement, string key)
         {
             
             var measurementValue = GetMeasurementValue(measurement, key);
