@@ -240,10 +240,8 @@ namespace Seldanor.View.GUI.ViewModels
                 }
             }
 
-            string ringsToExportString = sb.ToString();
-
             columnsToExportLabelsString = sbLabels.ToString();
-            return ringsToExportString;
+            return sb.ToString();
         }
 
         /// <summary>
