@@ -124,36 +124,35 @@ namespace Seldanor.View.GUI.Views.Chart
 		{
 			if (this.Range == null) return;
 
-			// Here leftColumn holds column 2 and rightColumn holds column 0, so a rightward drag
-			// grows column 0 and shrinks column 2.
-			ColumnDefinition leftColumn = this.rangeControlGrid.ColumnDefinitions[2];
-			double leftWidth = leftColumn.Width.Value;
-
-			ColumnDefinition rightColumn = this.rangeControlGrid.ColumnDefinitions[0];
+			// A rightward drag grows the left column (0) and shrinks the right column (2).
+			ColumnDefinition rightColumn = this.rangeControlGrid.ColumnDefinitions[2];
 			double rightWidth = rightColumn.Width.Value;
+
+			ColumnDefinition leftColumn = this.rangeControlGrid.ColumnDefinitions[0];
+			double leftWidth = leftColumn.Width.Value;
 
 			double change = e.HorizontalChange;
 			// Clamping keeps both outer widths non-negative and their sum unchanged, so the window
 			// pans without changing size.
 			if (e.HorizontalChange > 0)
 			{
-				if (leftWidth - change < 0) change = leftWidth;
-				else if (rightWidth + change < 0) change = -rightWidth;
+				if (rightWidth - change < 0) change = rightWidth;
+				else if (leftWidth + change < 0) change = -leftWidth;
 			}
 
-			if (rightWidth + change < 0)
+			if (leftWidth + change < 0)
 			{
-				leftWidth += rightWidth;
-				rightWidth = 0;
+				rightWidth += leftWidth;
+				leftWidth = 0;
 			}
 			else
 			{
-				leftWidth -= change;
-				rightWidth += change;
+				rightWidth -= change;
+				leftWidth += change;
 			}
 
-			rightColumn.Width = new System.Windows.GridLength(rightWidth);
 			leftColumn.Width = new System.Windows.GridLength(leftWidth);
+			rightColumn.Width = new System.Windows.GridLength(rightWidth);
 
 			// In live mode the bounds go out through PannerMoved and Bounds itself is left
 			// unchanged.
