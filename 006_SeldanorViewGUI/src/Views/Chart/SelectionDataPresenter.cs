@@ -123,8 +123,8 @@ namespace Seldanor.View.GUI.Views.Chart
 
 		private static string GetStopTime([NotNull] SelectionMetadata metadata)
 		{
-			decimal duration = Math.Round(metadata.StopTime, 1);
-			return GetPair(Strings.ChartSelection_StopTime, duration);
+			decimal stop = Math.Round(metadata.StopTime, 1);
+			return GetPair(Strings.ChartSelection_StopTime, stop);
 		}
 
 		private string GetDoseInfo([NotNull] IList<SelectionResult> results)
@@ -272,8 +272,7 @@ namespace Seldanor.View.GUI.Views.Chart
 			if (parts[1].StartsWith("cp"))
 				return "Counts";
 
-			string result = parts[1].Substring(0, parts[1].LastIndexOf('/'));
-			return result;
+			return parts[1].Substring(0, parts[1].LastIndexOf('/'));
 		}
 
 		private static bool IsValidTimeUnit(string perTimeUnit)
