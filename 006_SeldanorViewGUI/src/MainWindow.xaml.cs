@@ -26,7 +26,7 @@ namespace Seldanor.View.GUI
     {
         private bool updatingFocus;
 
-        private const string myTemporaryStorageFolderPath = "TMP";
+        private const string myTemporaryFolderVariable = "TMP";
         private readonly DateTime startTime;
         private readonly SplashScreen mySplashScreen = new SplashScreen("..\\Resources\\SplashScreen.png");
         private bool myWindowIsRezisingByMouse;
@@ -141,7 +141,7 @@ namespace Seldanor.View.GUI
 
                     // The folder comes from the environment variable named TMP, not from a fixed
                     // path.
-                    string path = Environment.GetEnvironmentVariable(myTemporaryStorageFolderPath) + "\\";
+                    string path = Environment.GetEnvironmentVariable(myTemporaryFolderVariable) + "\\";
                     string fileName = path + droppedName;
 
                     //get content of dragged file
@@ -331,7 +331,7 @@ namespace Seldanor.View.GUI
             {
                 // A file passed on the command line wins over recovery: stored previous state is
                 // deleted without asking and the file opens straight into the session screen.
-                if (OpenExternallyLoadedFile())
+                if (ShouldOpenExternallyLoadedFile())
                 {
                     RemovePreviousStates();
                     VmMainWindowOnLeavingWelcomeScreen();
@@ -437,7 +437,7 @@ namespace Seldanor.View.GUI
             return IntPtr.Zero;
         }
 
-        private static bool OpenExternallyLoadedFile()
+        private static bool ShouldOpenExternallyLoadedFile()
         {
             // Only a normal startup opens the file; any other startup mode, or a missing App
             // instance, falls back to the welcome screen.
