@@ -82,7 +82,7 @@ namespace Seldanor.View.GUI
             VmMainWindow.LeavingWelcomeScreen += VmMainWindowOnLeavingWelcomeScreen;
             VmMainWindow.EnteringWelcomeScreen += VmMainWindowEnteringWelcomeScreen;
 
-            ((IThreadHandler)VmMainWindow.Domain).ProgressChanged += DomainOnProgressChanged;
+            VmMainWindow.Domain.ProgressChanged += DomainOnProgressChanged;
 
             dockingManager.Layout.FloatingWindows.CollectionChanged += FloatingWindowsCollectionChanged;
             VmMainWindow.VmSessions.CollectionChanged += VmSessionsCollectionChanged;
@@ -346,8 +346,7 @@ namespace Seldanor.View.GUI
                     // screen below has been shown and the load handler has returned.
                     Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        CustomDialogResult result = CustomDialogResult.Cancel;
-                        result = DialogManager.ShowCustomMessageBox(Strings.AutoRecovery_Message, Strings.AutoRecovery_Title, System.Windows.Forms.MessageBoxButtons.YesNoCancel, new string[] { Strings.AutoRecovery_Open, Strings.AutoRecovery_Delete, Strings.AutoRecovery_Skip }, false);
+                        CustomDialogResult result = DialogManager.ShowCustomMessageBox(Strings.AutoRecovery_Message, Strings.AutoRecovery_Title, System.Windows.Forms.MessageBoxButtons.YesNoCancel, new string[] { Strings.AutoRecovery_Open, Strings.AutoRecovery_Delete, Strings.AutoRecovery_Skip }, false);
                         if (result == CustomDialogResult.Yes)
                         {
                             RecoverPreviousState();
@@ -475,8 +474,8 @@ namespace Seldanor.View.GUI
 
         private void RecoverPreviousState()
         {
-            ((IThreadHandler)VmMainWindow.Domain).ErrorOccurred += ErrorOccurredOnCrashRecovery;
-            ((IThreadHandler)VmMainWindow.Domain).TaskCompleted += CrashRecoveryTaskCompleted;
+            VmMainWindow.Domain.ErrorOccurred += ErrorOccurredOnCrashRecovery;
+            VmMainWindow.Domain.TaskCompleted += CrashRecoveryTaskCompleted;
 
             VmMainWindow.Domain.RecoverPreviousState();
 
@@ -486,8 +485,8 @@ namespace Seldanor.View.GUI
 
         private void CrashRecoveryTaskCompleted()
         {
-            ((IThreadHandler)VmMainWindow.Domain).ErrorOccurred -= ErrorOccurredOnCrashRecovery;
-            ((IThreadHandler)VmMainWindow.Domain).TaskCompleted -= CrashRecoveryTaskCompleted;
+            VmMainWindow.Domain.ErrorOccurred -= ErrorOccurredOnCrashRecovery;
+            VmMainWindow.Domain.TaskCompleted -= CrashRecoveryTaskCompleted;
             var recovered = true;
             foreach (Session recoveredSession in VmMainWindow.Domain.RecoveredSessions)
             {
@@ -556,8 +555,8 @@ namespace Seldanor.View.GUI
 
         private void ErrorOccurredOnCrashRecovery(Exception exception, string message)
         {
-            ((IThreadHandler)VmMainWindow.Domain).ErrorOccurred -= ErrorOccurredOnCrashRecovery;
-            ((IThreadHandler)VmMainWindow.Domain).TaskCompleted -= CrashRecoveryTaskCompleted;
+            VmMainWindow.Domain.ErrorOccurred -= ErrorOccurredOnCrashRecovery;
+            VmMainWindow.Domain.TaskCompleted -= CrashRecoveryTaskCompleted;
             ProgressManager.Close();
 
             RsVLogger.Log(message, exception);
