@@ -162,19 +162,19 @@ namespace Seldanor.View.GUI.ViewModels
         private List<MeasurementValue> GetPanelValues(IMeasurement selectedMeasurement)
         {
             if (selectedMeasurement == null) return null;
-            var panels = new List<MeasurementValue>();
+            var panelValues = new List<MeasurementValue>();
 
-            foreach (var panelLayout in SessionController.CurrentPanelLayout.Keys)
+            foreach (var panelKey in SessionController.CurrentPanelLayout.Keys)
             {
                 foreach (var measurementValue in selectedMeasurement.ScaledValues)
                 {
-                    if (!measurementValue.IsBelongingToPanelLayoutKey(panelLayout)) continue;
-                    panels.Add(measurementValue);
+                    if (!measurementValue.IsBelongingToPanelLayoutKey(panelKey)) continue;
+                    panelValues.Add(measurementValue);
                     break;
                 }
             }
 
-            return panels;
+            return panelValues;
         }
 
         private void SpreadsheetControllerOnPropertyChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs)
