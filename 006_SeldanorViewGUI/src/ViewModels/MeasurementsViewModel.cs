@@ -102,7 +102,7 @@ namespace Seldanor.View.GUI.ViewModels
             this.SelectedMeasurementsChanged = new RelayCommand(SelectionChanged);
              
             this.SessionController.Session.PanelLayouts.CollectionChanged += this.PanelLayoutsOnCollectionChanged;
-            ((INotifyPropertyChanged) this.SessionController).PropertyChanged += this.SessionControllerOnPropertyChanged;
+            this.SessionController.PropertyChanged += this.SessionControllerOnPropertyChanged;
             this.SpreadsheetController.PropertyChanged += this.SpreadsheetControllerOnPropertyChanged;
             // Export availability may have changed before the handlers were attached, so it is
             // computed once here.
@@ -135,11 +135,10 @@ namespace Seldanor.View.GUI.ViewModels
 
         private static CustomDialogResult GetDeleteConfirmResult()
         {
-            CustomDialogResult result = DialogManager.ShowCustomMessageBox(
+            return DialogManager.ShowCustomMessageBox(
                 Language.Strings.ListViewDataGrid_Delete_the_currently_selected_rows,
                 Language.Strings.ListViewDataGrid_Delete_row_confirmation,
                 System.Windows.Forms.MessageBoxButtons.YesNo);
-            return result;
         }
 
         private void PerformDeleteOnSelectedMeasurements()
