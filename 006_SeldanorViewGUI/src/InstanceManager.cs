@@ -148,7 +148,7 @@ namespace Seldanor.View.GUI
                             // State is saved before the domain is disposed, since saving needs the
                             // live domain.
                             domain.SaveState();
-                            ((IDisposable)domain).Dispose();
+                            domain.Dispose();
                         }
                         else
                         {
