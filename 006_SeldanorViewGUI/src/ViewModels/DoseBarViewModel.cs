@@ -1,5 +1,4 @@
 using System;
-using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using Seldanor.View.Domain.InstrumentCommunication;
 using Seldanor.View.GUI.Utilities;
@@ -44,12 +43,11 @@ namespace Seldanor.View.GUI.ViewModels
             set
             {
                 // Handlers are removed from the old controller before it is replaced, so it stops
-                // updating this bar. The cast throws InvalidCastException if ProbeStatus is not an
-                // ObservableCollection.
+                // updating this bar.
                 if (myInstrumentController != null)
                 {
                     myInstrumentController.DoseBarChanged -= InstrumentControllerOnDoseBarChanged;
-                    ((ObservableCollection<ProbeStatus>)myInstrumentController.ProbeStatus).CollectionChanged -= ProbeStatusOnCollectionChanged;
+                    myInstrumentController.ProbeStatus.CollectionChanged -= ProbeStatusOnCollectionChanged;
                     myInstrumentController.SurveyModeChanged -= InstrumentControllerOnSurveyModeChanged;
                 }
 
@@ -58,7 +56,7 @@ namespace Seldanor.View.GUI.ViewModels
                 if (myInstrumentController != null)
                 {
                     myInstrumentController.DoseBarChanged += InstrumentControllerOnDoseBarChanged;
-                    ((ObservableCollection<ProbeStatus>)myInstrumentController.ProbeStatus).CollectionChanged += ProbeStatusOnCollectionChanged;
+                    myInstrumentController.ProbeStatus.CollectionChanged += ProbeStatusOnCollectionChanged;
                     myInstrumentController.SurveyModeChanged += InstrumentControllerOnSurveyModeChanged;
                     // The controller may already be in a survey before subscription, so its
                     // current survey mode is applied straight away rather than waiting for the
