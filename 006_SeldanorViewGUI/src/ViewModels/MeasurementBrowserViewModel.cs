@@ -505,10 +505,10 @@ namespace Seldanor.View.GUI.ViewModels
                 sessionCache.RemoveAt(0);
             }
 
-            SimpleSession ss = SelectedInstrumentController?.GetSession(key);
-            if (ss == null)
+            SimpleSession session = SelectedInstrumentController?.GetSession(key);
+            if (session == null)
             {
-                ss = new SimpleSession()
+                session = new SimpleSession()
                 {
                     Id = key,
                     MeasurementIds = new List<MeasurementIdentifier>(),
@@ -518,9 +518,9 @@ namespace Seldanor.View.GUI.ViewModels
                     StopDate = sessionDateTime
                 };
             }
-            sessionCache.Add(ss);
+            sessionCache.Add(session);
 
-            return ss;
+            return session;
         }
 
         private bool InIntervalForSelectedDate(DateTime startDate)
