@@ -633,7 +633,7 @@ namespace Seldanor.View.GUI.ViewModels
 
         private static IEnumerable<SimpleSession> SortSessions(IEnumerable<SimpleSession> list)
         {
-            return list.Cast<SimpleSession>().OrderBy(s => s.StartDate).ToList();
+            return list.OrderBy(s => s.StartDate).ToList();
         }
 
         public void Dispose()
