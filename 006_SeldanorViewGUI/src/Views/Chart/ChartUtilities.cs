@@ -340,8 +340,8 @@ namespace Seldanor.View.GUI.Views.Chart
             {
                 // Pixel positions are turned back into data values so the metadata times are
                 // independent of zoom.
-                double x1 = (double)Chart.XAxis.GetRenderPositionAsDataValueWithZoom((double)interval[0]);
-                double x2 = (double)Chart.XAxis.GetRenderPositionAsDataValueWithZoom((double)interval[1]);
+                double x1 = (double)Chart.XAxis.GetRenderPositionAsDataValueWithZoom(interval[0]);
+                double x2 = (double)Chart.XAxis.GetRenderPositionAsDataValueWithZoom(interval[1]);
                 var result = new SelectionResults
                 {
                     MetaData = new SelectionMetadata
@@ -432,8 +432,8 @@ namespace Seldanor.View.GUI.Views.Chart
 
         private bool IsInRegion(IDataPoint point)
         {
-            var min = (float)System.Math.Min(interval[0], interval[1]);
-            var max = (float)System.Math.Max(interval[0], interval[1]);
+            var min = System.Math.Min(interval[0], interval[1]);
+            var max = System.Math.Max(interval[0], interval[1]);
             // The comparison is in render pixels with zoom, so the selection matches exactly what
             // the user dragged on screen.
             return Chart.XAxis.GetDataValueAsRenderPositionWithZoom(point.X) >= min && Chart.XAxis.GetDataValueAsRenderPositionWithZoom(point.X) <= max;
