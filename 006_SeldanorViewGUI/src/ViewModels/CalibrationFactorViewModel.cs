@@ -318,17 +318,17 @@ namespace Seldanor.View.GUI.ViewModels
         {
             // Preview values are matched by context name; a channel absent from the report shows 0
             // with no unit instead of keeping the previous reading.
-            var cpsCalibrationValue =
+            var gmCalibrationValue =
                 report.CalibrationValues.FirstOrDefault(r => r.Context == "Gm");
-            var counterCalibrationValue = report.CalibrationValues.FirstOrDefault(r => r.Context == "Ss");
+            var ssCalibrationValue = report.CalibrationValues.FirstOrDefault(r => r.Context == "Ss");
 
-            GmSliderVm.CalibratedValue = cpsCalibrationValue?.ScaledValue.Value ?? 0;
-            GmSliderVm.Unit = cpsCalibrationValue?.ScaledValue.Unit ?? string.Empty;
-            GmSliderVm.ErrorValue = cpsCalibrationValue?.ScaledValue?.ErrorText ?? string.Empty;
+            GmSliderVm.CalibratedValue = gmCalibrationValue?.ScaledValue.Value ?? 0;
+            GmSliderVm.Unit = gmCalibrationValue?.ScaledValue.Unit ?? string.Empty;
+            GmSliderVm.ErrorValue = gmCalibrationValue?.ScaledValue?.ErrorText ?? string.Empty;
 
-            SsSliderVm.CalibratedValue = counterCalibrationValue?.ScaledValue.Value ?? 0;
-            SsSliderVm.Unit = counterCalibrationValue?.ScaledValue.Unit ?? string.Empty;
-            SsSliderVm.ErrorValue = counterCalibrationValue?.ScaledValue?.ErrorText ?? string.Empty;
+            SsSliderVm.CalibratedValue = ssCalibrationValue?.ScaledValue.Value ?? 0;
+            SsSliderVm.Unit = ssCalibrationValue?.ScaledValue.Unit ?? string.Empty;
+            SsSliderVm.ErrorValue = ssCalibrationValue?.ScaledValue?.ErrorText ?? string.Empty;
         }
 
         private void RestartFieldCalibration()
