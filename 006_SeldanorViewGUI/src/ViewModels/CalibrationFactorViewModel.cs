@@ -295,7 +295,7 @@ namespace Seldanor.View.GUI.ViewModels
             {
                 // A factory reset writes 100/100, meaning a factor of 1.00 for both channels, with
                 // the first argument false instead of true.
-                mySettingsViewModel.InstrumentController.WriteFieldCalibration(false, (byte)LidTypeHelper.NameToLidType(CalibrationLidName), (byte)100, (byte)100);
+                mySettingsViewModel.InstrumentController.WriteFieldCalibration(false, (byte)LidTypeHelper.NameToLidType(CalibrationLidName), 100, 100);
             }
             catch (Exception e)
             {
