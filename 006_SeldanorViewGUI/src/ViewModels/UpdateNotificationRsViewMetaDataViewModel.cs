@@ -53,7 +53,7 @@ namespace Seldanor.View.GUI.ViewModels
 
                         CreateTemporaryStorageFolder();
 
-                        DateTime timer = DateTime.Now;
+                        DateTime lastDataReceived = DateTime.Now;
                         byte[] bytes = null;
                         Exception workerError = null;
                         Thread worker =
@@ -62,7 +62,7 @@ namespace Seldanor.View.GUI.ViewModels
                                     {
                                         try
                                         {
-                                            bytes = StreamUtilities.ReadToEndWithProgress(response.File, response.FileLength, BackgroundWorker, ref timer);
+                                            bytes = StreamUtilities.ReadToEndWithProgress(response.File, response.FileLength, BackgroundWorker, ref lastDataReceived);
                                         }
                                         catch (Exception ex)
                                         {
@@ -76,7 +76,7 @@ namespace Seldanor.View.GUI.ViewModels
 
                         while (true)
                         {
-                            if (DateTime.Now.Subtract(timer).TotalSeconds > 20)
+                            if (DateTime.Now.Subtract(lastDataReceived).TotalSeconds > 20)
                             {
                                 worker.Abort();
                                 throw new CommunicationException(Strings.VmConnections_MetaDataOnUpdateX2BaseUnit_The_download_timed_out_);

@@ -72,7 +72,7 @@ namespace Seldanor.View.GUI.ViewModels
                         // As for the software download: the read runs on its own thread and is
                         // given up when no data arrived for 20 seconds. A failed read is handed
                         // to this worker, which reports it, instead of ending the program.
-                        DateTime timer = DateTime.Now;
+                        DateTime lastDataReceived = DateTime.Now;
                         byte[] bytes = null;
                         Exception readException = null;
                         Thread worker =
@@ -81,7 +81,7 @@ namespace Seldanor.View.GUI.ViewModels
                                     {
                                         try
                                         {
-                                            bytes = StreamUtilities.ReadToEndWithProgress(response.File, response.FileLength, BackgroundWorker, ref timer);
+                                            bytes = StreamUtilities.ReadToEndWithProgress(response.File, response.FileLength, BackgroundWorker, ref lastDataReceived);
                                         }
                                         catch (Exception exception)
                                         {
@@ -92,7 +92,7 @@ namespace Seldanor.View.GUI.ViewModels
 
                         while (!worker.Join(100))
                         {
-                            if (DateTime.Now.Subtract(timer).TotalSeconds > 20)
+                            if (DateTime.Now.Subtract(lastDataReceived).TotalSeconds > 20)
                             {
                                 worker.Abort();
                                 throw new CommunicationException(Strings.VmConnections_MetaDataOnUpdateX2BaseUnit_The_download_timed_out_);
