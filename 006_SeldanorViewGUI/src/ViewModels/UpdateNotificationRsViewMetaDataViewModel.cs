@@ -114,8 +114,8 @@ namespace Seldanor.View.GUI.ViewModels
         {
             try
             {
-                bool retry = MainWindowViewModel.PerformSaveCheck();
-                if (!retry)
+                bool canContinue = MainWindowViewModel.PerformSaveCheck();
+                if (!canContinue)
                 {
                     DeleteOldDownload();
                     return;
