@@ -156,7 +156,7 @@ namespace Seldanor.View.GUI.ViewModels
             this.shouldReconnect = true;
             // Non-manual search keeps shouldReconnect set, so the next AvailableInstrumentsChanged
             // can reconnect to the instrument.
-            this.CommandExecuted(itemSearch.Text, false);
+            this.TryExecuteCommand(itemSearch.Text, false);
         }
 
         private void InstrumentControllerInstrumentFailure(object sender, InstrumentFailureArgs e)
@@ -240,12 +240,12 @@ namespace Seldanor.View.GUI.ViewModels
             if (this.shouldReconnect)
             {
                 log.Info("Searching for {0} to see if it's available to reconnect.", this.instrumentName);
-                this.CommandExecuted(itemSearch.Text, false);
+                this.TryExecuteCommand(itemSearch.Text, false);
             }
             else
             {
                 log.Info("Executes search to update instrument list.");
-                this.CommandExecuted(itemSearch.Text, false);
+                this.TryExecuteCommand(itemSearch.Text, false);
             }
         }
 
@@ -407,7 +407,7 @@ namespace Seldanor.View.GUI.ViewModels
 
             // Search, disconnect and connect-by-IP are recognised by their display text; anything
             // else is treated as an instrument name.
-            if (this.CommandExecuted(item.Text))
+            if (this.TryExecuteCommand(item.Text))
             {
                 return;
             }
@@ -650,7 +650,7 @@ namespace Seldanor.View.GUI.ViewModels
 
         #endregion
 
-        private bool CommandExecuted(string option, bool isManualExecute = true)
+        private bool TryExecuteCommand(string option, bool isManualExecute = true)
         {
             // Returns true when the option is a command item, so the caller does not try to
             // connect to it.
