@@ -148,10 +148,10 @@ namespace Seldanor.View.GUI.Views.Common
 			var parameter = CommandParameter;
 			var command = Command;
 			// CommandTarget is not passed on; the command gets only CommandParameter.
-			var routedCommand = command as RelayCommand;
+			var relayCommand = command as RelayCommand;
 
-			if ((routedCommand != null) && routedCommand.CanExecute(parameter))
-				routedCommand.Execute(parameter);
+			if ((relayCommand != null) && relayCommand.CanExecute(parameter))
+				relayCommand.Execute(parameter);
 		}
 
 	}
