@@ -44,14 +44,14 @@ namespace Seldanor.View.GUI.Views.Settings
             // Value is not clamped here; the CanExecute handlers keep it within Min and Max.
             rangeSetting.Value += rangeSetting.Step;
             textBlock.Text = FormatSettingsValue(rangeSetting);
-            PropertyChanged();
+            NotifyProbeSettingsChanged();
         }
 
         private void DecreaseExecuted(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
             rangeSetting.Value -= rangeSetting.Step;
             textBlock.Text = FormatSettingsValue(rangeSetting);
-            PropertyChanged();
+            NotifyProbeSettingsChanged();
         }
 
         private void IncreaseCanExecute(object sender, CanExecuteRoutedEventArgs canExecuteRoutedEventArgs)
@@ -68,7 +68,7 @@ namespace Seldanor.View.GUI.Views.Settings
         /// Raises the change as "ProbeSettings" for the whole view model rather than naming this
         /// setting.
         /// </summary>
-        private void PropertyChanged()
+        private void NotifyProbeSettingsChanged()
         {
             (DataContext as SettingsViewModel).OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs("ProbeSettings"));
         }
