@@ -74,7 +74,7 @@ namespace Seldanor.View.GUI.Dialogs
             {
                 AddDetectorSettings();
             }
-            (DataContext as SettingsViewModel).ProbeConnectedAndReady += ProbeStatusOnPropertyChanged;
+            (DataContext as SettingsViewModel).ProbeConnectedAndReady += OnProbeConnectedAndReady;
             (DataContext as SettingsViewModel).SettingsSaved += OnSettingsSaved;
 
             // Any change to these controls marks the view-model Dirty.
@@ -111,11 +111,11 @@ namespace Seldanor.View.GUI.Dialogs
         /// ProbeConnectedAndReady may be raised off the UI thread; the rebuild is marshalled to the
         /// dispatcher because it creates controls.
         /// </summary>
-        private void ProbeStatusOnPropertyChanged()
+        private void OnProbeConnectedAndReady()
         {
             if (!Dispatcher.CheckAccess())
             {
-                Dispatcher.BeginInvoke(new Action(ProbeStatusOnPropertyChanged), null);
+                Dispatcher.BeginInvoke(new Action(OnProbeConnectedAndReady), null);
                 return;
             }
             AddDetectorSettings();
@@ -187,7 +187,7 @@ namespace Seldanor.View.GUI.Dialogs
         /// </summary>
         protected override void OnClosed(EventArgs e)
         {
-            (DataContext as SettingsViewModel).ProbeConnectedAndReady -= ProbeStatusOnPropertyChanged;
+            (DataContext as SettingsViewModel).ProbeConnectedAndReady -= OnProbeConnectedAndReady;
             (DataContext as SettingsViewModel).SettingsSaved -= OnSettingsSaved;
 
             checkBoxSound.Checked -= CheckBoxChanged;
