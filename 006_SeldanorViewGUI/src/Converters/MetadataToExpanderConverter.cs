@@ -34,7 +34,7 @@ namespace Seldanor.View.GUI.Converters
             // Items are not focusable so the list has no keyboard selection.
             var style = new Style { Setters = { new Setter(UIElement.FocusableProperty, false) } };
             // Alpha 1 of 255 makes the background almost transparent yet still hit-testable.
-            var expander = new ListView { Background = new SolidColorBrush(Color.FromArgb(1, 242, 242, 242)),
+            var listView = new ListView { Background = new SolidColorBrush(Color.FromArgb(1, 242, 242, 242)),
                                           BorderThickness = new Thickness(0), 
                                           HorizontalContentAlignment = HorizontalAlignment.Stretch,
                                           ItemContainerStyle = style };
@@ -45,14 +45,14 @@ namespace Seldanor.View.GUI.Converters
                 if (data.Data.Any())
                 {
                     var subExpander = new CustomExpander();
-                    var name = new DockPanel { Margin = new Thickness(15, 0, 0, 0) };
+                    var headerPanel = new DockPanel { Margin = new Thickness(15, 0, 0, 0) };
 
                     var header = new TextBlock { Text = data.Name, TextAlignment = TextAlignment.Left, FontSize = 11 };
-                    name.Children.Add(header);
+                    headerPanel.Children.Add(header);
 
-                    subExpander.Header = name;
+                    subExpander.Header = headerPanel;
                     subExpander.Content = CreateExpanderSerieFromMetadata(data.Data);
-                    expander.Items.Add(subExpander);
+                    listView.Items.Add(subExpander);
                 }
                 else
                 {
@@ -64,11 +64,11 @@ namespace Seldanor.View.GUI.Converters
                     var value = new TextBlock { FontSize = 11, Text = data.Text, TextAlignment = TextAlignment.Right, Margin = new Thickness(0, 0, 25, 0) };
                     dockpanel.Children.Add(value);
 
-                    expander.Items.Add(dockpanel);
+                    listView.Items.Add(dockpanel);
                 }
             }
 
-            return expander;
+            return listView;
         }
     }
 }
