@@ -26,11 +26,11 @@ namespace Seldanor.View.GUI.Converters
             {
                 // The setting's current value is shown by the name of the entry whose key matches
                 // it. If no key matches, an empty string is returned.
-                foreach (var settingType in ((EnumSetting)value).Entries)
+                foreach (var entry in ((EnumSetting)value).Entries)
                 {
-                    if (settingType.Key.Equals(((EnumSetting)value).Value))
+                    if (entry.Key.Equals(((EnumSetting)value).Value))
                     {
-                        return CultureTranslator.ConvertStringWithNumbersToCurrentCulture(settingType.Name);
+                        return CultureTranslator.ConvertStringWithNumbersToCurrentCulture(entry.Name);
                     }
                 }
             }
