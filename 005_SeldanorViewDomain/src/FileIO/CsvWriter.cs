@@ -48,15 +48,18 @@ namespace Seldanor.View.Domain.FileIO
                 // Shallow copy the list
                 var row = new List<string>(sessionRow);
 
-                // A new session start date closes the current block, so its collected settings and
-                // metadata are flushed before this measurement starts a new header.
-                if (index > 0 && session.Measurements[index - 1].MeasurementContext.SessionStartDate != session.Measurements[index].MeasurementContext.SessionStartDate)
+                // A new session start date, or a layout with another key count than the block's
+                // header (No to Time, the value columns, S/N and Comment), closes the current
+                // block, so its collected settings and metadata are flushed before this
+                // measurement starts a new header.
+                if (index > 0 && (session.Measurements[index - 1].MeasurementContext.SessionStartDate != session.Measurements[index].MeasurementContext.SessionStartDate
+                    || headerRow.Count != sessionRow.Count + 2))
                 {
                     OrginizeCollectedData(ref collectedSettings, ref collectedMetaData, rows, ref sessionRows, ref headerRow);
                 }
 
                 // The header is built only once per block, from the first measurement's layout;
-                // later rows in the same block are expected to have the same key count.
+                // later rows in the same block have the same key count.
                 if (!headerRow.Any())
                 {
                     headerRow.AddRange(sessionRow);
