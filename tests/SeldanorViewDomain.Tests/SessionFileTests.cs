@@ -37,6 +37,9 @@ namespace SeldanorViewDomain.Tests
             Assert.Equal(saved.PanelLayouts.Select(it => $"{it.DetectorKey} {it.Name} {it.ColumnsPerRow} {it.FontScale} {string.Join(",", it.Keys)}"),
                 opened.PanelLayouts.Select(it => $"{it.DetectorKey} {it.Name} {it.ColumnsPerRow} {it.FontScale} {string.Join(",", it.Keys)}"));
             Assert.Equal(saved.DetectorIcons["Ct"].Icon, opened.DetectorIcons["Ct"].Icon);
+            // A measurement with an error shows no value, as the grid reads it, but keeps it.
+            Assert.Null(((BaseMeasurement)opened.Measurements[0])["Dose"].Value);
+            Assert.Equal(1.234m, opened.Measurements[0].ScaledValues[0].Value);
         }
 
         [Fact]

@@ -66,10 +66,10 @@ namespace Seldanor.View.Domain.Session
                 if (found == null)
                     return null;
 
-                // Value is set to null on the element the lookup returned, so a measurement with
-                // an error never yields a value through this indexer.
+                // A measurement with an error never yields a value through this indexer; a copy
+                // without the value is returned, so the stored element keeps it.
                 if (HasError)
-                    found.Value = null;
+                    return new MeasurementValue(found.Label, found.Key, found.Unit, null, found.Digits, found.Error, found.Metadata, found.IsEmpty);
 
                 return found;
             }
