@@ -38,6 +38,7 @@ namespace X2Sdk.Tests
         private readonly BlockingCollection<Tuple<string, byte[]>> events = new BlockingCollection<Tuple<string, byte[]>>();
         private readonly ConcurrentDictionary<string, byte[]> posted = new ConcurrentDictionary<string, byte[]>();
         private readonly HttpSdkConnection connection;
+        private volatile bool rejectWrites;
         private readonly BaseUnit baseUnit;
 
         public HttpBaseUnitTests()
@@ -99,6 +100,12 @@ namespace X2Sdk.Tests
             var written = Encoding.UTF8.GetString(posted["/settings/probesettings.xml"]);
             Assert.Contains("<Value>2.5</Value>", written);
             Assert.Contains("probeKey=\"Rf\"", written);
+
+            // A write the unit refuses is a write error, not a success.
+            rejectWrites = true;
+            var e = Assert.Throws<FileException>(() => baseUnit.SensorSettings = settings);
+            Assert.Equal(FileError.WriteError, e.Error);
+            Assert.True(connection.IsOpen);
         }
 
         [Fact]
@@ -138,6 +145,10 @@ namespace X2Sdk.Tests
                 context.Request.InputStream.CopyTo(stream);
                 posted[path] = stream.ToArray();
                 body = new byte[0];
+                if (rejectWrites)
+                {
+                    response.StatusCode = 400;
+                }
             }
             else if (path == "/events")
             {

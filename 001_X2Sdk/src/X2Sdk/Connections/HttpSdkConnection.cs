@@ -200,12 +200,21 @@ namespace X2Sdk.Connections
             {
                 lock (lockObject)
                 {
-                    readWriteClient.PostAsync(fileName, new ByteArrayContent(fileData)).Wait();
+                    var response = readWriteClient.PostAsync(fileName, new ByteArrayContent(fileData)).Result;
+                    if (!response.IsSuccessStatusCode)
+                    {
+                        // The unit refused the file; the connection stays open, as for a refused read.
+                        throw new FileException($"Writing {fileName} failed with status {(int)response.StatusCode}.", FileError.WriteError);
+                    }
                 }
             }
             catch (WebException e) when (e.Status == WebExceptionStatus.ReceiveFailure)
             {
                 // Ignore and continue.
+            }
+            catch (FileException)
+            {
+                throw;
             }
             catch (Exception e)
             {
