@@ -50,6 +50,16 @@ namespace X2Sdk.Tests
             Assert.Equal(FileError.CrcError, e.Error);
         }
 
+        [Fact]
+        public void UnitLinkedToAnotherHostIsNotLeftOpen()
+        {
+            var other = new HidSdkConnection(new FakeBaseUnitLink { LinkedOther = true }, "usb");
+
+            var e = Assert.Throws<ConnectionException>(() => other.Open());
+            Assert.Equal(ConnectionError.AlreadyConnected, e.Error);
+            Assert.False(other.IsOpen);
+        }
+
         private class FakeBaseUnitLink : ILinkDevice
         {
             private readonly BlockingCollection<byte[]> toHost = new BlockingCollection<byte[]>();
@@ -57,6 +67,8 @@ namespace X2Sdk.Tests
             public ConcurrentDictionary<string, byte[]> Files { get; } = new ConcurrentDictionary<string, byte[]>();
 
             public uint CrcOffset { get; set; }
+
+            public bool LinkedOther { get; set; }
 
             public bool Connected => true;
             public short InputPacketSize => 65;
@@ -76,7 +88,14 @@ namespace X2Sdk.Tests
                 var payload = frame.Skip(6).Take(frame[2] | frame[3] << 8).ToArray();
                 switch (key)
                 {
-                    case 0x209: // HostReady -> DeviceReady
+                    case 0x209: // HostReady -> (LinkedOther,) DeviceReady
+                        if (LinkedOther)
+                        {
+                            // The notice is handled on another thread; the unit answers later.
+                            Send(0x2F2, new byte[0]);
+                            System.Threading.Thread.Sleep(300);
+                        }
+
                         Send(0x20A, new byte[0]);
                         break;
                     case 0x202: // ReadFile: ack, then the file as events

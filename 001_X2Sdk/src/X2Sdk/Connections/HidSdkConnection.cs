@@ -176,16 +176,16 @@ namespace X2Sdk.Connections
                 isOpening = false;
             }
 
-            // IsOpen is set before the already-connected check, so after that exception the
-            // connection stays open with the file thread not started.
-            IsOpen = true;
-
             if (alreadyConnected)
             {
+                // Released like a failed handshake; IsOpen is still false, so no Closed event.
+                Close();
                 throw new ConnectionException(this,
                     $"Base unit was already connected when trying to open {DeviceTypeName} connection.",
                     ConnectionError.AlreadyConnected);
             }
+
+            IsOpen = true;
 
             // Only Bluetooth links are pinged. A failed ping closes the connection.
             if (device is BthDevice)
