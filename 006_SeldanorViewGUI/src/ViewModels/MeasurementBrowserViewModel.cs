@@ -124,6 +124,12 @@ namespace Seldanor.View.GUI.ViewModels
 
         private readonly List<SimpleSession> sessionCache = new List<SimpleSession>();
 
+        /// <summary>
+        /// The instrument the running walk reads and the session cache holds; walks run one at a
+        /// time under sessionReadLock.
+        /// </summary>
+        private IInstrumentController walkedInstrumentController;
+
         public ObservableCollection<IInstrumentController> ConnectedInstrumentControllers
         {
             get => myConnectedInstrumentControllers;
@@ -273,6 +279,7 @@ namespace Seldanor.View.GUI.ViewModels
         {
             CurrentDayMeasurementsSeries.Clear();
             var lastSeries = new KeyValuePair<string, DateTime>();
+            var instrumentController = SelectedInstrumentController;
 
             // The progress window is only shown while the calendar is first being loaded for this
             // instrument; later day changes reuse the same walk without it.
@@ -284,6 +291,10 @@ namespace Seldanor.View.GUI.ViewModels
                 // starts a new one on the same collections.
                 lock (sessionReadLock)
             {
+                // Sessions read from another instrument are not this one's.
+                if (walkedInstrumentController != instrumentController)
+                    sessionCache.Clear();
+                walkedInstrumentController = instrumentController;
                 if (myAvailableMeasurementSeries != null)
                 {
                     var countAvailableMeasurementSeries = myAvailableMeasurementSeries.Count;
@@ -291,7 +302,9 @@ namespace Seldanor.View.GUI.ViewModels
 
                     foreach (var series in myAvailableMeasurementSeries)
                     {
-                        if (isClosing)
+                        // A walk for an instrument no longer selected stops; the walk started for
+                        // the new one follows it.
+                        if (isClosing || walkedInstrumentController != SelectedInstrumentController)
                         {
                             return;
                         }
@@ -388,6 +401,14 @@ namespace Seldanor.View.GUI.ViewModels
             {
                 session = GetSimpleSessionWithCache(series.Key, series.Value);
             }
+            catch (System.IO.IOException) when (!isClosing)
+            {
+                // As in UpdateForOneSeries: the device is gone, so the walk stops and the progress
+                // window closes.
+                myDispatcher.Invoke(() => DialogManager.ShowCustomMessageBox(Strings.Error_BU_DisconnectedDuringTransfer,
+                    System.Windows.Forms.MessageBoxButtons.OK));
+                return false;
+            }
             catch when (isClosing)
             {
                 return false;
@@ -433,10 +454,11 @@ namespace Seldanor.View.GUI.ViewModels
         /// </summary>
         private bool UpdateForOneSeries(DateTime date, string seriesKey)
         {
-            // ActiveDates is bound to the calendar, so it is changed on the dispatcher thread.
+            // ActiveDates is bound to the calendar, so it is changed on the dispatcher thread,
+            // and only for the instrument still selected.
             myDispatcher.Invoke(() =>
             {
-                if (!ActiveDates.Contains(date))
+                if (walkedInstrumentController == SelectedInstrumentController && !ActiveDates.Contains(date))
                 {
                     ActiveDates.Add(date);
                 }
@@ -461,7 +483,7 @@ namespace Seldanor.View.GUI.ViewModels
                     {
                         // Sessions spanning several days reach this point once per day, so the id
                         // check prevents duplicate rows.
-                        if (CurrentDayMeasurementsSeries.All(t => t.Id != session.Id))
+                        if (walkedInstrumentController == SelectedInstrumentController && CurrentDayMeasurementsSeries.All(t => t.Id != session.Id))
                         {
                             CurrentDayMeasurementsSeries.Add(session);
                         }
@@ -505,7 +527,7 @@ namespace Seldanor.View.GUI.ViewModels
                 sessionCache.RemoveAt(0);
             }
 
-            SimpleSession session = SelectedInstrumentController?.GetSession(key);
+            SimpleSession session = walkedInstrumentController?.GetSession(key);
             if (session == null)
             {
                 session = new SimpleSession()
@@ -697,10 +719,15 @@ namespace Seldanor.View.GUI.ViewModels
 
             // When the selected instrument has no session controller after a connection change,
             // for example because it disconnected, the first connected instrument, or none, is
-            // selected instead.
+            // selected instead. Otherwise the calendar of the instrument still selected, cleared
+            // above, is rebuilt.
             if (SelectedInstrumentController?.SessionController == null)
             {
                 SelectedInstrumentController = myConnectionsHandler.ConnectedInstruments.FirstOrDefault();
+            }
+            else
+            {
+                UpdateMeasurementList();
             }
         }
     }
