@@ -244,12 +244,12 @@ namespace Seldanor.View.GUI
                             Thread.Sleep(100);
                             continue;
                         }
-                        layoutDocumentFloatingWindowControl.MouseLeave += LayoutFloatingWindowControlMouseLeave;
-                        layoutDocumentFloatingWindowControl.Closing += LayoutFloatingWindowControlClosing;
-                        // The handle and hook are set up on the UI thread, where the window was
-                        // created.
+                        // The handlers, handle and hook are set up on the UI thread, where the
+                        // window was created.
                         Dispatcher.BeginInvoke(new Action(() =>
                         {
+                            layoutDocumentFloatingWindowControl.MouseLeave += LayoutFloatingWindowControlMouseLeave;
+                            layoutDocumentFloatingWindowControl.Closing += LayoutFloatingWindowControlClosing;
                             // Floating session windows get the same message hook so resizing them
                             // also raises WindowWasResized.
                             HwndSource.FromHwnd(new WindowInteropHelper(layoutDocumentFloatingWindowControl).Handle).AddHook(WndProc);
