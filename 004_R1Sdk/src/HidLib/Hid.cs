@@ -600,7 +600,7 @@ namespace HidLib
             {
                 try
                 {
-                    success = HidD_GetInputReport(hidHandle, inputReportBuffer, inputReportBuffer.Length + 1);
+                    success = HidD_GetInputReport(hidHandle, inputReportBuffer, inputReportBuffer.Length);
                 }
                 catch (Exception exception)
                 {
@@ -705,7 +705,7 @@ namespace HidLib
             {
                 try
                 {
-                    var success = HidD_SetOutputReport(hidHandle, outputReportBuffer, outputReportBuffer.Length + 1);
+                    var success = HidD_SetOutputReport(hidHandle, outputReportBuffer, outputReportBuffer.Length);
                     return success;
                 }
                 catch (Exception exception)
